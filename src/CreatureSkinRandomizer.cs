@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using Unity.Collections;
+using Unity.Netcode;
+using UnityEngine;
+
+public partial class CreatureSkinRandomizer : NetworkBehaviour
+{
+    public List<AnimalSkin> creatureMeshes = new List<AnimalSkin>();
+    
+    public NetworkList<ushort> skinIndexes;
+
+    private void Awake()
+    {
+        skinIndexes = new NetworkList<ushort>();
+    }
+
+    
+
+    public override void OnNetworkSpawn()
+    {
+        base.OnNetworkSpawn();
+        skinIndexes.OnListChanged += OnSkinIndexChanged;
+        if (IsServer)
+        {
+            for (int i = 0; i < creatureMeshes.Count; i++)
+            {
+                ushort skinIndex = (ushort)Random.Range(0, creatureMeshes[i].materials.Count);
+                skinIndexes.Add(skinIndex);
+            }
+        }
+        
+        // Clients do not get the list changed event for the initial values
+        if (!IsServer)
+        {
+            for (int i = 0; i < creatureMeshes.Count; i++)
+            {
+                NetworkListEvent<ushort> e = new NetworkListEvent<ushort>(){Index = i, Value = skinIndexes[i]};
+                OnSkinIndexChanged(e);
+            }
+        }
+    }
+
+
+    public override void OnNetworkDespawn()
+    {
+        base.OnNetworkDespawn();
+
+        skinIndexes.OnListChanged -= OnSkinIndexChanged;
+    }
+
+
+    [System.Serializable]
+    public class AnimalSkin
+    {
+        public SkinnedMeshRenderer meshRenderer;
+        public List<Material> materials = new List<Material>();
+    }
+}

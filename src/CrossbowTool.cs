@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class CrossbowTool : MonoBehaviour {
+	private void Start() {
+        
+	}
+
+	private void Update() {
+        
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "SoundEventList", menuName = "Data/SoundEventList")]
+public class SoundEventList : ScriptableObject
+{
+    public FmodSoundEvent[] soundEvents;
+}
