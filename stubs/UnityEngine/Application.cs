@@ -6,7 +6,7 @@ using System.IO;
 namespace UnityEngine {
     public enum RuntimePlatform { WindowsPlayer, LinuxPlayer, OSXPlayer }
 
-    public static class Application {
+    public static partial class Application {
         static string _dataPath = Path.Combine(Environment.CurrentDirectory, "Data");
 
         /// <summary>Writable folder for settings, saves and StreamingAssets; set by the host or a test.</summary>

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-    public class Component : Object {
+    public partial class Component : Object {
         internal GameObject go;
         internal bool awoken;
 
@@ -48,7 +48,7 @@ namespace UnityEngine {
         }
     }
 
-    public class Behaviour : Component {
+    public partial class Behaviour : Component {
         internal bool m_Enabled = true;
         internal bool enabledState;
 
@@ -66,7 +66,7 @@ namespace UnityEngine {
         public bool isActiveAndEnabled => !destroyed && m_Enabled && go != null && go.activeInHierarchy;
     }
 
-    public class MonoBehaviour : Behaviour {
+    public partial class MonoBehaviour : Behaviour {
         internal bool started;
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 

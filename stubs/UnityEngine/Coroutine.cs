@@ -5,9 +5,9 @@ using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-    public class YieldInstruction { }
+    public partial class YieldInstruction { }
 
-    public sealed class Coroutine : YieldInstruction {
+    public sealed partial class Coroutine : YieldInstruction {
         internal enum Wait { Frame, FixedUpdate, EndOfFrame }
 
         internal readonly MonoBehaviour owner;
@@ -70,24 +70,24 @@ namespace UnityEngine {
         }
     }
 
-    public sealed class WaitForSeconds : YieldInstruction {
+    public sealed partial class WaitForSeconds : YieldInstruction {
         internal readonly float seconds;
         internal float until;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
+    public sealed partial class WaitForEndOfFrame : YieldInstruction { }
 
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
+    public sealed partial class WaitForFixedUpdate : YieldInstruction { }
 
-    public abstract class CustomYieldInstruction : IEnumerator {
+    public abstract partial class CustomYieldInstruction : IEnumerator {
         public abstract bool keepWaiting { get; }
         public object Current => null;
         public bool MoveNext() => keepWaiting;
         public virtual void Reset() { }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction {
+    public partial class WaitForSecondsRealtime : CustomYieldInstruction {
         float until = -1f;
         public float waitTime { get; set; }
         public WaitForSecondsRealtime(float time) { waitTime = time; }
@@ -100,19 +100,19 @@ namespace UnityEngine {
         }
     }
 
-    public sealed class WaitUntil : CustomYieldInstruction {
+    public sealed partial class WaitUntil : CustomYieldInstruction {
         readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => !predicate();
     }
 
-    public sealed class WaitWhile : CustomYieldInstruction {
+    public sealed partial class WaitWhile : CustomYieldInstruction {
         readonly Func<bool> predicate;
         public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => predicate();
     }
 
-    public class AsyncOperation : YieldInstruction {
+    public partial class AsyncOperation : YieldInstruction {
         public bool isDone { get; internal set; }
         public float progress => isDone ? 1f : 0f;
         public bool allowSceneActivation { get; set; } = true;

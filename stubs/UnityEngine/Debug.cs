@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine {
     public enum LogType { Error, Assert, Warning, Log, Exception }
 
-    public static class Debug {
+    public static partial class Debug {
         /// <summary>Every line logged, with its type (for the in-game console and for tests).</summary>
         public static event Action<string, string, LogType> logMessageReceived;
 

@@ -12,7 +12,7 @@ using System.Threading;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine {
-    public static class Engine {
+    public static partial class Engine {
         /// <summary>Simulated seconds a frame lasts (unscaled).</summary>
         public static float frameStep = 0.02f;
 

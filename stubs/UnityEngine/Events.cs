@@ -10,14 +10,14 @@ namespace UnityEngine.Events {
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
     [Serializable]
-    public abstract class UnityEventBase {
+    public abstract partial class UnityEventBase {
         public void RemoveAllListeners() => Clear();
         internal abstract void Clear();
         public abstract int GetPersistentEventCount();
     }
 
     [Serializable]
-    public class UnityEvent : UnityEventBase {
+    public partial class UnityEvent : UnityEventBase {
         [SerializeField] List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => calls.Add(call);
         public void RemoveListener(UnityAction call) => calls.Remove(call);
@@ -27,7 +27,7 @@ namespace UnityEngine.Events {
     }
 
     [Serializable]
-    public class UnityEvent<T0> : UnityEventBase {
+    public partial class UnityEvent<T0> : UnityEventBase {
         [SerializeField] List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
         public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
@@ -37,7 +37,7 @@ namespace UnityEngine.Events {
     }
 
     [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase {
+    public partial class UnityEvent<T0, T1> : UnityEventBase {
         [SerializeField] List<UnityAction<T0, T1>> calls = new List<UnityAction<T0, T1>>();
         public void AddListener(UnityAction<T0, T1> call) => calls.Add(call);
         public void RemoveListener(UnityAction<T0, T1> call) => calls.Remove(call);

@@ -6,7 +6,7 @@ using System.Linq;
 using UnityEngine.SceneManagement;
 
 namespace UnityEngine {
-    public sealed class GameObject : Object {
+    public sealed partial class GameObject : Object {
         internal static readonly List<GameObject> all = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
         internal Transform _transform;

@@ -3,7 +3,7 @@
 using System;
 
 namespace UnityEngine {
-    public static class Mathf {
+    public static partial class Mathf {
         public const float PI = (float)Math.PI;
         public const float Infinity = float.PositiveInfinity;
         public const float NegativeInfinity = float.NegativeInfinity;
@@ -88,7 +88,7 @@ namespace UnityEngine {
     }
 
     [Serializable]
-    public struct Vector2 : IEquatable<Vector2> {
+    public partial struct Vector2 : IEquatable<Vector2> {
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
         public static Vector2 zero => new Vector2(0, 0);
@@ -132,7 +132,7 @@ namespace UnityEngine {
     }
 
     [Serializable]
-    public struct Vector3 : IEquatable<Vector3> {
+    public partial struct Vector3 : IEquatable<Vector3> {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
         public Vector3(float x, float y) { this.x = x; this.y = y; z = 0f; }
@@ -218,7 +218,7 @@ namespace UnityEngine {
     }
 
     [Serializable]
-    public struct Vector4 : IEquatable<Vector4> {
+    public partial struct Vector4 : IEquatable<Vector4> {
         public float x, y, z, w;
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
         public static Vector4 zero => new Vector4(0, 0, 0, 0);
@@ -240,7 +240,7 @@ namespace UnityEngine {
     }
 
     [Serializable]
-    public struct Vector2Int : IEquatable<Vector2Int> {
+    public partial struct Vector2Int : IEquatable<Vector2Int> {
         public int x, y;
         public Vector2Int(int x, int y) { this.x = x; this.y = y; }
         public static Vector2Int zero => new Vector2Int(0, 0);
@@ -257,7 +257,7 @@ namespace UnityEngine {
     }
 
     [Serializable]
-    public struct Vector3Int : IEquatable<Vector3Int> {
+    public partial struct Vector3Int : IEquatable<Vector3Int> {
         public int x, y, z;
         public Vector3Int(int x, int y, int z) { this.x = x; this.y = y; this.z = z; }
         public static Vector3Int zero => new Vector3Int(0, 0, 0);
@@ -272,7 +272,7 @@ namespace UnityEngine {
     }
 
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion> {
+    public partial struct Quaternion : IEquatable<Quaternion> {
         public float x, y, z, w;
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
         public static Quaternion identity => new Quaternion(0, 0, 0, 1);
@@ -410,7 +410,7 @@ namespace UnityEngine {
     }
 
     [Serializable]
-    public struct Color : IEquatable<Color> {
+    public partial struct Color : IEquatable<Color> {
         public float r, g, b, a;
         public Color(float r, float g, float b, float a = 1f) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static Color white => new Color(1, 1, 1, 1);
@@ -438,7 +438,7 @@ namespace UnityEngine {
     }
 
     [Serializable]
-    public struct Color32 {
+    public partial struct Color32 {
         public byte r, g, b, a;
         public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
@@ -448,7 +448,7 @@ namespace UnityEngine {
     }
 
     [Serializable]
-    public struct Rect {
+    public partial struct Rect {
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
@@ -468,7 +468,7 @@ namespace UnityEngine {
     }
 
     [Serializable]
-    public struct Bounds {
+    public partial struct Bounds {
         public Vector3 center, extents;
         public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
         public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
@@ -510,7 +510,7 @@ namespace UnityEngine {
         public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
     }
 
-    public struct Ray {
+    public partial struct Ray {
         Vector3 _direction;
         public Vector3 origin;
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; _direction = direction.normalized; }
@@ -519,7 +519,7 @@ namespace UnityEngine {
     }
 
     [Serializable]
-    public struct Matrix4x4 {
+    public partial struct Matrix4x4 {
         public Vector3 position;
         public Quaternion rotation;
         public Vector3 scale;

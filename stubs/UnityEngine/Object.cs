@@ -10,7 +10,7 @@ namespace UnityEngine {
     public enum FindObjectsSortMode { None, InstanceID }
     public enum FindObjectsInactive { Exclude, Include }
 
-    public class Object {
+    public partial class Object {
         static int _nextId;
         readonly int _id = ++_nextId;
         internal bool destroyed;

@@ -1,6 +1,6 @@
 // Stand-in for the engine's UnityEngine.Random: a seedable generator.
 namespace UnityEngine {
-    public static class Random {
+    public static partial class Random {
         static System.Random rng = new System.Random();
 
         public static void InitState(int seed) => rng = new System.Random(seed);

@@ -10,7 +10,7 @@ using UnityEngine.Events;
 namespace UnityEngine.SceneManagement {
     public enum LoadSceneMode { Single, Additive }
 
-    public struct Scene : IEquatable<Scene> {
+    public partial struct Scene : IEquatable<Scene> {
         internal int handle;
         internal string _name;
         public string name => _name;
@@ -29,7 +29,7 @@ namespace UnityEngine.SceneManagement {
         public override int GetHashCode() => handle;
     }
 
-    public static class SceneManager {
+    public static partial class SceneManager {
         static int _nextHandle = 1;
         internal static readonly List<Scene> loaded = new List<Scene>();
         static Scene _active;

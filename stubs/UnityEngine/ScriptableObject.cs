@@ -4,7 +4,7 @@ using System;
 using System.Collections.Generic;
 
 namespace UnityEngine {
-    public class ScriptableObject : Object {
+    public partial class ScriptableObject : Object {
         internal static readonly List<ScriptableObject> loaded = new List<ScriptableObject>();
 
         public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));

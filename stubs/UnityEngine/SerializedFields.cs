@@ -100,7 +100,7 @@ namespace UnityEngine {
         }
     }
 
-    public static class JsonUtility {
+    public static partial class JsonUtility {
         static readonly JsonSerializerSettings settings = new JsonSerializerSettings {
             ContractResolver = new SerializedFields.Resolver(),
             ObjectCreationHandling = ObjectCreationHandling.Replace,

@@ -1,6 +1,6 @@
 // Stand-in for the engine's UnityEngine.Time: simulated time, advanced a fixed step a frame by Engine.
 namespace UnityEngine {
-    public static class Time {
+    public static partial class Time {
         public static float time { get; private set; }
         public static double timeAsDouble => time;
         public static float deltaTime { get; private set; }

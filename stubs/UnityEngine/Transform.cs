@@ -8,7 +8,7 @@ using System.Linq;
 namespace UnityEngine {
     public enum Space { World, Self }
 
-    public class Transform : Component, IEnumerable {
+    public partial class Transform : Component, IEnumerable {
         Vector3 _localPosition;
         Quaternion _localRotation = Quaternion.identity;
         Vector3 _localScale = Vector3.one;
