@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using DalreLix;
-using DalreLix.DialSystem;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Unity.Netcode;

@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Runtime.Scene.Core;
 using UnityEngine;
 
 /// <summary>

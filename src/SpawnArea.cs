@@ -1,5 +1,4 @@
 using UnityEngine;
-using Radishmouse;
 
 public class SpawnArea : MonoBehaviour 
 {

@@ -1,5 +1,4 @@
 using FMOD.Studio;
-using Runtime.Scene.Core;
 using UnityEngine;
 
 /// <summary>

@@ -1,0 +1,29 @@
+// Stand-in for IngameDebugConsole's DebugLogManager: the console window's component, a singleton kept
+// across scenes (a second one destroys itself, as the library's default does); the window is only a flag.
+using UnityEngine;
+
+namespace IngameDebugConsole {
+    public class DebugLogManager : MonoBehaviour {
+        public static DebugLogManager Instance { get; private set; }
+
+        public bool toggleWithKey = true;
+
+        public bool IsLogWindowVisible { get; private set; }
+
+        void Awake() {
+            if (Instance == null) {
+                Instance = this;
+                DontDestroyOnLoad(gameObject);
+            } else if (Instance != this) {
+                Destroy(gameObject);
+            }
+        }
+
+        void OnDestroy() {
+            if (Instance == this) Instance = null;
+        }
+
+        public void ShowLogWindow() { IsLogWindowVisible = true; }
+        public void HideLogWindow() { IsLogWindowVisible = false; }
+    }
+}
