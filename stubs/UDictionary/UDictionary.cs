@@ -22,7 +22,6 @@ public class UDictionary<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>>
     [SerializeField] List<TValue> values = new List<TValue>();
 
     public List<TKey> Keys => keys;
-    public List<TValue> Values => values;
     public int Count => keys.Count;
 
     int IndexOf(TKey key) {
@@ -39,37 +38,15 @@ public class UDictionary<TKey, TValue> : IEnumerable<KeyValuePair<TKey, TValue>>
             if (i < 0) throw new KeyNotFoundException($"The given key '{key}' was not present in the dictionary.");
             return values[i];
         }
-        set {
-            int i = IndexOf(key);
-            if (i < 0) { keys.Add(key); values.Add(value); } else values[i] = value;
-        }
     }
 
     public bool ContainsKey(TKey key) => IndexOf(key) >= 0;
 
-    public bool TryGetValue(TKey key, out TValue value) {
-        int i = IndexOf(key);
-        value = i < 0 ? default : values[i];
-        return i >= 0;
-    }
-
+    /// <summary>Fills the dictionary as the inspector would (for the host and tests).</summary>
     public void Add(TKey key, TValue value) {
         if (IndexOf(key) >= 0) throw new ArgumentException($"An item with the same key has already been added. Key: {key}");
         keys.Add(key);
         values.Add(value);
-    }
-
-    public bool Remove(TKey key) {
-        int i = IndexOf(key);
-        if (i < 0) return false;
-        keys.RemoveAt(i);
-        values.RemoveAt(i);
-        return true;
-    }
-
-    public void Clear() {
-        keys.Clear();
-        values.Clear();
     }
 
     public IEnumerator<KeyValuePair<TKey, TValue>> GetEnumerator() {
