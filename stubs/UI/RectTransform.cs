@@ -1,8 +1,6 @@
 // Stand-in for the engine's UI module in UnityEngine (RectTransform's layout values, Canvas, CanvasGroup,
 // RectTransformUtility): values are kept and rects computed plainly from anchors, sizes and the parent;
 // a screen-space canvas is taken to map one unit to one screen pixel.
-using System.Collections.Generic;
-
 namespace UnityEngine {
     public partial class RectTransform : Transform {
         [SerializeField] Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f);

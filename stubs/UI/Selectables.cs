@@ -2,7 +2,6 @@
 // and raise their events as the engine's do. A host clicks a Button with OnPointerClick(...) or OnSubmit(...),
 // which respect interactable, as a mouse click or the submit key would; onClick.Invoke() calls the listeners directly.
 using System;
-using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -20,8 +19,6 @@ namespace UnityEngine.UI {
             }
         }
 
-        protected bool hasSelection { get; private set; }
-
         /// <summary>Interactable, and no CanvasGroup above it says otherwise.</summary>
         public virtual bool IsInteractable() {
             if (!m_Interactable) return false;
@@ -38,10 +35,8 @@ namespace UnityEngine.UI {
             es.SetSelectedGameObject(gameObject);
         }
 
-        public virtual void OnSelect(BaseEventData eventData) => hasSelection = true;
-        public virtual void OnDeselect(BaseEventData eventData) => hasSelection = false;
-
-        protected virtual void OnDisable() => hasSelection = false;
+        public virtual void OnSelect(BaseEventData eventData) { }
+        public virtual void OnDeselect(BaseEventData eventData) { }
     }
 
     public partial class Button : Selectable, IPointerClickHandler, ISubmitHandler {

@@ -86,10 +86,7 @@ namespace TMPro {
             DeactivateInputField();
         }
 
-        protected override void OnDisable() {
-            DeactivateInputField();
-            base.OnDisable();
-        }
+        protected virtual void OnDisable() => DeactivateInputField();
     }
 
     public partial class TMP_Dropdown : Selectable {
