@@ -18,7 +18,7 @@ namespace UnityEngine.Events {
 
     [Serializable]
     public partial class UnityEvent : UnityEventBase {
-        [SerializeField] List<UnityAction> calls = new List<UnityAction>();
+        readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => calls.Add(call);
         public void RemoveListener(UnityAction call) => calls.Remove(call);
         internal override void Clear() => calls.Clear();
@@ -28,7 +28,7 @@ namespace UnityEngine.Events {
 
     [Serializable]
     public partial class UnityEvent<T0> : UnityEventBase {
-        [SerializeField] List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
+        readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
         public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
         internal override void Clear() => calls.Clear();
@@ -38,7 +38,7 @@ namespace UnityEngine.Events {
 
     [Serializable]
     public partial class UnityEvent<T0, T1> : UnityEventBase {
-        [SerializeField] List<UnityAction<T0, T1>> calls = new List<UnityAction<T0, T1>>();
+        readonly List<UnityAction<T0, T1>> calls = new List<UnityAction<T0, T1>>();
         public void AddListener(UnityAction<T0, T1> call) => calls.Add(call);
         public void RemoveListener(UnityAction<T0, T1> call) => calls.Remove(call);
         internal override void Clear() => calls.Clear();
