@@ -1,0 +1,36 @@
+// Stand-in for the Dissonance voice chat components (namespace Dissonance): they keep their settings;
+// no voice is carried, so the only player in the session is the local one.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Dissonance {
+    public class VoicePlayerState {
+        public string Name { get; }
+        public float Volume { get; set; } = 1f;
+
+        internal VoicePlayerState(string name) { Name = name; }
+    }
+
+    public class DissonanceComms : MonoBehaviour {
+        [SerializeField] private string _playerName;
+        [SerializeField] private bool _isDeafened;
+
+        readonly Dictionary<string, VoicePlayerState> players = new Dictionary<string, VoicePlayerState>();
+
+        public string LocalPlayerName { get => _playerName; set => _playerName = value; }
+        public bool IsDeafened { get => _isDeafened; set => _isDeafened = value; }
+
+        // Null for a player not in the session, as in the library.
+        public VoicePlayerState FindPlayer(string playerId) {
+            if (playerId == null || playerId != _playerName) return null;
+            if (!players.TryGetValue(playerId, out var state)) players[playerId] = state = new VoicePlayerState(playerId);
+            return state;
+        }
+    }
+
+    public class VoiceBroadcastTrigger : MonoBehaviour {
+        [SerializeField] private bool _isMuted;
+
+        public bool IsMuted { get => _isMuted; set => _isMuted = value; }
+    }
+}
