@@ -5,10 +5,7 @@ using UnityEngine;
 
 namespace Dissonance {
     public class VoicePlayerState {
-        public string Name { get; }
         public float Volume { get; set; } = 1f;
-
-        internal VoicePlayerState(string name) { Name = name; }
     }
 
     public class DissonanceComms : MonoBehaviour {
@@ -23,7 +20,7 @@ namespace Dissonance {
         // Null for a player not in the session, as in the library.
         public VoicePlayerState FindPlayer(string playerId) {
             if (playerId == null || playerId != _playerName) return null;
-            if (!players.TryGetValue(playerId, out var state)) players[playerId] = state = new VoicePlayerState(playerId);
+            if (!players.TryGetValue(playerId, out var state)) players[playerId] = state = new VoicePlayerState();
             return state;
         }
     }

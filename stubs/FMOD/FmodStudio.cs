@@ -124,8 +124,6 @@ namespace FMOD.Studio {
 
         internal string path;
 
-        public bool isValid() => path != null;
-
         public RESULT setVolume(float volume) {
             if (path == null) return RESULT.ERR_INVALID_HANDLE;
             volumes[path] = volume;

@@ -32,12 +32,12 @@ namespace FMODUnity {
     }
 
     public static class RuntimeUtils {
-        public static VECTOR ToFMODVector(this Vector3 v) => new VECTOR { x = v.x, y = v.y, z = v.z };
+        static VECTOR ToFMODVector(Vector3 v) => new VECTOR { x = v.x, y = v.y, z = v.z };
 
         public static ATTRIBUTES_3D To3DAttributes(this Vector3 pos) => new ATTRIBUTES_3D {
-            position = pos.ToFMODVector(),
-            forward = Vector3.forward.ToFMODVector(),
-            up = Vector3.up.ToFMODVector()
+            position = ToFMODVector(pos),
+            forward = ToFMODVector(Vector3.forward),
+            up = ToFMODVector(Vector3.up)
         };
     }
 

@@ -48,7 +48,7 @@ namespace Steamworks {
         public FriendGameInfo? GameInfo => null;
 
         public struct FriendGameInfo {
-            public Lobby? Lobby { get; internal set; }
+            public Lobby? Lobby { get; }
         }
     }
 

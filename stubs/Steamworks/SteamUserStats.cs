@@ -33,7 +33,6 @@ namespace Steamworks.Data {
 
         public Achievement(string name) { Value = name; }
 
-        public string Identifier => Value;
         public bool State => SteamUserStats.achieved.Contains(Value);
 
         public bool Trigger(bool apply = true) {
