@@ -45,7 +45,7 @@ namespace DG.Tweening {
         static T Add<T>(T t) where T : Tween {
             if (Time.frameCount < lastTickFrame) {
                 // The loop was reset (tests): the tweens of the old run go with it.
-                active.Clear();
+                foreach (var old in active.ToArray()) old.Kill();
                 lastTickFrame = 0;
             }
             Engine.onUpdate -= Tick;
@@ -64,11 +64,11 @@ namespace DG.Tweening {
             }
         }
 
-        /// <summary>Kills the running tweens whose target or id is the given object; returns how many.</summary>
-        internal static int Kill(object targetOrId, bool complete) {
+        /// <summary>Kills the running tweens whose target is the given object; returns how many.</summary>
+        internal static int Kill(object target, bool complete) {
             int n = 0;
             foreach (var t in active.ToArray()) {
-                if (!t.active || !(Equals(t.target, targetOrId) || Equals(t.id, targetOrId))) continue;
+                if (!t.active || !Equals(t.target, target)) continue;
                 if (complete) t.Complete();
                 t.Kill();
                 n++;

@@ -12,14 +12,14 @@ namespace DG.Tweening {
     public enum LoopType { Restart, Yoyo, Incremental }
 
     public abstract class Tween {
-        internal object id, target;
+        internal object target;
         internal GameObject link;
         internal float duration, delay, elapsedDelay, fullPosition;
         internal int loops = 1;
         internal LoopType loopType = LoopType.Restart;
         internal Ease easeType = Ease.OutQuad;
         internal float easeOvershootOrAmplitude = 1.70158f, easePeriod;
-        internal bool active = true, isPlaying = true, autoKill = true, isRelative;
+        internal bool active = true, isRelative;
         internal bool startupDone, isComplete, isSequenced;
         internal TweenCallback onComplete;
 
@@ -35,7 +35,7 @@ namespace DG.Tweening {
         internal bool Orphaned => (link is not null && link == null) || (target is Object o && o == null);
 
         internal void Update(float dt) {
-            if (!active || !isPlaying) return;
+            if (!active) return;
             if (elapsedDelay < delay) {
                 elapsedDelay += dt;
                 if (elapsedDelay < delay) return;
@@ -75,7 +75,7 @@ namespace DG.Tweening {
             if (!complete) return;
             isComplete = true;
             Callback(onComplete);
-            if (autoKill && !isSequenced) Kill();
+            if (!isSequenced) Kill();
         }
 
         internal void Complete() {
