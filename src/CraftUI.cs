@@ -59,7 +59,7 @@ public class CraftUI : MonoBehaviour
             RecipeData rd = crs[i];
             ListElement le = PlayerUI.Instance.SpawnListElement(recipeListView);
             string reqItemName = LocalizationSettings.StringDatabase.GetLocalizedString("ItemData", rd.itemData.name);
-            le.Set(rd.itemData.icon, reqItemName);
+            le.Set(rd.itemData.icon, reqItemName, "");
             le.SetUseCallback(SetRecipe, rd.id);
 
             _recipeListElements.Add(le);

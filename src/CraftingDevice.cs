@@ -263,7 +263,7 @@ public class CraftingDevice : NetworkBehaviour
 
         var item = new Item(currentRecipe.itemData);
         item.amount = 1;
-        bool resultAdd = playerContainer.AddNewItem(item, out ushort _, spawnInWorld: false);
+        bool resultAdd = playerContainer.AddNewItem(item, out ushort _);
         if (resultAdd)
             itemAmount--;
         if (itemAmount == 0)

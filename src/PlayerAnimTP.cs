@@ -1,6 +1,7 @@
 using DG.Tweening;
 using System.Collections;
 using Unity.Netcode;
+using Unity.Netcode.Components;
 using UnityEngine;
 using UnityEngine.Animations.Rigging;
 using static Item;

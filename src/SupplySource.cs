@@ -72,12 +72,12 @@ public class SupplySource : NetworkBehaviour {
             }
             
             if (putEvent != default) {
-                if (isInteractiveUsedConcurrently) interactive.SetInteractParams(putEvent, canPut, paramInt: GetInstanceID());
+                if (isInteractiveUsedConcurrently) interactive.SetInteractParams(putEvent, canPut, instanceId: GetInstanceID());
                 else interactive.SetInteractParams(putEvent, canPut);
             }
 
             if (putAllEvent != default) {
-                if (isInteractiveUsedConcurrently) interactive.SetInteractParams(putAllEvent, canPutAll, paramInt: GetInstanceID());
+                if (isInteractiveUsedConcurrently) interactive.SetInteractParams(putAllEvent, canPutAll, instanceId: GetInstanceID());
                 else interactive.SetInteractParams(putAllEvent, canPutAll);
             }
         }
