@@ -78,8 +78,8 @@ public class CookingDevice : NetworkBehaviour {
         if (hasInteractive) { 
             interactive.onInteract += Interact;
             interactive.SetInteractParams(Interactive.Event.UseUp,
-                isPressAvailable:true,
-                customLocalization:"InteractivePressCookDefault"
+                isEnabled:true,
+                description:"InteractivePressCookDefault"
             );
         }
 

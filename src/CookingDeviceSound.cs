@@ -34,7 +34,7 @@ public class CookingDeviceSound : MonoBehaviour
         switch (newvalue)
         {
             // start work
-            case (int) CookingDevice.State.WorkEmpty:
+            case (int) CookingDevice.State.Cooking:
                 if (!_isCookingSoundEventPlaying && 
                     SoundManager.Instance.Play(_cookingSoundEvent, transform, out _eventInstance, "", 0))
                 {
@@ -45,17 +45,17 @@ public class CookingDeviceSound : MonoBehaviour
 
                 break;
             // start blink
-            case (int) CookingDevice.State.CookingBlink:
+            case (int) CookingDevice.State.Ready:
                 if (_isCookingSoundEventPlaying)
                 {
                     _eventInstance.stop(STOP_MODE.ALLOWFADEOUT);
                     _isCookingSoundEventPlaying = false;
                 }
 
-                SoundManager.Instance.Play(SoundEvent.CookingDevice_EndCooking, transform.position);
+                SoundManager.Instance.Play(SoundEvent.CookReady, transform.position);
                 break;
-            // while cooking must play steam sounds
-            case (int) CookingDevice.State.Work:
+            // a finished stage (loading the next one) lets off steam
+            case (int) CookingDevice.State.Loading:
                 if (_cookingDevice.cookingStage.Value > 0)
                     SoundManager.Instance.Play(SoundEvent.CookingDevice_Under_Steam, transform.position);
                 break;
@@ -72,16 +72,11 @@ public class CookingDeviceSound : MonoBehaviour
 
     public void Interact(Interactive.Event e, ushort itemDataId, uint itemId)
     {
-        if (_cookingDevice.state.Value == (int) CookingDevice.State.NoPots ||
-            _cookingDevice.state.Value == (int) CookingDevice.State.Ready ||
-            _cookingDevice.state.Value == (int) CookingDevice.State.Closed)
-            return;
-
         switch (_cookingDevice.state.Value)
         {
-            case (int) CookingDevice.State.WorkEmpty:
+            case (int) CookingDevice.State.Cooking:
                 break;
-            case (int) CookingDevice.State.Ending:
+            case (int) CookingDevice.State.Ready:
                 if (e == Interactive.Event.UseDown && _cookingDevice.itemAmount.Value > 0)
                 {
                     var recipe = RecipeManager.Instance.GetRecipeDataById(_cookingDevice.currentRecipeId.Value);
@@ -92,7 +87,7 @@ public class CookingDeviceSound : MonoBehaviour
                 }
 
                 break;
-            case (int) CookingDevice.State.Work:
+            case (int) CookingDevice.State.Loading:
                 break;
         }
     }

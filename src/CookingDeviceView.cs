@@ -61,14 +61,13 @@ public class CookingDeviceView : MonoBehaviour
 	{
 		_checkProgress = false;
 
-		// NoEnergy and NoHeat keep the canvas up only once cookingStage is above zero, so a device
-		// that stalls mid-cook still shows its recipe.
+		// Loading, Loaded and NoEnergy keep the canvas up only once cookingStage is above zero, so
+		// a device between stages or stalled mid-cook still shows its recipe.
 		if (state == (byte)CookingDevice.State.Cooking ||
-			state == (byte)CookingDevice.State.ReadyToWithdraw ||
-			state == (byte)CookingDevice.State.ReadyToContinue ||
-			state == (byte)CookingDevice.State.ReadyToContinueWasValidated ||
-			(state == (byte)CookingDevice.State.NoEnergy && cookingDevice.cookingStage.Value > 0) ||
-			(state == (byte)CookingDevice.State.NoHeat && cookingDevice.cookingStage.Value > 0)
+			state == (byte)CookingDevice.State.Ready ||
+			(state == (byte)CookingDevice.State.Loading && cookingDevice.cookingStage.Value > 0) ||
+			(state == (byte)CookingDevice.State.Loaded && cookingDevice.cookingStage.Value > 0) ||
+			(state == (byte)CookingDevice.State.NoEnergy && cookingDevice.cookingStage.Value > 0)
 			)
 		{
 			if (!canvasGO.activeSelf)
@@ -102,7 +101,7 @@ public class CookingDeviceView : MonoBehaviour
 
 		// Paused uses the same cookingStage rule as above, so a stall before the first stage is
 		// not shown as paused.
-		bool paused = (cookingDevice.cookingStage.Value > 0 && (state == (byte)CookingDevice.State.NoEnergy || state == (byte)CookingDevice.State.NoHeat));
+		bool paused = (cookingDevice.cookingStage.Value > 0 && state == (byte)CookingDevice.State.NoEnergy);
 		itemCraftPreview.SetPaused(paused);
 
 		// The animation choice runs after the canvas logic; Broken and other states already chose
@@ -111,7 +110,7 @@ public class CookingDeviceView : MonoBehaviour
 		{
 			EnableCookingAnimation();
 		}
-		else if (state == (byte)CookingDevice.State.ReadyToWithdraw)
+		else if (state == (byte)CookingDevice.State.Ready)
 		{
 			DisableCookingAnimationOnReady();
 		}
