@@ -209,7 +209,7 @@ public class BanditsCamp : NetworkBehaviour
             var pos = lootSpawnPositions[pointIndex].position;
             var rot = lootSpawnPositions[pointIndex].rotation;
 
-            var type = UnityEngine.Random.value > 0.5 ? Spawnable.Type.Loot : Spawnable.Type.LootSmall;
+            var type = UnityEngine.Random.value > 0.5 ? Spawnable.Type.LootCrate : Spawnable.Type.LootBarrel;
             if (SpawnManager.Instance.ManualSpawn(type, pos, rot, out Spawnable spawnable))
             {
                 if (spawnable.TryGetComponent<Vulnerable>(out var vulnerable))

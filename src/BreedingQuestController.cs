@@ -246,7 +246,7 @@ public class BreedingQuestController : MonoBehaviour
         for (int i = 0; i < nestEnemiesSpawnPositions.Length; i++)
         {
             if (SpawnManager.Instance.ManualSpawn(
-                    Random.value < 0.5f ? Spawnable.Type.enemyInsectWasp : Spawnable.Type.enemyInsectBiteWorld,
+                    Random.value < 0.5f ? Spawnable.Type.Hornet : Spawnable.Type.RangedHornet,
                     nestEnemiesSpawnPositions[i].position,
                     Quaternion.Euler(0, Random.Range(0, 360), 0),
                     out Spawnable spawnable,

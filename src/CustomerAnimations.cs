@@ -448,7 +448,7 @@ public class CustomerAnimations : NetworkBehaviour
     /// </summary>
     public void HandleAnimation(CustomerState newState)
     {
-        if (newState == CustomerState.WalkingIdle)
+        if (newState == CustomerState.Idle)
         {
             customerAnimator.SetInteger("MoveState", 0);
         }

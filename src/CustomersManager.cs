@@ -88,8 +88,8 @@ public class CustomersManager : NetworkBehaviour {
 	public int GetFreePlacesAmount() {
 		int busyPlaces = 0;
 		foreach(KeyValuePair<ushort, Customer> customerPair in CustomersList) {
-			// Customers still waiting to spawn count as seats taken.
-			if(customerPair.Value.CurrentState.Value == CustomerState.WaitingForSpawn) 
+			// Customers still on their way in (Idle, no seat yet) count as seats taken.
+			if(customerPair.Value.CurrentState.Value == CustomerState.Idle) 
 				busyPlaces++;
 		}
       

@@ -165,7 +165,7 @@ public partial class Game : NetworkBehaviour
             onGameEventText?.Invoke(text);
 
         if (gameEvent == GameEvent.QuestStart && value == 0)
-            SoundManager.Instance.Play(SoundEvent.UISpecial2);
+            SoundManager.Instance.Play(SoundEvent.NewQuest);
 
         // Level up
         if (IsServer && (gameEvent == GameEvent.QuestFinish || (gameEvent == GameEvent.TavernStatus && obj == 1)))
@@ -281,12 +281,12 @@ public partial class Game : NetworkBehaviour
     {
         stateGameEvents.Add(GameEvent.MenuFood, RecipeManager.Instance.GetMenuFood);
         stateGameEvents.Add(GameEvent.TavernStatus, GameStatus.Instance.GetTavernStatus);
-        stateGameEvents.Add(GameEvent.AnimalCount, Paddock.Instance.GetAnimalCount);
+        stateGameEvents.Add(GameEvent.AnimalCountInPaddock, Paddock.Instance.GetAnimalCount);
         stateGameEvents.Add(GameEvent.ItemHave, ContainerManager.Instance.GetItemHave);
         stateGameEvents.Add(GameEvent.FurnitureCount, FurnitureManager.Instance.GetFurnitureCount);
-        stateGameEvents.Add(GameEvent.QuestState, QuestManager.Instance.GetQuestStateEvent);
-        stateGameEvents.Add(GameEvent.QuestStateEvery, QuestManager.Instance.GetQuestStateEvent);
-        stateGameEvents.Add(GameEvent.SimultaneousCustomers, CustomersManager.Instance.GetSimultaneousCustomerCount);
+        stateGameEvents.Add(GameEvent.QuestActive, QuestManager.Instance.GetQuestStateEvent);
+        stateGameEvents.Add(GameEvent.QuestCompleted, QuestManager.Instance.GetQuestStateEvent);
+        stateGameEvents.Add(GameEvent.SimultaneousCustomerCount, CustomersManager.Instance.GetSimultaneousCustomerCount);
 
         counterGameEvents.Add(GameEvent.ItemCreated, new CounterGameEvent(GameEvent.ItemCreated, GameEvent.ItemCreatedCounter));
         counterGameEvents.Add(GameEvent.CustomerServed, new CounterGameEvent(GameEvent.CustomerServed, GameEvent.CustomerServedCounter));

@@ -133,7 +133,7 @@ public class GunTool : MonoBehaviour
 
     void OnItemsChanged(Unity.Netcode.NetworkListEvent<Item> changeEvent)
     {
-        if(PlayerInventory.Instance.state == PlayerInventory.State.None)
+        if(PlayerInventory.Instance.state == PlayerInventory.State.Play)
         {
             CheckReload();
         }
@@ -141,7 +141,7 @@ public class GunTool : MonoBehaviour
 
     void OnPlayerState(PlayerInventory.State s)
     {
-        if(s == PlayerInventory.State.None)
+        if(s == PlayerInventory.State.Play)
         {
             CheckReload();
         }
@@ -244,7 +244,7 @@ public class GunTool : MonoBehaviour
         }
 
         // spawn bullets/projectiles
-            if (projectileType == ProjectileBase.Type.Hitscan)
+            if (projectileType == ProjectileBase.Type.None)
             {
                 for (int i = 0; i < projectilePerShot; i++)
                 {

@@ -187,7 +187,7 @@ public class HornetNest : NetworkBehaviour
             Vector3 pos = enemiesSpawnPos[Random.Range(0, enemiesSpawnPos.Count)].position;
            
             if (SpawnManager.Instance.ManualSpawn(
-                    Random.value < 0.5f ? Spawnable.Type.enemyInsectWasp : Spawnable.Type.enemyInsectBiteWorld,
+                    Random.value < 0.5f ? Spawnable.Type.Hornet : Spawnable.Type.RangedHornet,
                     pos,
                     Quaternion.Euler(0, Random.Range(0, 360), 0),
                     out Spawnable spawnable,

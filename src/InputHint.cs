@@ -139,7 +139,7 @@ public class InputHint : MonoBehaviour
                     }
                     else
                     {
-                        if (action != AppSettings.Key.None 
+                        if (action != AppSettings.Key.none 
                             && GameMenu.Instance.TryGetKeySpriteByIndex(GameMenu.Instance.GetKeyAtlasIndex(action, hold), out var spr))
                         {
                             imageField.sprite = spr;
@@ -152,7 +152,7 @@ public class InputHint : MonoBehaviour
                     LocalizedString locString = new LocalizedString("UI", textKey);
                     // The atlas index of the bound key is passed as the format argument so the
                     // text can show that key's glyph.
-                    if (action != AppSettings.Key.None)
+                    if (action != AppSettings.Key.none)
                         locString.Arguments = new object[] { GameMenu.Instance.GetKeyAtlasIndex(action, hold) };
                     textField.text = locString.GetLocalizedString();
                     textField.gameObject.SetActive(true);

@@ -19,7 +19,8 @@ public class ItemData : ScriptableObject, IComparable<ItemData>
         Tech,
         Furniture,
         Seed,
-        Decor
+        Decor,
+        Food
     }
 
     public enum MetaType : byte

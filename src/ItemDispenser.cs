@@ -96,7 +96,7 @@ public class ItemDispenser : NetworkBehaviour
             // waiting for a change.
             OnSSValueChanged(0, supplySource.value.Value);
         }
-        else if (hasInteractive && takeEvent != Interactive.Event.none)
+        else if (hasInteractive && takeEvent != Interactive.Event.None)
         {
             // No supply means an unlimited dispenser, so the take is always available.
             interactive.SetInteractParams(takeEvent, true, "", 0);
@@ -129,7 +129,7 @@ public class ItemDispenser : NetworkBehaviour
     /// <param name="newValue">New value</param>
     void OnSSValueChanged(ushort oldValue, ushort newValue)
     {
-        if (hasInteractive && takeEvent != Interactive.Event.none)
+        if (hasInteractive && takeEvent != Interactive.Event.None)
         {
             // Available only while the supply can cover one full take.
             interactive.SetInteractParams(takeEvent, newValue >= ssAmountPerTake, "", 0);

@@ -288,10 +288,10 @@ public class MainMenu : MonoBehaviour
     {
         if (UipManager.Instance != null)
         {
-            if (Master.Instance.netTransportType == Master.NetTransportType.Tcp)
+            if (Master.Instance.netTransportType == Master.NetTransportType.LocalDev)
             {
                 SetLoad();
-                // The TCP transport always joins a host on the same machine.
+                // The LocalDev transport always joins a host on the same machine.
                 UipManager.Instance.StartClient("127.0.0.1");
             }
             else if (Master.Instance.netTransportType == Master.NetTransportType.Uip) SetState(State.JoinIP);

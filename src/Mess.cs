@@ -22,7 +22,8 @@ public class Mess : NetworkBehaviour
         Footsteps,
         DirtDecal,
         Fire,
-        Soot
+        Soot,
+        Effectiveness
     }
 
     public enum PieceType : byte

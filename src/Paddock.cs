@@ -118,8 +118,8 @@ public class Paddock : NetworkBehaviour {
 
         // Object 0 carries the total; other object ids are the animal type cast to byte.
         Game.Instance.InvokeGameEvent(GameEvent.AnimalCountInPaddock, 0, currentAnimalCount);
-        Game.Instance.InvokeGameEvent(GameEvent.AnimalCountInPaddock, (byte) PaddockAnimal.Type.Turkey, animalCount.ContainsKey(PaddockAnimal.Type.Turkey) ? animalCount[PaddockAnimal.Type.Turkey] : 0);
-        Game.Instance.InvokeGameEvent(GameEvent.AnimalCountInPaddock, (byte) PaddockAnimal.Type.Cow, animalCount.ContainsKey(PaddockAnimal.Type.Cow) ? animalCount[PaddockAnimal.Type.Cow] : 0);
+        Game.Instance.InvokeGameEvent(GameEvent.AnimalCountInPaddock, (byte) PaddockAnimal.Type.Chicken, animalCount.ContainsKey(PaddockAnimal.Type.Chicken) ? animalCount[PaddockAnimal.Type.Chicken] : 0);
+        Game.Instance.InvokeGameEvent(GameEvent.AnimalCountInPaddock, (byte) PaddockAnimal.Type.Pig, animalCount.ContainsKey(PaddockAnimal.Type.Pig) ? animalCount[PaddockAnimal.Type.Pig] : 0);
     }
 
     public void SpawnAnimal(PaddockAnimal.Type at) {

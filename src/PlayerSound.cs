@@ -106,8 +106,8 @@ public partial class PlayerSound : NetworkBehaviour
     }
 
     /// <summary>
-    /// Push-to-talk only works with empty hands, so the key or d-pad up is free for other use while
-    /// holding an item.
+    /// Push-to-talk only works in the Play state, so the key or d-pad up stays free for menu
+    /// navigation.
     /// </summary>
     private void Update()
     {
@@ -116,7 +116,7 @@ public partial class PlayerSound : NetworkBehaviour
         if (
             useVoiceChat &&
             usePushToTalk &&
-            PlayerInventory.Instance.state == PlayerInventory.State.HandsEmpty
+            PlayerInventory.Instance.state == PlayerInventory.State.Play
         )
         {
             if (

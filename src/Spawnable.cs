@@ -38,6 +38,8 @@ public class Spawnable : NetworkBehaviour
 
         LootCrate = 50,
         LootBarrel = 51,
+        Scull = 52,
+        Mask = 53,
 
         MushroomAmanita = 100,
         MushroomAzure = 101,

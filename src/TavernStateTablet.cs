@@ -38,14 +38,14 @@ public class TavernStateTablet : NetworkBehaviour
         var newValue = !GameStatus.Instance.isTavernOpen.Value;
         GameStatus.Instance.isTavernOpen.Value = newValue;
         CustomersManager.Instance.canSpawnCutomers = newValue;
-        Game.Instance.InvokeGameEvent(GameEvent.OpenTavern, 2u, (newValue ? 1 : 2));
+        Game.Instance.InvokeGameEvent(GameEvent.TavernStatus, 2u, (newValue ? 1 : 2));
     }
 
     void OnTabletFlip(bool prevValue, bool newValue)
     {
         var flip = newValue ? 1 : 0;
         animator.SetInteger("State", flip);
-        SoundManager.Instance.Play(SoundEvent.FlipTablet, transform.position);
+        SoundManager.Instance.Play(SoundEvent.OpenCloseSign, transform.position);
     }
 
     public void PlayParticles(string value)
