@@ -299,7 +299,7 @@ public class BossCultist : CreatureHostile {
                 SetAnimatorMoveSpeed(0);
                 int attackAnimation = Random.Range(1, attackAnimationsAmount + 1);
                 _networkAnimator.SetTrigger("Attack " + attackAnimation);
-                SoundManager.Instance.PlayServerRpc(SoundEvent.BossCultistAttack, _soundEmitterTransform.position);
+                SoundManager.Instance.PlayServerRpc(SoundEvent.BossAttackMelee, _soundEmitterTransform.position);
                 yield return new WaitForSeconds(attackPeriod);
 
                 // Range(0, 101) yields 0..100, so a chance of 0 still triggers about 1 in 101
@@ -429,7 +429,7 @@ public class BossCultist : CreatureHostile {
         _agent.isStopped = true;
         SetAnimatorMoveSpeed(0f);
         _networkAnimator.SetTrigger("BossAttack1");
-        SoundManager.Instance.PlayServerRpc(SoundEvent.BossCultistShieldAttack, _soundEmitterTransform.position);
+        SoundManager.Instance.PlayServerRpc(SoundEvent.BossFireballCast, _soundEmitterTransform.position);
 
         yield return new WaitForSeconds(2.5f);
 
@@ -443,7 +443,7 @@ public class BossCultist : CreatureHostile {
         _agent.isStopped = true;
         SetAnimatorMoveSpeed(0f);
         _networkAnimator.SetTrigger("BossAttack2");
-        SoundManager.Instance.PlayServerRpc(SoundEvent.BossCultistSpikesAttack, _soundEmitterTransform.position);
+        SoundManager.Instance.PlayServerRpc(SoundEvent.BossSpikeCast, _soundEmitterTransform.position);
 
         yield return new WaitForSeconds(3f);
 
@@ -457,7 +457,7 @@ public class BossCultist : CreatureHostile {
         _agent.isStopped = true;
         SetAnimatorMoveSpeed(0f);
         _networkAnimator.SetTrigger("BossAttack3");
-        SoundManager.Instance.PlayServerRpc(SoundEvent.BossCultistExplosionAttack, _soundEmitterTransform.position);
+        SoundManager.Instance.PlayServerRpc(SoundEvent.BossAttackExplosion, _soundEmitterTransform.position);
 
         yield return new WaitForSeconds(3.5f);
 
@@ -588,7 +588,7 @@ public class BossCultist : CreatureHostile {
         foreach (PlayerNet player in CaveQuestController.Instance.GetPlayersInBossRoom()) {
             if (Vector3.Distance(player.transform.position, transform.position) <= spikeAttackRadius) {
                 SpawnSpike(player.transform);
-                SoundManager.Instance.PlayServerRpc(SoundEvent.BossCultistSpikes, player.transform.position);
+                SoundManager.Instance.PlayServerRpc(SoundEvent.BossSpikeAppear, player.transform.position);
             }
         }
     }

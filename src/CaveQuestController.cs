@@ -244,7 +244,7 @@ public class CaveQuestController : NetworkBehaviour
         if (CaveSpawnManager.Instance.isBossKilled.Value)
         {
             GameMusic.Instance.SetSuspended(true);
-            SoundManager.Instance.PlayServerRpc(SoundEvent.CaveBossKilled);
+            SoundManager.Instance.PlayServerRpc(SoundEvent.BossVictory);
             yield return new WaitForSeconds(120);
         }
         GameMusic.Instance.SetSuspended(false);

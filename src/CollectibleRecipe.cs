@@ -25,7 +25,7 @@ public class CollectibleRecipe : NetworkBehaviour {
     public void Interact(Interactive.Event e, ushort itemDataId, uint itemId) {
         if (e == Interactive.Event.UseUp) {
             TakeServerRpc();
-            SoundManager.Instance.Play(SoundEvent.HomePickUp);
+            SoundManager.Instance.Play(SoundEvent.ScrollTake);
         }
     }
 

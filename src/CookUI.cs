@@ -73,7 +73,7 @@ public class CookUI : MonoBehaviour
         SetCookingDevice(PlayerInventory.Instance.cookingDevice);
         OnCDState(_cookingDevice.state.Value, _cookingDevice.state.Value);
         invBP.onItemDoubleClick += OnItemDoubleClick;
-        SoundManager.Instance.Play(SoundEvent.UINotepadOpen);
+        SoundManager.Instance.Play(SoundEvent.CookOpen);
     }
     
     private void OnDisable()
@@ -99,7 +99,7 @@ public class CookUI : MonoBehaviour
         _cookingDevice.itemAmount.OnValueChanged -= OnItemAmountChanged;
         invBP.onItemDoubleClick -= OnItemDoubleClick;
         selectedFrame.gameObject.SetActive(false);
-        SoundManager.Instance.Play(SoundEvent.UINotepadClose);
+        SoundManager.Instance.Play(SoundEvent.CookClose);
     }
     
     private void Update()
@@ -361,7 +361,7 @@ public class CookUI : MonoBehaviour
         
         UpdItems();
         
-        SoundManager.Instance.Play(SoundEvent.UICookItemInOut);
+        SoundManager.Instance.Play(SoundEvent.CookAddItem);
     }
 
     private int _lastFrameUpdItems;

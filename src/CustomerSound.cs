@@ -141,7 +141,7 @@ public partial class CustomerSound : NetworkBehaviour
         {
             // Surface type goes to the FMOD parameter so the step sound matches the ground.
             byte surfaceType = (byte)SoundManager.Instance.GetGroundSurfaceType(transform.position);
-            SoundManager.Instance.Play(SoundEvent.SND_CUSTOMER_STEP, transform, out _, _stepSurfaceParamName, surfaceType);
+            SoundManager.Instance.Play(SoundEvent.TPStep, transform, out _, _stepSurfaceParamName, surfaceType);
         }
     }
 

@@ -247,7 +247,7 @@ public class DefenceQuestController : NetworkBehaviour
 
         waveCoroutine = StartCoroutine(Wave(nextWave));
 
-        SoundManager.Instance.PlayServerRpc(SoundEvent.TotemsWaveStart, transform.position);
+        SoundManager.Instance.PlayServerRpc(SoundEvent.TotemsStart, transform.position);
     }
 
     void OnGameEvent(GameEvent gameEvent, uint obj, int v)

@@ -102,7 +102,7 @@ public class DirtClean : MonoBehaviour
         {
             // The scrub sound starts on the press edge and stops on the release edge, so exactly
             // one instance is playing while the button is held.
-            _haveCleanEventInstance = SoundManager.Instance.Play(SoundEvent.DishCleaning, transform.position, out _cleanEventInstance);
+            _haveCleanEventInstance = SoundManager.Instance.Play(SoundEvent.DishwasherDishClean, transform.position, out _cleanEventInstance);
         }
         else if (wasHoldingLMB && !_isHoldingLMB)
         {

@@ -88,7 +88,7 @@ public class Dishwasher : NetworkBehaviour {
         this.dishwasherInteractive.SetInteractParams(Interactive.Event.UseUp, isInteractive);
 
         if (newValue > previousValue) {
-            SoundManager.Instance.Play(SoundEvent.HomeDishwasher, transform.position);
+            SoundManager.Instance.Play(SoundEvent.DishwasherFill, transform.position);
         }
 
         // Maps the water count onto the mesh height, e.g. 3 of max 6 with min -1 and max 0 gives y

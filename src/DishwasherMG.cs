@@ -185,9 +185,9 @@ public class DishwasherMG : MonoBehaviour
 
     System.Collections.IEnumerator PlayDipSoundEvents()
     {
-        SoundManager.Instance.Play(SoundEvent.UI_HOVER);
+        SoundManager.Instance.Play(SoundEvent.DishwasherDishIn);
         yield return new WaitForSeconds(0.5f); // задержка равная длительности анимации
-        SoundManager.Instance.Play(SoundEvent.UI_CLICK);
+        SoundManager.Instance.Play(SoundEvent.DishwasherDishOut);
     }
 
     private void DestroyLastDish()

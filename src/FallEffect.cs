@@ -54,6 +54,6 @@ public class FallEffect : NetworkBehaviour
     void PlayFallParticlesClientRpc()
     {
         Instantiate(fallParticles, transform.position, transform.rotation);
-        SoundManager.Instance.Play(SoundEvent.WoodenBreakExteriorFX, transform.position);
+        SoundManager.Instance.Play(SoundEvent.WoodBreak, transform.position);
     }
 }

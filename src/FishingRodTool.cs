@@ -112,7 +112,7 @@ public class FishingRodTool : MonoBehaviour
                     localPlayerNet.OnAnimEventServerRpc(PlayerNet.AnimEvent.FishingRodThrow);
                     fpAnimator.SetTrigger("Throw");
                     
-                    SoundManager.Instance.Play(SoundEvent.FishingRodCast, transform.position);
+                    SoundManager.Instance.Play(SoundEvent.FishingRodWhoosh, transform.position);
                 }
             }
         }
@@ -240,7 +240,7 @@ public class FishingRodTool : MonoBehaviour
         FishingUI.Instance.OnFishBroke += OnFishBroke;
         // The fight sound is stored only if it started, so later stops happen only on a live
         // instance.
-        if (SoundManager.Instance.Play(SoundEvent.FishingRodFightingWithFish, transform, out var eInstance))
+        if (SoundManager.Instance.Play(SoundEvent.FishingRodFishing, transform, out var eInstance))
         {
             _fishingEventInstance = eInstance;
             _isFishing = true;
@@ -254,7 +254,7 @@ public class FishingRodTool : MonoBehaviour
     {
         PullOutFishingRod();
         ItemManager.Instance.DamageToolServerRpc(inventoryItemId);
-        SoundManager.Instance.Play(SoundEvent.FishingRodTakeFish,transform.position);
+        SoundManager.Instance.Play(SoundEvent.FishingRodFail,transform.position);
     }
 
     public void OnFishPullOut()
@@ -273,7 +273,7 @@ public class FishingRodTool : MonoBehaviour
         }
 
         ItemManager.Instance.DamageToolServerRpc(inventoryItemId);
-        SoundManager.Instance.Play(SoundEvent.FishingRodFishCaught, transform.position);
+        SoundManager.Instance.Play(SoundEvent.FishingRodCatch, transform.position);
     }
 
     private void UnsubscribeFishingEvents()

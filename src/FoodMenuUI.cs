@@ -245,7 +245,7 @@ public class FoodMenuUI : MonoBehaviour
         // Opening always starts on tab 0 and rebuilds the list.
         SetState(0);
 
-        SoundManager.Instance.Play(SoundEvent.UI_SELECT_TAB);
+        SoundManager.Instance.Play(SoundEvent.FoodMenuOpen);
 
         _gpHint.SetActive(PlayerInput.Instance.isGamepadActive);
         _autoScrollRect.enabled = PlayerInput.Instance.isGamepadActive;
@@ -253,7 +253,7 @@ public class FoodMenuUI : MonoBehaviour
 
     private void OnDisable()
     {
-        SoundManager.Instance.Play(SoundEvent.UI_CANCEL);
+        SoundManager.Instance.Play(SoundEvent.FoodMenuClose);
     }
 
     public void OnElementSelect(ushort rid)

@@ -262,6 +262,6 @@ public class GameStatus : NetworkBehaviour
 
     private void OnLevelUp(byte previousvalue, byte newvalue)
     {
-        SoundManager.Instance.Play(SoundEvent.UI_Level_Up);
+        SoundManager.Instance.Play(SoundEvent.NewLevel);
     }
 }

@@ -463,7 +463,7 @@ public class GardenBed : NetworkBehaviour
                 if (itemDataId == compostData.id && !isFertilized.Value)
                 {
                     FertilizeBedServerRpc();
-                    var gardenBedFertilizeSoundResource = SoundEvent.GardenBedFertilize;
+                    var gardenBedFertilizeSoundResource = SoundEvent.GardenFertilize;
                     SoundManager.Instance.Play(gardenBedFertilizeSoundResource, transform.position);
                     SoundManager.Instance.PlayServerRpc(gardenBedFertilizeSoundResource, transform.position,
                         true);
@@ -475,7 +475,7 @@ public class GardenBed : NetworkBehaviour
                         if (state.Value == State.Plowed)
                         {
                             PlantSeedServerRpc(itemId);
-                            var gardenBedPlantSeedSoundResource = SoundEvent.GardenBedPlantSeed;
+                            var gardenBedPlantSeedSoundResource = SoundEvent.GardenPlantSeed;
                             SoundManager.Instance.Play(gardenBedPlantSeedSoundResource, transform.position);
                             SoundManager.Instance.PlayServerRpc(gardenBedPlantSeedSoundResource, transform.position, true);
                         }
@@ -486,7 +486,7 @@ public class GardenBed : NetworkBehaviour
             if (e == Interactive.Event.UseHold)
             {
                 TakeGrownPlantServerRpc();
-                var gardenBedTakePlantSoundResource = SoundEvent.GardenBedTakePlant;
+                var gardenBedTakePlantSoundResource = SoundEvent.GardenPlantTake;
                 SoundManager.Instance.Play(gardenBedTakePlantSoundResource, transform.position);
                 SoundManager.Instance.PlayServerRpc(gardenBedTakePlantSoundResource, transform.position, true);
             }
@@ -635,7 +635,7 @@ public class GardenBed : NetworkBehaviour
             {
                 PlowBedServerRpc();
  
-                var gardenBedPlowSoundResource = SoundEvent.GardenBedPlow;
+                var gardenBedPlowSoundResource = SoundEvent.GardenPlow;
                 SoundManager.Instance.Play(gardenBedPlowSoundResource, transform.position);
                 SoundManager.Instance.PlayServerRpc(gardenBedPlowSoundResource,
                     transform.position, true);

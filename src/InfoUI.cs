@@ -66,7 +66,7 @@ public class InfoUI : MonoBehaviour
         if (_isStateChangeOnEnable)
             _isStateChangeOnEnable = false;
         else
-            SoundManager.Instance.Play(SoundEvent.UI_TAB_CHANGE);
+            SoundManager.Instance.Play(SoundEvent.Page);
     }
     private void Awake()
     {
@@ -80,7 +80,7 @@ public class InfoUI : MonoBehaviour
     private void OnEnable()
     {
         _isStateChangeOnEnable = true;
-        SoundManager.Instance.Play(SoundEvent.UI_INVENTORY_OPEN);
+        SoundManager.Instance.Play(SoundEvent.InvOpen);
         newSignQuests.SetActive(PlayerUI.Instance.hasNewQuests);
         newSignRecipes.SetActive(PlayerUI.Instance.hasNewRecipes);
         _gpHint.SetActive(PlayerInput.Instance.isGamepadActive);
@@ -98,7 +98,7 @@ public class InfoUI : MonoBehaviour
     }
     private void OnDisable()
     {
-        SoundManager.Instance.Play(SoundEvent.UI_INVENTORY_CLOSE);
+        SoundManager.Instance.Play(SoundEvent.InvClose);
     }
 
     private void Start()

@@ -269,7 +269,7 @@ public class ItemManager : NetworkBehaviour
         }
                     
         BuyServerRpc(itemDataId);
-        SoundManager.Instance.Play(SoundEvent.BuyItem);
+        SoundManager.Instance.Play(SoundEvent.ShopBuy);
     }
 
     [ServerRpc(RequireOwnership = false)]
@@ -324,7 +324,7 @@ public class ItemManager : NetworkBehaviour
             PlayerUI.Instance.OnItemMouseOut();
             
             if (!itemData.playerCantSell)
-                SoundManager.Instance.Play(SoundEvent.SellItem);
+                SoundManager.Instance.Play(SoundEvent.ShopSell);
         }
         else if(itemData.isInvUseable)
         {

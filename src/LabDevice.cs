@@ -272,14 +272,14 @@ public class LabDevice : NetworkBehaviour
             // PotionCreated fires only for a real recipe result, never for stuff.
             Game.Instance.InvokeGameEvent(GameEvent.PotionCreated, newItemDataId, 1);
 
-            SoundManager.Instance.PlayServerRpc(SoundEvent.LabDeviceCook, transform.position);
+            SoundManager.Instance.PlayServerRpc(SoundEvent.LabPotionSuccess, transform.position);
         }
         else
         {
             Item item = new Item(_stuffItemData);
             playerContainer.AddNewItem(item, PlayerManager.Instance.GetPlayerDropPos(clientId));
 
-            SoundManager.Instance.PlayServerRpc(SoundEvent.LabDeviceCookWrong, transform.position);
+            SoundManager.Instance.PlayServerRpc(SoundEvent.LabPotionFail, transform.position);
         }
 
         // A nonzero recipe id opens its secret recipe; it is read before the reset below clears

@@ -109,7 +109,7 @@ public class LabUI : MonoBehaviour
     private void OnItems(NetworkListEvent<ushort> changeEvent)
     {
         UpdItems();
-        SoundManager.Instance.Play(SoundEvent.LabItemsChanged);
+        SoundManager.Instance.Play(SoundEvent.LabAddItem);
     }
 
 

@@ -29,6 +29,6 @@ public class NewItemsPanel : NetworkBehaviour
         newItem.transform.SetAsFirstSibling();
         newItem.Initialize(itemId, value);
 
-        SoundManager.Instance.Play(SoundEvent.NewItem);
+        SoundManager.Instance.Play(SoundEvent.ItemTake);
     }
 }

@@ -109,7 +109,7 @@ public class PlaceSnapFurnitureTool : FurnitureTool, IParentTrigger
                 // Sends only the item and slot ids; the server decides the final transform.
                 FurnitureManager.Instance.PlaceFurnitureServerRpc(item.id, _place.id);
                 _prvObject.SetActive(false);
-                SoundManager.Instance.Play(SoundEvent.Click, _place.transform.position);
+                SoundManager.Instance.Play(SoundEvent.FurnitureSet, _place.transform.position);
             }
         }
     }

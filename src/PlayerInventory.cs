@@ -189,14 +189,14 @@ public class PlayerInventory : MonoBehaviour
         {
             if (s == State.Menu)
             {
-                SoundManager.Instance.Play(SoundEvent.Player_Menu_In);
+                SoundManager.Instance.Play(SoundEvent.MenuOpen);
             }
         }
         else if (prv == State.Menu)
         {
             if (s == State.Play || s == State.Dead)
             {
-                SoundManager.Instance.Play(SoundEvent.Player_Menu_Out);
+                SoundManager.Instance.Play(SoundEvent.MenuClose);
             }
         }
     }

@@ -128,7 +128,7 @@ public class QuestBoardUI : MonoBehaviour
             }
         }
         
-        SoundManager.Instance.Play(SoundEvent.UIQuestBoard);
+        SoundManager.Instance.Play(SoundEvent.QuestBoardOpen);
     }
 
     
@@ -147,7 +147,7 @@ public class QuestBoardUI : MonoBehaviour
             PlayerUI.Instance.DespawnListElement(listElement);
         }
         
-        SoundManager.Instance.Play(SoundEvent.UIQuestBoardOff);
+        SoundManager.Instance.Play(SoundEvent.QuestBoardClose);
     }
 
 
@@ -392,7 +392,7 @@ public class QuestBoardUI : MonoBehaviour
             QuestManager.Instance.TakeGenericQuestServerRpc(selectedQuestId);
         }
         
-        SoundManager.Instance.Play(SoundEvent.UIButtonQuestYes);
+        SoundManager.Instance.Play(SoundEvent.QuestBoardTake);
     }
     
     

@@ -299,7 +299,7 @@ public class QuestUI : MonoBehaviour
             }
         }
         FollowButtonVisibilityUpd();
-        SoundManager.Instance.Play(SoundEvent.UIQuestFollow);
+        SoundManager.Instance.Play(SoundEvent.UIButton);
     }
 
     #endregion

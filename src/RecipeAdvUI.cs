@@ -165,7 +165,7 @@ public class RecipeAdvUI : MonoBehaviour
         UpdRecipes(s);
         // Reset after the rebuild so d-pad navigation starts at the first row.
         _selectedIndex = 0;
-        SoundManager.Instance.Play(SoundEvent.UITabChange);
+        SoundManager.Instance.Play(SoundEvent.Page);
     }
 
     private void UpdRecipes(byte s = 0)

@@ -130,7 +130,7 @@ public class RecipeMenuElement : MonoBehaviour, ISelectHandler, IDeselectHandler
             toggle.isOn = toggleValue;
         }
         // Sound is skipped while inactive, e.g. when the toggle is set on a hidden row.
-        if(gameObject.activeInHierarchy) SoundManager.Instance.Play(SoundEvent.UiFlip);
+        if(gameObject.activeInHierarchy) SoundManager.Instance.Play(SoundEvent.UICheck);
     }
 
     public void SetSelected(bool s) {

@@ -108,7 +108,7 @@ public class ShopUI : MonoBehaviour
         p.x = stateButtons[key].transform.position.x;
         selUnderline.position = p;
         
-        SoundManager.Instance.Play(SoundEvent.UiClick);
+        SoundManager.Instance.Play(SoundEvent.Page);
         
         // Gamepad selection lists are only rebuilt while a gamepad is active; mouse users keep
         // their previous list.
@@ -178,7 +178,7 @@ public class ShopUI : MonoBehaviour
         SetState(State.Grocery);
         _gpHint.SetActive(PlayerInput.Instance.isGamepadActive);
         _gpHintBuy.SetActive(PlayerInput.Instance.isGamepadActive && state != State.Sell);
-        SoundManager.Instance.Play(SoundEvent.ShopNewspaper);
+        SoundManager.Instance.Play(SoundEvent.ShopOpen);
         
     }
 

@@ -40,6 +40,8 @@ public enum SoundEvent : ushort // < 65,535
     /// </summary>
     [InspectorName("UI/ItemUp")]         ItemUp,
     [InspectorName("UI/ItemDown")]       ItemDown,
+    ButtonPlus = ItemUp,
+    ButtonMinus = ItemDown,
     /// <summary>
     /// 170 leaves room only for 161–169 after ItemDown at 162, so the implicit run after ItemTake
     /// can grow by at most seven members before it collides.
@@ -58,16 +60,16 @@ public enum SoundEvent : ushort // < 65,535
     [InspectorName("UI/CookAddItem")]    CookAddItem = 220,
     [InspectorName("UI/LabOpen")]        LabOpen = 230,
     /// <summary>
-    /// LabClose through LabPotionFail are implicit: 231, 232, 233 and 234. ToolRepair at 240 leaves
-    /// 235–239 free. A sixth implicit member after LabPotionFail would take 235, but eleven would
-    /// reach 240 and collide.
+    /// LabClose through LabPotionFail are implicit: 231, 232, 233 and 234. LabItemDrop is 235 and
+    /// ToolRepair at 240 leaves 236–239 free.
     /// </summary>
     [InspectorName("UI/LabClose")]       LabClose,
     [InspectorName("UI/LabAddItem")]     LabAddItem,
     [InspectorName("UI/LabPotionSuccess")] LabPotionSuccess,
     [InspectorName("UI/LabPotionFail")] LabPotionFail,
+    [InspectorName("UI/LabItemDrop")] LabItemDrop = 235,
     /// <summary>
-    /// ToolRepair sits right after the lab run. Moving it below 235 would share a value with a lab
+    /// ToolRepair sits right after the lab run. Moving it below 236 would share a value with a lab
     /// cue.
     /// </summary>
     [InspectorName("UI/ToolRepair")] ToolRepair = 240,
@@ -84,6 +86,10 @@ public enum SoundEvent : ushort // < 65,535
     /// </summary>
     [InspectorName("UI/Button")]         UIButton = 980,
     [InspectorName("UI/ButtonSort")]     UIButtonSort,
+    UIClick = UIButton,
+    UI_SELECT = UIButton,
+    LabButton = UIButton,
+    UISort = UIButtonSort,
     [InspectorName("UI/Check")]          UICheck = 990,
 
 
@@ -119,6 +125,7 @@ public enum SoundEvent : ushort // < 65,535
     [InspectorName("Player/Interaction/GardenPlantTake")] GardenPlantTake = 2090,
     [InspectorName("Player/Interaction/GardenPlow")] GardenPlow = 2100,
     [InspectorName("Player/Interaction/MessClean")] MessClean = 2110,
+    MOP_CLEAN = MessClean,
     [InspectorName("Player/Interaction/FurnitureSet")] FurnitureSet = 2120,
     [InspectorName("Player/Interaction/BucketFilling")] BucketFilling = 2130,
     [InspectorName("Player/Interaction/BucketFill")] BucketFill = 2140,
@@ -128,6 +135,7 @@ public enum SoundEvent : ushort // < 65,535
     [InspectorName("Player/Interaction/ScrollTake")] ScrollTake = 2180,
     [InspectorName("Player/Interaction/ApplesCollect")] ApplesCollect = 2190,
     [InspectorName("Player/Interaction/Lever")] Lever = 2200,
+    RockButton = Lever,
     [InspectorName("Player/Interaction/OpenCloseSign")] OpenCloseSign = 2210,
     [InspectorName("Player/Interaction/MoneyLoot")] MoneyLoot = 2220,
 
@@ -139,6 +147,7 @@ public enum SoundEvent : ushort // < 65,535
     [InspectorName("Tools/FishingRod/Catch")] FishingRodCatch = 3040,
     [InspectorName("Tools/FishingRod/Fail")] FishingRodFail = 3045,
     [InspectorName("Tools/FishingRod/Break")] FishingRodBreak = 3050,
+    FishingRodBreaking = FishingRodBreak,
     [InspectorName("Tools/FishingRod/PullOut")] FishingRodPullOut = 3060,
     [InspectorName("Tools/FishingRod/Fishing")] FishingRodFishing = 3070,
     [InspectorName("Tools/FishingRod/BobberHitWater")] FishingRodBobberHitWater = 3080,
@@ -170,6 +179,7 @@ public enum SoundEvent : ushort // < 65,535
     /// Implicit value: 3186, one after BroomBreak. The next fixed value is HoeWhoosh at 3190.
     /// </summary>
     [InspectorName("Tools/Broom/Customer")]       BroomCustomer,
+    SND_CUSTOMER_BROOM = BroomCustomer,
     [InspectorName("Tools/Hoe/Whoosh")]      HoeWhoosh = 3190,
     [InspectorName("Tools/Hoe/Hit")]         HoeHit = 3200,
     [InspectorName("Tools/Hoe/Break")]       HoeBreak = 3205,
@@ -177,6 +187,9 @@ public enum SoundEvent : ushort // < 65,535
     [InspectorName("Tools/WateringCan/Fill")] WateringCanFill = 3220,
     [InspectorName("Tools/WateringCan/Break")] WateringCanBreak = 3225,
     [InspectorName("Tools/RepairHammer/Hit")] RepairHammerHit = 3230,
+    [InspectorName("Tools/Melee/Whoosh")]    Whoosh = 3240,
+    [InspectorName("Tools/Melee/Slice")]     MeleeSlice = 3250,
+    [InspectorName("Tools/Melee/Break")]     Break = 3255,
 
     /// <summary>
     /// Device cues start at 4000. CookPause is implicit and becomes 4001, squeezed between
@@ -190,9 +203,12 @@ public enum SoundEvent : ushort // < 65,535
     [InspectorName("Devices/BrewCooking")] BrewCooking = 4040,
     [InspectorName("Devices/FermentCooking")] FermentCooking = 4050,
     [InspectorName("Devices/AlembicCooking")] AlembicCooking = 4060,
+    [InspectorName("Devices/CookSteam")] CookingDevice_Under_Steam = 4070,
+    [InspectorName("Devices/CookTake")] CookingDevice_ContainerRemove = 4080,
+    [InspectorName("Devices/CombinerTake")] Pick = 4090,
     [InspectorName("Devices/DishwasherFill")] DishwasherFill = 4100,
     /// <summary>
-    /// 4070–4099 and 4120–4999 are unused.
+    /// 4071–4079, 4081–4089, 4091–4099 and 4120–4999 are unused.
     /// </summary>
     [InspectorName("Devices/AutoDishwasherWorkLoop")] AutoDishwasherWorkLoop = 4110,
 
@@ -1219,4 +1235,5 @@ public enum SoundEvent : ushort // < 65,535
     [InspectorName("Quest/Totems/Start")] TotemsStart,
     [InspectorName("Quest/Totems/WaveCleared")] TotemsWaveCleared,
     [InspectorName("Quest/Totems/Finish")] TotemsFinish,
+    [InspectorName("Quest/FoodDelivery/OrderCompleted")] OrderCompleted = 60300,
 }

@@ -206,7 +206,7 @@ public class SurfaceSnapFurnitureTool : FurnitureTool, IParentTrigger
                 // server.
                 FurnitureManager.Instance.PlaceFurnitureServerRpc(item.id, _prvObject.transform.position, _prvObject.transform.rotation);
                 _prvObject.SetActive(false);
-                SoundManager.Instance.Play(SoundEvent.Click, _prvObject.transform.position);
+                SoundManager.Instance.Play(SoundEvent.FurnitureSet, _prvObject.transform.position);
             }
         }
         if (_canRotate && PlayerInput.Instance.GetReloadButtonDown())

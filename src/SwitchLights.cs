@@ -287,11 +287,11 @@ public class SwitchLights : NetworkBehaviour
         // From the third click on the lever sound plays instead of tapping.
         if (newValue >= 3)
         {
-            SoundManager.Instance.Play(SoundEvent.Generic_lever, candleInteractive.transform.position);
+            SoundManager.Instance.Play(SoundEvent.Lever, candleInteractive.transform.position);
         }
         else
         {
-            SoundManager.Instance.Play(SoundEvent.Generic_tapping, candleInteractive.transform.position);
+            SoundManager.Instance.Play(SoundEvent.CandleHit, candleInteractive.transform.position);
         }
     }
 

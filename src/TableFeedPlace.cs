@@ -109,9 +109,9 @@ public class TableFeedPlace : NetworkBehaviour
                 Debug.LogError($"TFP.SpawnDishGameobject itemDataId={itemDataId} has no NetworkObject");
 
             if (itemData.type == ItemData.Type.Drink)
-                SoundManager.Instance.PlayServerRpc(SoundEvent.Customer_DrinkPut, dishSpawnPoint.transform.position);
+                SoundManager.Instance.PlayServerRpc(SoundEvent.DrinkPut, dishSpawnPoint.transform.position);
             else
-                SoundManager.Instance.PlayServerRpc(SoundEvent.Customer_EatPut, dishSpawnPoint.transform.position);
+                SoundManager.Instance.PlayServerRpc(SoundEvent.FoodPut, dishSpawnPoint.transform.position);
         }
         else
             Debug.Log($"TableFeedPlace.SpawnDishGameobject no itemData with id={itemDataId}");

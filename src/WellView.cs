@@ -28,7 +28,7 @@ public class WellView : MonoBehaviour
 
 			// The instance is kept only when Play reports success, so cancelling stops only a
 			// sound that actually started.
-			_hasEventInstance = SoundManager.Instance.Play(SoundEvent.WaterWellStart, transform.position, out _eventInstance);
+			_hasEventInstance = SoundManager.Instance.Play(SoundEvent.BucketFilling, transform.position, out _eventInstance);
 		}
 
 		if (e == Interactive.Event.UseHoldCancel)
@@ -42,7 +42,7 @@ public class WellView : MonoBehaviour
 		{
 			// UseHold plays a one-shot sound on each hold event, separate from the start sound
 			// that is stopped on cancel.
-			SoundManager.Instance.Play(SoundEvent.ExtractWater, transform.position);
+			SoundManager.Instance.Play(SoundEvent.BucketFill, transform.position);
 		}
 	}
 }
