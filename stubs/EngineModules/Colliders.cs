@@ -1,6 +1,6 @@
 // Stand-in for the engine's physics components (UnityEngine.Collider and its kinds, CharacterController,
-// Rigidbody, Collision): colliders have world bounds from their transform, center and size; bodies and
-// controllers move the transform; nothing is simulated.
+// Rigidbody, Collision): colliders have world bounds from their transform, center and size; a controller's
+// Move stops at solid colliders; a body holds its state and moves only when told; nothing is simulated.
 using System;
 using System.Linq;
 

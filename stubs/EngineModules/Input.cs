@@ -80,7 +80,7 @@ namespace UnityEngine {
 
         static void ClearFlags() {
             foreach (var d in new[] { down, up })
-                foreach (var k in d.Where(p => p.Value < Time.frameCount).Select(p => p.Key).ToList()) d.Remove(k);
+                foreach (var k in d.Where(p => p.Value != Time.frameCount).Select(p => p.Key).ToList()) d.Remove(k);
         }
     }
 }

@@ -22,6 +22,7 @@ namespace Unity.AI.Navigation {
 }
 
 namespace Unity.Mathematics {
+#pragma warning disable CS8981 // the package's lower-case type name
     public partial struct quaternion {
         public UnityEngine.Vector4 value;
 
@@ -32,4 +33,5 @@ namespace Unity.Mathematics {
         public static implicit operator UnityEngine.Quaternion(quaternion q) =>
             new UnityEngine.Quaternion(q.value.x, q.value.y, q.value.z, q.value.w);
     }
+#pragma warning restore CS8981
 }
