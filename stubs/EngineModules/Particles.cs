@@ -1,6 +1,5 @@
 // Stand-in for the engine's particle systems (UnityEngine.ParticleSystem): Play and Stop switch whether it
 // plays, for its child systems too; no particles are made.
-using System.Linq;
 
 namespace UnityEngine {
     public partial class ParticleSystem : Component {

@@ -3,16 +3,14 @@
 // GameObject.CreatePrimitive): they hold their values; the camera's projection is computed for real;
 // nothing is drawn.
 using System;
-using System.Collections.Generic;
-using System.Linq;
 using UnityEngine.Rendering;
 
 namespace UnityEngine {
     public partial class Renderer : Component {
         [SerializeField] bool m_Enabled = true;
         [SerializeField] Material[] m_Materials = new Material[0];
-        // Which slots hold this renderer's own copy (made by .material / .materials or set through them).
-        bool[] own = new bool[0];
+        // Whether the first slot holds this renderer's own copy (made or set through .material).
+        bool own;
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
 
@@ -23,32 +21,22 @@ namespace UnityEngine {
 
         public Material[] sharedMaterials {
             get => (Material[])m_Materials.Clone();
-            set { m_Materials = (Material[])value.Clone(); own = new bool[value.Length]; }
+            set { m_Materials = (Material[])value.Clone(); own = false; }
         }
 
         /// <summary>This renderer's own copy of its first material, made on first access as the engine does.</summary>
         public Material material {
-            get => MakeOwn().FirstOrDefault();
-            set {
-                if (m_Materials.Length == 0) { m_Materials = new Material[1]; own = new bool[1]; }
-                m_Materials[0] = value;
-                Own()[0] = true;
+            get {
+                if (m_Materials.Length == 0 || m_Materials[0] == null) return null;
+                if (!own) m_Materials[0] = new Material(m_Materials[0]) { name = m_Materials[0].name + " (Instance)" };
+                own = true;
+                return m_Materials[0];
             }
-        }
-
-        bool[] Own() {
-            if (own.Length != m_Materials.Length) Array.Resize(ref own, m_Materials.Length);
-            return own;
-        }
-
-        Material[] MakeOwn() {
-            var o = Own();
-            for (int i = 0; i < m_Materials.Length; i++)
-                if (!o[i] && m_Materials[i] != null) {
-                    m_Materials[i] = new Material(m_Materials[i]) { name = m_Materials[i].name + " (Instance)" };
-                    o[i] = true;
-                }
-            return (Material[])m_Materials.Clone();
+            set {
+                if (m_Materials.Length == 0) m_Materials = new Material[1];
+                m_Materials[0] = value;
+                own = true;
+            }
         }
     }
 

@@ -1,6 +1,5 @@
 // Stand-in for the engine's terrain (UnityEngine.Terrain, TerrainData, tree prototypes and instances): the
 // data the scripts read, held as set; the ground is flat at the terrain's own height.
-using System;
 
 namespace UnityEngine {
     public partial class TreePrototype {
