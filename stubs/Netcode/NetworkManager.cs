@@ -86,12 +86,19 @@ namespace Unity.Netcode {
         public IReadOnlyList<NetworkClient> ConnectedClientsList =>
             IsServer ? connectedClientIds.Select(id => connectedClients[id]).ToList() : throw new NotServerException($"{nameof(ConnectedClientsList)} should only be accessed on server.");
 
+        void Awake() {
+            Engine.onUpdate += NetworkUpdate;
+            Engine.onLateUpdate += NetworkPostLateUpdate;
+        }
+
         void OnEnable() {
             if (Singleton == null) Singleton = this;
             if (transform.parent == null) DontDestroyOnLoad(gameObject);
         }
 
         void OnDestroy() {
+            Engine.onUpdate -= NetworkUpdate;
+            Engine.onLateUpdate -= NetworkPostLateUpdate;
             if (IsListening) ShutdownInternal();
             if (Singleton == this) Singleton = null;
         }
@@ -208,7 +215,7 @@ namespace Unity.Netcode {
             if (IsServer || IsClient) ShutdownInProgress = true;
         }
 
-        void Update() {
+        void NetworkUpdate() {
             if (connectingSince < 0 || Time.frameCount <= connectingSince) return;
             connectingSince = -1;
             Debug.LogWarning("Failed to connect to server.");
@@ -216,7 +223,8 @@ namespace Unity.Netcode {
             Shutdown(true);
         }
 
-        void LateUpdate() {
+        // After every script's LateUpdate, as the library's post-late-update stage.
+        void NetworkPostLateUpdate() {
             if (ShutdownInProgress) ShutdownInternal();
         }
 

@@ -97,8 +97,9 @@ namespace Unity.Netcode {
             }
         }
 
-        public IEnumerator<T> GetEnumerator() => list.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => list.GetEnumerator();
+        // Enumerates the items as they were when it began (changing the list meanwhile does not throw).
+        public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)list.ToArray()).GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 
         public bool Contains(T item) => list.IndexOf(item) != -1;
         public int IndexOf(T item) => list.IndexOf(item);
