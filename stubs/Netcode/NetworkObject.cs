@@ -25,7 +25,6 @@ namespace Unity.Netcode {
         public NetworkManager NetworkManager => networkManager != null ? networkManager : NetworkManager.Singleton;
 
         public bool IsOwner => NetworkManager != null && OwnerClientId == NetworkManager.LocalClientId;
-        public bool IsOwnedByServer => OwnerClientId == NetworkManager.ServerClientId;
         public bool IsLocalPlayer => NetworkManager != null && IsPlayerObject && OwnerClientId == NetworkManager.LocalClientId;
 
         public void Spawn(bool destroyWithScene = false) => SpawnInternal(destroyWithScene, NetworkManager.ServerClientId, false);
