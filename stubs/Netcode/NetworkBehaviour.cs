@@ -35,7 +35,7 @@ namespace Unity.Netcode {
             var list = new List<FieldInfo>();
             for (var t = type; t != typeof(NetworkBehaviour); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(NetworkVariable<>) && (f.Attributes & FieldAttributes.NotSerialized) == 0
+                    if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(NetworkVariable<>) && !f.IsDefined(typeof(NonSerializedAttribute), false)
                         && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
                         list.Add(f);
             return serializedVariables[type] = list.ToArray();
