@@ -17,30 +17,6 @@ namespace Unity.Netcode {
 
         internal readonly List<NetworkVariableBase> NetworkVariableFields = new List<NetworkVariableBase>();
 
-        static readonly Dictionary<Type, FieldInfo[]> serializedVariables = new Dictionary<Type, FieldInfo[]>();
-
-        // The engine's serializer never leaves a serialized NetworkVariable field null: one declared without
-        // an initializer gets a default instance, as the engine gives it.
-        protected NetworkBehaviour() {
-            foreach (var f in SerializedVariables(GetType()))
-                if (f.GetValue(this) == null) {
-                    var t = f.FieldType.GetGenericArguments()[0];
-                    f.SetValue(this, Activator.CreateInstance(f.FieldType, t.IsValueType ? Activator.CreateInstance(t) : null,
-                        NetworkVariableBase.DefaultReadPerm, NetworkVariableBase.DefaultWritePerm));
-                }
-        }
-
-        static FieldInfo[] SerializedVariables(Type type) {
-            if (serializedVariables.TryGetValue(type, out var fields)) return fields;
-            var list = new List<FieldInfo>();
-            for (var t = type; t != typeof(NetworkBehaviour); t = t.BaseType)
-                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(NetworkVariable<>) && !f.IsDefined(typeof(NonSerializedAttribute), false)
-                        && (f.IsPublic || f.GetCustomAttribute<SerializeField>() != null))
-                        list.Add(f);
-            return serializedVariables[type] = list.ToArray();
-        }
-
         public NetworkManager NetworkManager => NetworkObject != null && NetworkObject.networkManager != null
             ? NetworkObject.networkManager : NetworkManager.Singleton;
 

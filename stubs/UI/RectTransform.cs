@@ -74,12 +74,8 @@ namespace UnityEngine {
 
     public static partial class RectTransformUtility {
         /// <summary>The screen point of a world point: the camera's projection, or the point itself without a camera.</summary>
-        // The camera is taken as a Component so that this module needs no member of the Camera stand-in.
-        public static Vector2 WorldToScreenPoint(Component cam, Vector3 worldPoint) {
-            if (cam == null) return worldPoint;
-            var mi = cam.GetType().GetMethod("WorldToScreenPoint", new[] { typeof(Vector3) });
-            return mi == null ? (Vector2)worldPoint : (Vector2)(Vector3)mi.Invoke(cam, new object[] { worldPoint });
-        }
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint) =>
+            cam == null ? (Vector2)worldPoint : (Vector2)cam.WorldToScreenPoint(worldPoint);
 
         /// <summary>Whether a screen point falls in the rect (screen-space overlay: world x,y are screen pixels).</summary>
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) {
@@ -88,7 +84,7 @@ namespace UnityEngine {
             return rect.rect.Contains((Vector2)local);
         }
 
-        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Component cam, out Vector2 localPoint) {
+        public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint) {
             localPoint = rect.InverseTransformPoint(new Vector3(screenPoint.x, screenPoint.y, rect.position.z));
             return true;
         }

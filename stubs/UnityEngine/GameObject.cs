@@ -82,6 +82,7 @@ namespace UnityEngine {
 
         internal Component CreateComponent(Type type) {
             var c = (Component)Activator.CreateInstance(type, true);
+            SerializedFields.FillDefaults(c);
             c.go = this;
             components.Add(c);
             Engine.Register(c);

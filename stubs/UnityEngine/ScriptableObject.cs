@@ -11,6 +11,7 @@ namespace UnityEngine {
 
         public static ScriptableObject CreateInstance(Type type) {
             var so = (ScriptableObject)Activator.CreateInstance(type, true);
+            SerializedFields.FillDefaults(so);
             loaded.Add(so);
             Call(so, "Awake");
             Call(so, "OnEnable");

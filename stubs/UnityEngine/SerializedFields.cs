@@ -76,10 +76,31 @@ namespace UnityEngine {
             return target;
         }
 
-        internal static object Create(Type t) =>
-            t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
-                ? Activator.CreateInstance(t, true)
-                : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+        /// <summary>A new instance as the serializer makes one: the parameterless constructor, or one whose parameters all have defaults.</summary>
+        internal static object Create(Type t) {
+            foreach (var c in t.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(c => c.GetParameters().Length)) {
+                var ps = c.GetParameters();
+                if (ps.All(p => p.HasDefaultValue))
+                    return c.Invoke(ps.Select(p => p.DefaultValue ?? (p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null)).ToArray());
+            }
+            return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
+        }
+
+        /// <summary>The engine never leaves a serialized string, array, list or [Serializable] class null: a fresh object gets empty ones.</summary>
+        internal static void FillDefaults(object obj, int depth = 0) {
+            if (depth > 7) return;
+            foreach (var f in Fields(obj.GetType())) {
+                var t = f.FieldType;
+                if (f.GetValue(obj) != null || typeof(Object).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t) || t.IsValueType) continue;
+                if (t == typeof(string)) f.SetValue(obj, "");
+                else if (t.IsArray) f.SetValue(obj, Array.CreateInstance(t.GetElementType(), 0));
+                else {
+                    var value = Create(t);
+                    if (!(value is IList)) FillDefaults(value, depth + 1);
+                    f.SetValue(obj, value);
+                }
+            }
+        }
 
         /// <summary>JsonUtility's view of a type: its serialized fields, engine object references left out.</summary>
         internal sealed class Resolver : DefaultContractResolver {
