@@ -12,7 +12,7 @@ public class FruitHarvest : NetworkBehaviour
     [SerializeField] ItemData _fruitItemData;
     [SerializeField] byte _minHarvestAmountOverride = 2;
     [SerializeField] byte _maxHarvestAmountOverride = 5;
-    [SerializeField] SoundEvent _collectSoundEvent = null;
+    [SerializeField] SoundEvent _collectSoundEvent;
 
 
     void Awake()

@@ -578,7 +578,7 @@ public partial class PlayerNet : NetworkBehaviour
         var maxHealth1 = (short)(maxHealth.Value - maxHealthDecrease);
         maxHealth.Value = maxHealth1;
         // HP is clamped into the new range, so reaching 0 here triggers Death through OnHpChanged.
-        hp.Value = (short)Math.Clamp(hp.Value, 0, maxHealth1);
+        hp.Value = (short)Math.Clamp(hp.Value, (short)0, maxHealth1);
     }
 
     private void OnDrunkChanged(bool prevValue, bool newValue)

@@ -45,7 +45,7 @@ namespace DG.Tweening {
         static T Add<T>(T t) where T : Tween {
             if (Time.frameCount < lastTickFrame) {
                 // The loop was reset (tests): the tweens of the old run go with it.
-                foreach (var old in active.ToArray()) old.Kill();
+                foreach (var old in active.ToArray()) old.KillNow();
                 lastTickFrame = 0;
             }
             Engine.onUpdate -= Tick;
@@ -59,7 +59,7 @@ namespace DG.Tweening {
             lastTickFrame = Time.frameCount;
             foreach (var t in active.ToArray()) {
                 if (!t.active) continue;
-                if (t.Orphaned) { t.Kill(); continue; }
+                if (t.Orphaned) { t.KillNow(); continue; }
                 t.Update(Time.deltaTime);
             }
         }
@@ -69,8 +69,8 @@ namespace DG.Tweening {
             int n = 0;
             foreach (var t in active.ToArray()) {
                 if (!t.active || !Equals(t.target, target)) continue;
-                if (complete) t.Complete();
-                t.Kill();
+                if (complete) t.CompleteNow();
+                t.KillNow();
                 n++;
             }
             return n;

@@ -77,7 +77,7 @@ namespace DG.Tweening {
         // ---- sequences ----
 
         public static Sequence Append(this Sequence s, Tween t) {
-            if (s != null && s.active && !s.startupDone) s.Append(t);
+            if (s != null && s.active && !s.startupDone) s.AppendTween(t);
             return s;
         }
     }
@@ -86,12 +86,12 @@ namespace DG.Tweening {
         /// <summary>Kills the tween (completing it first when asked); nothing happens on a null, killed or nested tween.</summary>
         public static void Kill(this Tween t, bool complete = false) {
             if (t == null || !t.active || t.isSequenced) return;
-            if (complete) t.Complete();
-            t.Kill();
+            if (complete) t.CompleteNow();
+            t.KillNow();
         }
 
         /// <summary>Sends the tween to its end and fires OnComplete (no effect on endless loops).</summary>
-        public static void Complete(this Tween t) => t?.Complete();
+        public static void Complete(this Tween t) => t?.CompleteNow();
 
         public static bool IsActive(this Tween t) => t != null && t.active;
     }

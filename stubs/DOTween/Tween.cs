@@ -75,16 +75,16 @@ namespace DG.Tweening {
             if (!complete) return;
             isComplete = true;
             Callback(onComplete);
-            if (!isSequenced) Kill();
+            if (!isSequenced) KillNow();
         }
 
-        internal void Complete() {
+        internal void CompleteNow() {
             if (!active || isSequenced || loops < 0 || isComplete) return;
             elapsedDelay = delay;
             Goto(fullDuration);
         }
 
-        internal void Kill() {
+        internal void KillNow() {
             if (!active) return;
             active = false;
             DOTween.active.Remove(this);
@@ -158,7 +158,7 @@ namespace DG.Tweening {
 
         internal Sequence() { easeType = Ease.Linear; }
 
-        internal void Append(Tween t) {
+        internal void AppendTween(Tween t) {
             if (t == null || !t.active || t.isSequenced) return;
             DOTween.active.Remove(t);
             t.isSequenced = true;
@@ -176,7 +176,7 @@ namespace DG.Tweening {
             foreach (var (t, at) in children) {
                 if (position < at) break;
                 if (!t.active || t.isComplete) continue;
-                if (t.Orphaned) { t.Kill(); continue; }
+                if (t.Orphaned) { t.KillNow(); continue; }
                 t.Goto(position - at);
             }
         }
