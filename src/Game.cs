@@ -112,6 +112,16 @@ public partial class Game : NetworkBehaviour
         }
     }
 
+    public void InvokeGameEvent(GameEvent e)
+    {
+        InvokeGameEvent(e, 0, 1);
+    }
+
+    public void InvokeGameEvent(GameEvent e, uint obj)
+    {
+        InvokeGameEvent(e, obj, 1);
+    }
+
     public void InvokeGameEvent(GameEvent e, uint obj, int value)
     {
         if (!NetworkManager.Singleton.IsServer)
@@ -155,6 +165,31 @@ public partial class Game : NetworkBehaviour
             if (_debugLog)
                 Debug.Log($"- counter event={gameEvt.outGameEvent}, c={gameEventCounter[key]}, c0={gameEventCounter[keyAll]}");
         }
+    }
+
+    [ServerRpc(RequireOwnership = false)]
+    public void InvokeGameEventServerRpc(GameEvent e, uint obj, int value)
+    {
+        InvokeGameEvent(e, obj, value);
+    }
+
+    [ClientRpc]
+    public void InvokeGameEventClientRpc(GameEvent e, uint obj, int value)
+    {
+        if (IsServer)
+            return;
+
+        if (_debugLog)
+            Debug.Log($"Game.InvokeGameEventClientRpc {e}, {obj}, {value}");
+
+        OnGameEvent(e, obj, value);
+
+        onGameEvent?.Invoke(e, obj, value);
+    }
+
+    public void OnGameEvent(GameEvent gameEvent, uint obj)
+    {
+        OnGameEvent(gameEvent, obj, 1);
     }
 
     public void OnGameEvent(GameEvent gameEvent, uint obj, int value)
