@@ -253,6 +253,47 @@ public partial class SoundManager : NetworkBehaviour
         PlayClientRpc(soundEvent, clientRpcParams);
     }
 
+    [ServerRpc(RequireOwnership = false)]
+    public void PlayServerRpc(SoundEvent soundEvent)
+    {
+        PlayClientRpc(soundEvent, default);
+    }
+
+    /// <summary>
+    /// With skipSender the sending client is left out (it has already played the sound itself).
+    /// </summary>
+    [ServerRpc(RequireOwnership = false)]
+    public void PlayServerRpc(SoundEvent soundEvent, Vector3 pos, bool skipSender = false, ServerRpcParams serverRpcParams = default)
+    {
+        PlayClientRpc(soundEvent, pos, "", 0f, skipSender, serverRpcParams.Receive.SenderClientId);
+    }
+
+    /// <summary>
+    /// The sender has already played the sound with its parameter, so it is left out.
+    /// </summary>
+    [ServerRpc(RequireOwnership = false)]
+    public void PlayServerRpc(SoundEvent soundEvent, Vector3 pos, string paramName, float paramValue, ServerRpcParams serverRpcParams = default)
+    {
+        PlayClientRpc(soundEvent, pos, paramName, paramValue, true, serverRpcParams.Receive.SenderClientId);
+    }
+
+    [ClientRpc]
+    public void PlayClientRpc(SoundEvent soundEvent, ClientRpcParams clientRpcParams = default)
+    {
+        Play(soundEvent);
+    }
+
+    [ClientRpc]
+    public void PlayClientRpc(SoundEvent soundEvent, Vector3 pos, string paramName, float paramValue, bool skipSender, ulong senderClientId)
+    {
+        if (skipSender && NetworkManager.LocalClientId == senderClientId)
+        {
+            return;
+        }
+
+        Play(soundEvent, pos, out EventInstance eventInstance, paramName, paramValue);
+    }
+
     public SurfaceType GetGroundSurfaceType(Vector3 pos)
     {
         SurfaceType surface = SurfaceType.Grass;
