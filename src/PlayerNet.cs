@@ -342,6 +342,19 @@ public partial class PlayerNet : NetworkBehaviour
             OnAnimEventServerRpc(AnimEvent.Use);
         }
     }
+
+    [ServerRpc(RequireOwnership = false)]
+    public void OnAnimEventServerRpc(AnimEvent e)
+    {
+        OnAnimEventClientRpc(e);
+    }
+
+    [ClientRpc]
+    private void OnAnimEventClientRpc(AnimEvent e)
+    {
+        if (_debugLog) Debug.Log($"PlayerNet.OnAnimEventClientRpc {e}");
+        onAnimEvent?.Invoke(e);
+    }
     
     private void OnGUI()
     {
@@ -456,6 +469,35 @@ public partial class PlayerNet : NetworkBehaviour
             PlayerCamera.Instance.SetLookAt();
             _playerInventory.SetState(PlayerInventory.State.Play);
         }
+    }
+
+    [ServerRpc(RequireOwnership = false)]
+    public void HitServerRpc(short dmg, EffectsController.EffectType effectType)
+    {
+        if (_debugLog) Debug.Log($"PlayerNet.HitServerRpc {dmg}, {effectType}");
+        if (Game.Instance.god.Value)
+            return;
+
+        // The resist is the percentage of the damage that is taken away.
+        var d = dmg * (100 - effectsController.GetEffectResist(effectType)) / 100;
+        hp.Value = (short)Math.Clamp(hp.Value - d, 0, hp.Value);
+    }
+
+    /// <summary>
+    /// Sent by the attacker on the server; the owner, whose position is the true one, takes the
+    /// hit only if it is still within maxDist of the attacker (0: no limit).
+    /// </summary>
+    [ClientRpc]
+    public void HitClientRpc(short dmg, Vector3 attackerPos, float maxDist = 0, EffectsController.EffectType effectType = EffectsController.EffectType.Physical)
+    {
+        if (!IsOwner)
+            return;
+        if (maxDist > 0 && Vector3.Distance(transform.position, attackerPos) > maxDist)
+            return;
+
+        if (_debugLog) Debug.Log($"PlayerNet.HitClientRpc {dmg}, {attackerPos}, {maxDist}, {effectType}");
+        HitFx(attackerPos);
+        HitServerRpc(dmg, effectType);
     }
 
     [ClientRpc]
