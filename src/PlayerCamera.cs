@@ -292,4 +292,12 @@ public class PlayerCamera : MonoBehaviour
         // advances while moving, and a time of zero divides by zero.
         drunkBobbingAmountDecreaseSpeed = val / time;
     }
+
+    /// <summary>
+    /// Sobering: the sway that is left fades out over time seconds of walking.
+    /// </summary>
+    public void SetDrunk(float time)
+    {
+        drunkBobbingAmountDecreaseSpeed = drunkBobbingAmount / time;
+    }
 }
