@@ -153,6 +153,23 @@ public class EffectsController : NetworkBehaviour {
 		CheckTankAchievement();
 	}
 
+	[ServerRpc(RequireOwnership = false)]
+	public void AddEffectServerRpc(EffectType effectType, float duration, int value) {
+		AddEffect(new NetworkEffect(effectType, duration, value));
+	}
+
+	[ServerRpc(RequireOwnership = false)]
+	public void AddEffectServerRpc(EffectType effectType, float duration, Vector3Int values) {
+		AddEffect(new NetworkEffect(effectType, duration, values));
+	}
+
+	// A new effect replaces the one of its type (whose modifiers are undone first).
+	private void AddEffect(NetworkEffect newEffect) {
+		RemoveSameTypeEffect(newEffect.type);
+		effects.Add(newEffect);
+		OnNewEffectAdded(newEffect);
+	}
+
 	public void UpdateEffects() {
 		if (needResetEffects) {
 			for (int i = effects.Count - 1; i >= 0; i--) {
