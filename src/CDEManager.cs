@@ -42,6 +42,24 @@ public partial class CDEManager : NetworkBehaviour
         LaunchProjectileServerRpc(type, pos, rot);
     }
 
+    [ServerRpc(RequireOwnership = false)]
+    private void LaunchProjectileServerRpc(ProjectileBase.Type type, Vector3 pos, Quaternion rot, ServerRpcParams serverRpcParams = default)
+    {
+        LaunchProjectileClientRpc(type, pos, rot, serverRpcParams.Receive.SenderClientId);
+    }
+
+    [ClientRpc]
+    private void LaunchProjectileClientRpc(ProjectileBase.Type type, Vector3 pos, Quaternion rot, ulong clientOwnerId)
+    {
+        // The sender already has its master copy; the others get a copy that only shows the flight.
+        if (NetworkManager.Singleton.LocalClientId == clientOwnerId)
+            return;
+
+        if (_debugLog) Debug.Log($"CDEManager.LaunchProjectileClientRpc {type}, {pos}, owner={clientOwnerId}");
+        var p = Instantiate(_projectilePrefabs[type], pos, rot);
+        p.clientOwnerId = clientOwnerId;
+    }
+
     public void LaunchHomingProjectile(ProjectileBase.Type type, Vector3 pos, Quaternion rot, Transform target, Vector3 offset)
     {
         var p = Instantiate(_projectilePrefabs[type], pos, rot);
