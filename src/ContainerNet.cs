@@ -137,6 +137,45 @@ public partial class ContainerNet : NetworkBehaviour
     {
         Resize(newValue);
     }
+    void OnItemListChanged(NetworkListEvent<Item> changeEvent)
+    {
+        if (_debugLog)
+        {
+            Debug.Log($"ContainerNet.OnItemListChanged containerId={id.Value}, {changeEvent.Type}, {changeEvent.Value}, prev={changeEvent.PreviousValue}");
+        }
+        UpdItemOrder();
+        UpdItemAmount();
+        Item item = changeEvent.Value;
+        Item prev = changeEvent.PreviousValue;
+        switch (changeEvent.Type)
+        {
+            case NetworkListEvent<Item>.EventType.Add:
+            case NetworkListEvent<Item>.EventType.Insert:
+                onAdd?.Invoke(item.order);
+                break;
+            case NetworkListEvent<Item>.EventType.Remove:
+            case NetworkListEvent<Item>.EventType.RemoveAt:
+                onRemove?.Invoke(item.order);
+                break;
+            case NetworkListEvent<Item>.EventType.Value:
+                // The same item in the same place: only its amount, charge or durability changed.
+                if (item.id == prev.id && item.dataId == prev.dataId && item.order == prev.order)
+                {
+                    onValueChange?.Invoke(item.order);
+                }
+                else
+                {
+                    if (item.order != prev.order)
+                    {
+                        onChange?.Invoke(prev.order);
+                    }
+                    onChange?.Invoke(item.order);
+                }
+                onItemChange?.Invoke(item.id);
+                break;
+        }
+        onContainerChanged?.Invoke();
+    }
 
     public void Resize(Vector2Int s)
     {
@@ -431,6 +470,10 @@ public partial class ContainerNet : NetworkBehaviour
         }
     }
 
+    public bool RemoveAmount(ushort itemDataId)
+    {
+        return RemoveAmount(itemDataId, 1);
+    }
     public bool RemoveAmount(ushort itemDataId, ushort amount)
     {
         if (!IsServer) return false;
