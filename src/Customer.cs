@@ -744,6 +744,13 @@ public partial class Customer : NetworkBehaviour {
     }
 
     [ServerRpc(RequireOwnership = false)]
+    private void ServeDishServerRpc(Interactive.Event interactiveEvent, ushort itemDataId, uint itemId, ServerRpcParams serverRpcParams = default)
+    {
+        // The seat takes the dish from the sender's inventory and serves it to its customer.
+        CurrentFeedPlace.Interact(interactiveEvent, itemDataId, itemId, serverRpcParams.Receive.SenderClientId);
+    }
+
+    [ServerRpc(RequireOwnership = false)]
     private void RestartBadServiceTimerServerRpc()
     {
         currentTimeUntilBadServiceExit = timeUntilBadServiceExit;

@@ -171,6 +171,12 @@ public partial class CustomerSound : NetworkBehaviour
         }
     }
 
+    [ClientRpc]
+    private void SayClientRpc(SoundEvent soundEvent)
+    {
+        SoundManager.Instance.Play(soundEvent, _isMale ? _maleMouthTransform : _femaleMouthTransform);
+    }
+
     private void OnInteractTool(ushort toolItemId)
     {
         if (toolItemId == 301) //Broom
