@@ -96,6 +96,18 @@ public partial class CustomerView : NetworkBehaviour
         }
     }
 
+    private void UpdateOrderPopup(NetworkListEvent<ushort> changeEvent)
+    {
+        if (changeEvent.Type == NetworkListEvent<ushort>.EventType.Add)
+        {
+            EnablePopupItem(changeEvent.Value);
+        }
+        else if (changeEvent.Type == NetworkListEvent<ushort>.EventType.Remove || changeEvent.Type == NetworkListEvent<ushort>.EventType.RemoveAt)
+        {
+            DisablePopupItem(changeEvent.Value);
+        }
+    }
+
     private void EnablePopupItem(uint itemDataId)
     {
         // Takes the first item not yet enabled; with more ordered ids than popup items this
