@@ -41,6 +41,13 @@ public partial class CreatureSkinRandomizer : NetworkBehaviour
     }
 
 
+    private void OnSkinIndexChanged(NetworkListEvent<ushort> changeEvent)
+    {
+        // The index-th mesh wears its skinIndex-th material.
+        AnimalSkin skin = creatureMeshes[changeEvent.Index];
+        skin.meshRenderer.material = skin.materials[changeEvent.Value];
+    }
+
     public override void OnNetworkDespawn()
     {
         base.OnNetworkDespawn();
