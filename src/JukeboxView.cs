@@ -58,6 +58,11 @@ public partial class JukeboxView : NetworkBehaviour
 		animator.SetInteger("State", 0);
 	}
 
+	private void OnOpenTracksChanged(NetworkListEvent<byte> changeEvent)
+	{
+		UpdateVinylsOnLoad();
+	}
+
 	private void UpdateVinylsOnLoad()
 	{
 		// Only the first vinyls are shown, one per open track, up to however many vinyl objects

@@ -43,6 +43,19 @@ public partial class OrderStickersDesk : NetworkBehaviour
         OrdersManager.Instance.clientOrders.OnListChanged -= OnClientOrders;
     }
 
+    // OnClientOrders — a sticker per order added, one removed per order removed
+    private void OnClientOrders(NetworkListEvent<V2Ushort> changeEvent)
+    {
+        if (changeEvent.Type == NetworkListEvent<V2Ushort>.EventType.Add)
+        {
+            this.OnOrderAdded(changeEvent.Value.y);
+        }
+        else if (changeEvent.Type == NetworkListEvent<V2Ushort>.EventType.Remove || changeEvent.Type == NetworkListEvent<V2Ushort>.EventType.RemoveAt)
+        {
+            this.OnOrderRemoved(changeEvent.Value.y);
+        }
+    }
+
     // OnOrderAdded — создаёт новый стикер для заказа
     private void OnOrderAdded(ushort itemId)
     {

@@ -33,6 +33,16 @@ public partial class QuestBoard : NetworkBehaviour
         QuestManager.Instance.genericQuestRaw.OnListChanged -= OnGenericQuestRaw;
 	}
 
+	private void OnGenericQuestRaw(NetworkListEvent<GenericQuestRaw> changeEvent)
+	{
+		// One poster per listed quest; the rest are hidden.
+		int count = QuestManager.Instance.genericQuestRaw.Count;
+		for (int i = 0; i < postersList.Count; i++)
+		{
+			postersList[i].gameObject.SetActive(i < count);
+		}
+	}
+
 	/// <summary>
 	/// Shows one poster per listed quest, capped by the number of posters, e.g. 5 quests and 3
 	/// posters show 3. Posters past the count are left as they were.
