@@ -325,6 +325,104 @@ public partial class QuestManager : NetworkBehaviour
         questTimer.OnListChanged -= OnQuestTimerChanged;
     }
 
+    // The list handlers run on every peer, the host included, for the changes the server makes.
+
+    /// <summary>
+    /// Every reader of completedQuests reads the list itself. A finished quest always leaves
+    /// activeQuests too, and that handler tells the listeners.
+    /// </summary>
+    private void OnCompletedQuestsChanged(NetworkListEvent<ushort> changeEvent)
+    {
+        if (_debugLog)
+        {
+            Debug.Log($"QuestManager.OnCompletedQuestsChanged {changeEvent.Type}, questId={changeEvent.Value}");
+        }
+    }
+
+    private void OnActiveQuestsChanged(NetworkListEvent<ushort> changeEvent)
+    {
+        if (_debugLog)
+        {
+            Debug.Log($"QuestManager.OnActiveQuestsChanged {changeEvent.Type}, questId={changeEvent.Value}");
+        }
+        ushort questId = changeEvent.Value;
+        if (changeEvent.Type == NetworkListEvent<ushort>.EventType.Add)
+        {
+            OnQuestStart(questId);
+        }
+        else if (changeEvent.Type == NetworkListEvent<ushort>.EventType.Remove || changeEvent.Type == NetworkListEvent<ushort>.EventType.RemoveAt)
+        {
+            OnQuestFinish(questId);
+            // The server moves its current quest on in OnQuestComplete.
+            if (!IsServer && currentQuestId == questId)
+            {
+                SetCurrentQuest(0);
+            }
+        }
+        onQuestsChange?.Invoke(questId);
+    }
+
+    private void OnQuestTaskValuesChanged(NetworkListEvent<Vector2Int> changeEvent)
+    {
+        // x is questId * 100 + taskIndex, y the task value.
+        ushort questId = (ushort)(changeEvent.Value.x / 100);
+        byte taskIndex = (byte)(changeEvent.Value.x - questId * 100);
+        if (_debugLog)
+        {
+            Debug.Log($"QuestManager.OnQuestTaskValuesChanged {changeEvent.Type}, questId={questId}, task={taskIndex}, value={changeEvent.Value.y}");
+        }
+        if (changeEvent.Type == NetworkListEvent<Vector2Int>.EventType.Add || changeEvent.Type == NetworkListEvent<Vector2Int>.EventType.Value)
+        {
+            OnQuestTaskValue(questId, taskIndex);
+        }
+        onTasksChange?.Invoke();
+    }
+
+    private void OnQuestTaskOrder(NetworkListEvent<V2Ushort> changeEvent)
+    {
+        if (_debugLog)
+        {
+            Debug.Log($"QuestManager.OnQuestTaskOrder {changeEvent.Type}, questId={changeEvent.Value.x}, order={changeEvent.Value.y}");
+        }
+        // A changed entry is a quest moving to its next stage (or back to 0 on a reset).
+        if (changeEvent.Type == NetworkListEvent<V2Ushort>.EventType.Value)
+        {
+            OnQuestTask(changeEvent.Value.x, (byte)changeEvent.Value.y);
+        }
+        onTasksChange?.Invoke();
+    }
+
+    /// <summary>
+    /// Server only. The timers are ticked and checked in CheckGenericQuestExpire, and the journal
+    /// runs its own countdown from GetQuestTimer.
+    /// </summary>
+    private void OnQuestTimerChanged(NetworkListEvent<V2Ushort> changeEvent)
+    {
+        if (_debugLog)
+        {
+            Debug.Log($"QuestManager.OnQuestTimerChanged {changeEvent.Type}, questId={changeEvent.Value.x}, time={changeEvent.Value.y}");
+        }
+    }
+
+    /// <summary>
+    /// Every peer, the server included, builds and drops its generic QuestData here.
+    /// </summary>
+    private void OnGenericQuestRaw(NetworkListEvent<GenericQuestRaw> changeEvent)
+    {
+        if (_debugLog)
+        {
+            Debug.Log($"QuestManager.OnGenericQuestRaw {changeEvent.Type}, id={changeEvent.Value.id}, type={changeEvent.Value.type}");
+        }
+        if (changeEvent.Type == NetworkListEvent<GenericQuestRaw>.EventType.Add)
+        {
+            AddGenericQuestData(changeEvent.Value);
+        }
+        else if (changeEvent.Type == NetworkListEvent<GenericQuestRaw>.EventType.Remove || changeEvent.Type == NetworkListEvent<GenericQuestRaw>.EventType.RemoveAt)
+        {
+            RemoveGenericQuestData(changeEvent.Value);
+        }
+    }
+
     /// <summary>
     /// Usable on client and server side
     /// </summary>
