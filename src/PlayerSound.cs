@@ -277,6 +277,29 @@ public partial class PlayerSound : NetworkBehaviour
         SoundManager.Instance.Play(soundEvent, transform, out eventInstance, paramName, paramValue);
     }
 
+    [ServerRpc(RequireOwnership = false)]
+    private void PlayServerRpc(SoundEvent soundEvent)
+    {
+        PlayClientRpc(soundEvent, "", 0);
+    }
+
+    [ServerRpc(RequireOwnership = false)]
+    private void PlayServerRpc(SoundEvent soundEvent, string paramName, byte paramValue)
+    {
+        PlayClientRpc(soundEvent, paramName, paramValue);
+    }
+
+    /// <summary>
+    /// The owner has already played the sound itself.
+    /// </summary>
+    [ClientRpc]
+    private void PlayClientRpc(SoundEvent soundEvent, string paramName, byte paramValue)
+    {
+        if (IsOwner) return;
+
+        PlaySoundEvent(soundEvent, paramName, paramValue);
+    }
+
     /// <summary>
     /// Turning voice chat off deafens and mutes; turning it on unmutes only when push-to-talk is
     /// off, since push-to-talk keeps the mic muted until the key is held.
