@@ -260,7 +260,7 @@ namespace UnityEngine {
     [Serializable]
     public partial struct Vector3Int : IEquatable<Vector3Int> {
         public int x, y, z;
-        public Vector3Int(int x, int y, int z) { this.x = x; this.y = y; this.z = z; }
+        public Vector3Int(int x, int y, int z = 0) { this.x = x; this.y = y; this.z = z; }
         public static Vector3Int zero => new Vector3Int(0, 0, 0);
         public static Vector3Int one => new Vector3Int(1, 1, 1);
         public static bool operator ==(Vector3Int a, Vector3Int b) => a.x == b.x && a.y == b.y && a.z == b.z;
