@@ -122,7 +122,7 @@ public class AutoDishwasher : NetworkBehaviour
 			CheckStartWorking();
 
 		if (newValue > previousValue)
-			SoundManager.Instance.Play((SoundEvent)SoundFXID.WellTarvernPourWater, transform.position);
+			SoundManager.Instance.Play(SoundEvent.DishwasherFill, transform.position);
 		
 		// Maps water from 0..maxValue onto the min..max height, e.g. 3 of 6 sits halfway between
 		// -0.5 and _waterMaxPos.

@@ -80,9 +80,9 @@ public class BreakPoint : NetworkBehaviour
 	private void	Hit()
 	{
 		repairProgress += repairProgressIncPerHit;
-		SoundManager.Instance.Play((SoundEvent)SoundFXID.HammerHit, this.transform.position);
+		SoundManager.Instance.Play(SoundEvent.RepairHammerHit, this.transform.position);
 		// Plays locally at once; the RPC carries the sound to the others.
-		SoundManager.Instance.PlayServerRpc((SoundEvent)SoundFXID.HammerHit, this.transform.position, true);
+		SoundManager.Instance.PlayServerRpc(SoundEvent.RepairHammerHit, this.transform.position, true);
 		if (repairProgress >= 1)
 		{
 			repairProgress = 1;

@@ -387,7 +387,7 @@ public class CookingDevice : NetworkBehaviour {
 
             if (pc.GetItemById(itemId, out Item pi, true)) {
                 ulong senderClientId = serverRpcParams.Receive.SenderClientId;
-                Player player = PlayerManager.Instance.players[senderClientId];
+                PlayerNet player = PlayerManager.Instance.players[senderClientId];
 
                 foreach(KeyValuePair<ItemData, byte> e in currentRecipe.ingredientsByStages[cookingStage.Value]) {
 

@@ -286,7 +286,7 @@ public abstract class CreatureBase : NetworkBehaviour
         // An RPC from a client without a container is ignored, and the loot stays available.
         if (!ContainerManager.Instance.GetPlayerContainer(clientId, out ContainerNet pContainer))
         {
-            Debug.Log($"{nameof(EnemyBase)}.{nameof(LootServerRpc)} GetPlayerContainer clientId={clientId}");
+            Debug.Log($"{nameof(CreatureBase)}.{nameof(LootServerRpc)} GetPlayerContainer clientId={clientId}");
             return;
         }
 

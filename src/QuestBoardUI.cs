@@ -8,8 +8,6 @@ using UnityEngine.Localization;
 using UnityEngine.EventSystems;
 using FMODUnity;
 
-using SoundEvent = SoundManager.SoundEvent;
-
 /// <summary>
 /// Quest board panel: lists generic quests not yet active, shows the selected quest's tasks,
 /// description and reward, and sends the take request by mouse or gamepad.

@@ -38,7 +38,7 @@ public class RingBell : NetworkBehaviour {
 
     [ClientRpc]
     private void RingBellClientRpc() {
-        SoundManager.Instance.Play(SoundList.RingBell, transform.position);
+        SoundManager.Instance.Play(SoundEvent.RingBell, transform.position);
         anim.Play();
         // Finishing the previous punch first keeps rapid rings from stacking rotation offsets on
         // the core.

@@ -110,7 +110,7 @@ public enum SoundEvent : ushort // < 65,535
     [InspectorName("Player/Main/Teleportate")] Teleportate = 1100,
 
     /// <summary>
-    /// The interaction cues use 2010–2220 in steps of 10 and sit outside the 1000–1999 span named
+    /// The interaction cues use 2010–2230 in steps of 10 and sit outside the 1000–1999 span named
     /// by the section header above.
     /// </summary>
     [InspectorName("Player/Interaction/DrinkPut")] DrinkPut = 2010,
@@ -138,6 +138,7 @@ public enum SoundEvent : ushort // < 65,535
     RockButton = Lever,
     [InspectorName("Player/Interaction/OpenCloseSign")] OpenCloseSign = 2210,
     [InspectorName("Player/Interaction/MoneyLoot")] MoneyLoot = 2220,
+    [InspectorName("Player/Interaction/RingBell")] RingBell = 2230,
 
     // Tools (3000–3999)
     [InspectorName("Tools/Axe/Whoosh")]      AxeWhoosh = 3010,
