@@ -8,6 +8,13 @@ using FMOD.Studio;
 
 public class HornetNest : NetworkBehaviour
 {
+    public enum State
+    {
+        Defensively = 0,
+        ReadyForFire,
+        Firing
+    }
+
     [SerializeField] float disolveDuration = 1;
     public byte initState;
     [SerializeField] private NetworkVariable<byte> state;

@@ -11,6 +11,18 @@ public struct Item : Unity.Netcode.INetworkSerializable, IEquatable<Item>
     public ushort repairCount;
     public ushort order;
     public ushort contId;
+
+    /// <summary>
+    /// Upper-body pose for the held item, the animator's TorsoState value.
+    /// </summary>
+    public enum AnimState
+    {
+        Idle = 0,
+        Hoe,
+        Axe,
+        Torch,
+        FishingRod
+    }
     
     /// <summary>
     /// A fresh item starts with a full stack, full charge and full durability from its data, and id
