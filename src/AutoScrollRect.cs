@@ -75,4 +75,9 @@ internal static class RectExtensions {
             max = transform.InverseTransformPoint(r.max)
         };
     }
+
+    // Right inset from the parent's right edge.
+    public static void SetRight(this RectTransform rt, float right) {
+        rt.offsetMax = new Vector2(-right, rt.offsetMax.y);
+    }
 }

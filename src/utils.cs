@@ -163,4 +163,12 @@ public static class Utils
             return true;
         }
     }
+
+    /// <summary>
+    /// Distance in the ground plane; the heights are ignored.
+    /// </summary>
+    public static float FlatDistanceTo(this Vector3 from, Vector3 to)
+    {
+        return Vector2.Distance(new Vector2(from.x, from.z), new Vector2(to.x, to.z));
+    }
 }
