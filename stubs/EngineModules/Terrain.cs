@@ -15,6 +15,14 @@ namespace UnityEngine {
         public Vector3 size = new Vector3(1000f, 600f, 1000f);
         public TreePrototype[] treePrototypes = new TreePrototype[0];
         public TreeInstance[] treeInstances = new TreeInstance[0];
+
+        // Splat maps at the engine's default 512 x 512, with no texture layers painted.
+        public int alphamapWidth => 512;
+        public int alphamapHeight => 512;
+        public int alphamapLayers => 0;
+
+        /// <summary>The layer weights of a block of texels, as [y, x, layer].</summary>
+        public float[,,] GetAlphamaps(int x, int y, int width, int height) => new float[height, width, alphamapLayers];
     }
 
     public partial class Terrain : Behaviour {
