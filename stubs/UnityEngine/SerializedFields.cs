@@ -23,7 +23,7 @@ namespace UnityEngine {
             for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component)
                  && t != typeof(ScriptableObject) && t != typeof(Object) && t != typeof(object) && t != typeof(ValueType); t = t.BaseType) {
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-                    if (f.IsNotSerialized || f.IsInitOnly || f.IsLiteral) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute), false) || f.IsInitOnly || f.IsLiteral) continue;
                     if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null && f.GetCustomAttribute<SerializeReference>() == null) continue;
                     if (!IsSerializable(f.FieldType, f.DeclaringType.Assembly == stubs)) continue;
                     list.Add(f);
@@ -39,7 +39,7 @@ namespace UnityEngine {
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return IsElement(t.GetGenericArguments()[0], inStubs);
             if (t.Assembly == typeof(object).Assembly || t.Namespace?.StartsWith("System") == true) return false;
             if (t.IsValueType) return true;
-            return t.IsSerializable && !t.IsAbstract && !t.IsInterface;
+            return t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !t.IsInterface;
         }
 
         static bool IsElement(Type t, bool inStubs) =>
