@@ -39,12 +39,8 @@ public static partial class Scenes {
         var mm = new List<Selectable> { newGame, Btn(home, "HostOptions", Go(State.NewGame)), loadGame, joinGame, avatar,
             Btn(home, "Settings", Go(State.Settings)), Btn(home, "Exit", menu.Exit) };
         Set(menu, "newGameNameText", name);
-        Set(menu, "newGameButton", newGame);
-        Set(menu, "newGameButtonImg", newGame.GetComponent<Image>());
-        Set(menu, "newGameButtonText", Label(newGame));
-        Set(menu, "loadGameButton", loadGame);
-        Set(menu, "loadGameButtonImg", loadGame.GetComponent<Image>());
-        Set(menu, "loadGameButtonText", Label(loadGame));
+        SetButton(menu, "newGame", newGame);
+        SetButton(menu, "loadGame", loadGame);
         Set(menu, "joinGameButton", joinGame);
         Set(menu, "_mmSelectables", mm);
         Set(menu, "_avatarExclMark", Panel(avatar.transform, "!", true).gameObject);
@@ -76,15 +72,9 @@ public static partial class Scenes {
             Set(target, "savedGameElementPrefab", element);
             Set(target, "friendsOnlyLoad", friendsOnlyLoad);
         }
-        Set(load, "loadGameButton", loadButton);
-        Set(load, "loadGameButtonImg", loadButton.GetComponent<Image>());
-        Set(load, "loadGameButtonText", Label(loadButton));
-        Set(load, "deleteGameButton", deleteButton);
-        Set(load, "deleteGameButtonImg", deleteButton.GetComponent<Image>());
-        Set(load, "deleteGameButtonText", Label(deleteButton));
-        Set(load, "backupsButton", backupsButton);
-        Set(load, "backupsButtonImg", backupsButton.GetComponent<Image>());
-        Set(load, "backupsButtonText", Label(backupsButton));
+        SetButton(load, "loadGame", loadButton);
+        SetButton(load, "deleteGame", deleteButton);
+        SetButton(load, "backups", backupsButton);
         Set(load, "confirmDeleteUI", confirmDelete.gameObject);
         Set(load, "confirmDeleteText", Child<TextMeshProUGUI>(confirmDelete, "Text"));
         Set(load, "loadBackupUI", Panel(load.transform, "LoadBackup").gameObject);
@@ -121,7 +111,7 @@ public static partial class Scenes {
     static AppSettingsMenu SettingsMenu(Transform t) {
         var m = t.gameObject.AddComponent<AppSettingsMenu>();
         var tabs = Enum.GetNames(typeof(AppSettingsMenu.State));
-        var panels = tabs.Select(n => (RectTransform)Panel(t, n + "Panel")).ToArray();
+        var panels = tabs.Select(n => Panel(t, n + "Panel")).ToArray();
         var buttons = tabs.Select((n, i) => Btn(t, n, () => m.SetState(i))).ToArray();
         Set(m, "statePanels", panels);
         Set(m, "stateButtons", buttons);
@@ -249,6 +239,13 @@ public static partial class Scenes {
     }
 
     static TextMeshProUGUI Label(Component c) => c.GetComponentInChildren<TextMeshProUGUI>(true);
+
+    /// <summary>Sets a script's trio of fields for one button: {name}Button, {name}ButtonImg, {name}ButtonText.</summary>
+    static void SetButton(Component target, string name, Button b) {
+        Set(target, name + "Button", b);
+        Set(target, name + "ButtonImg", b.GetComponent<Image>());
+        Set(target, name + "ButtonText", Label(b));
+    }
 
     static Toggle Tog(Transform parent, string name, UnityAction<bool> onValueChanged = null) {
         var t = Child<Toggle>(parent, name);
