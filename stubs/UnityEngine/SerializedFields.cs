@@ -122,7 +122,16 @@ namespace UnityEngine {
     }
 
     public static partial class JsonUtility {
+        /// <summary>The engine writes a byte array as a list of numbers, not as Base64.</summary>
+        sealed class BytesAsNumbers : JsonConverter<byte[]> {
+            public override void WriteJson(JsonWriter writer, byte[] value, JsonSerializer serializer) =>
+                serializer.Serialize(writer, value.Select(b => (int)b).ToArray());
+            public override byte[] ReadJson(JsonReader reader, Type objectType, byte[] existing, bool hasExisting, JsonSerializer serializer) =>
+                reader.TokenType == JsonToken.Null ? null : serializer.Deserialize<int[]>(reader).Select(i => (byte)i).ToArray();
+        }
+
         static readonly JsonSerializerSettings settings = new JsonSerializerSettings {
+            Converters = { new BytesAsNumbers() },
             ContractResolver = new SerializedFields.Resolver(),
             ObjectCreationHandling = ObjectCreationHandling.Replace,
             ReferenceLoopHandling = ReferenceLoopHandling.Ignore,
