@@ -511,15 +511,15 @@ public class AppSettingsMenu : MonoBehaviour
     }
 
     /// <summary>
-    /// This reads the live Screen state, not the stored settings. Exclusive maps to 1, Windowed to
-    /// 2, and any other mode to 0.
+    /// This reads the live Screen state, not the stored settings, with the numbering the settings
+    /// store: FullScreenWindow maps to 1, Windowed to 2, and any other mode (Exclusive) to 0.
     /// </summary>
     private void UpdVideoView()
     {
         scrResDDVal = AppSettingsManager.Instance.GetResolutionIndex(Screen.width, Screen.height);
         scrResCL.Value = scrResDDVal;
         scrModeDDVal = 0;
-        if (Screen.fullScreenMode == FullScreenMode.ExclusiveFullScreen) scrModeDDVal = 1;
+        if (Screen.fullScreenMode == FullScreenMode.FullScreenWindow) scrModeDDVal = 1;
         else if (Screen.fullScreenMode == FullScreenMode.Windowed) scrModeDDVal = 2;
         scrModeCL.Value = scrModeDDVal;
 
