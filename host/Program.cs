@@ -65,6 +65,6 @@ public static class Program {
     }
 
     /// <summary>The active, interactable Button of the open scene whose object bears this name.</summary>
-    static Button FindButton(string name) =>
+    public static Button FindButton(string name) =>
         UnityEngine.Object.FindObjectsOfType<Button>().FirstOrDefault(b => b.name == name && b.IsInteractable());
 }
