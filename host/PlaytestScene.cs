@@ -43,8 +43,9 @@ public static partial class Scenes {
             return c;
         }).ToArray();
         var players = Manager<PlayerManager>();
-        players.playerMalePrefab = Player("PlayerMale");
-        players.playerFemalePrefab = Player("PlayerFemale");
+        var resists = Asset<EffectResists>("EffectResists.json");
+        players.playerMalePrefab = Player("PlayerMale", resists);
+        players.playerFemalePrefab = Player("PlayerFemale", resists);
         players.playerSpawnPos = Enumerable.Range(0, 4).Select(i => Point($"PlayerSpawn{i}", new Vector3(i, 0, 0))).ToArray();
         var customers = Manager<CustomersManager>();
         customers.debugSpawnPoint = Point("CustomerDebugSpawn", new Vector3(0, 0, 30));
@@ -54,8 +55,12 @@ public static partial class Scenes {
         Manager<FeedPlacesManager>();
         Table(Item("Table"), new Vector3(0, 0, 5));
         Manager<SpawnManager>();
-        Manager<SoundManager>();
-        Manager<CollectibleManager>();
+        var soundHub = ScriptableObject.CreateInstance<SoundEventHub>();
+        soundHub.soundEventLists = new[] { Asset<SoundEventList>("SoundEvents_UI.json"), Asset<SoundEventList>("SoundEvents_Player.json") };
+        Set(Manager<SoundManager>(), "_hub", soundHub);
+        var collectible = Engine.NewPrefab("Collectible", typeof(NetworkObject), typeof(Rigidbody), typeof(BoxCollider), typeof(Interactive), typeof(CollectibleNet));
+        collectible.GetComponent<CollectibleNet>().interactive = collectible.GetComponent<Interactive>();
+        Manager<CollectibleManager>().defaultCollPrefab = collectible.GetComponent<CollectibleNet>();
         var paddock = Manager<Paddock>();
         Set(paddock, "castCollider", paddock.gameObject.AddComponent<BoxCollider>());
         Set(paddock, "minIncreasePopulationTime", 300f);
@@ -66,6 +71,7 @@ public static partial class Scenes {
         Set(paddock.tavernAnimalsRaidEvent, "paddock", paddock);
         Set(paddock.tavernAnimalsRaidEvent, "walkToTarget", Point("RaidTarget", new Vector3(0, 0, 5)));
         Set(Manager<FurnitureManager>(), "furniturePlacesRoot", new GameObject("FurniturePlaces").transform);
+        Set(Manager<JukeboxManager>(), "_jukeboxData", ScriptableObject.CreateInstance<JukeboxData>());
         Manager<GameCommands>();
         var voice = new GameObject("Voice");
         voice.AddComponent<Dissonance.DissonanceComms>();
@@ -77,12 +83,12 @@ public static partial class Scenes {
 
     /// <summary>The player prefab: the root scripts PlayerNet reaches, the first-person view (child 0, with the
     /// camera and the hands as its child 1) and the third-person model.</summary>
-    static PlayerNet Player(string name) {
+    static PlayerNet Player(string name, EffectResists resists) {
         var root = Engine.NewPrefab(name, typeof(NetworkObject), typeof(CharacterController), typeof(PlayerInput), typeof(PlayerMovement),
             typeof(PlayerInventory), typeof(EffectsController), typeof(PlayerSound), typeof(Interactive), typeof(PlayerNet));
         var fpView = new GameObject("FpView");
         fpView.transform.SetParent(root.transform, false);
-        Child<Camera>(fpView.transform, "Camera");
+        Child<Camera>(fpView.transform, "Camera").gameObject.AddComponent<PlayerCamera>();
         new GameObject("FpHands").transform.SetParent(fpView.transform, false);
         var tp = Child<PlayerAnimTP>(root.transform, "TP");
         tp.gameObject.AddComponent<CapsuleCollider>();
@@ -94,6 +100,7 @@ public static partial class Scenes {
         avatar.avatar = avatar.gameObject.AddComponent<NHance.Assets.Scripts.NHAvatar>();
         avatar.nhItems = Enumerable.Range(0, avatar.itemIds.Length).Select(_ => new PlayerAvatar.NHItemArr { nhItemArr = new NHance.Assets.Scripts.Items.NHItem[0] }).ToArray();
         Child<TMPro.TextMeshPro>(tp.transform, "Name");
+        Set(root.GetComponent<EffectsController>(), "effectResists", resists);
         var player = root.GetComponent<PlayerNet>();
         player.fpView = fpView;
         player.playerAnimTP = tp;
