@@ -211,5 +211,9 @@ public static partial class Scenes {
         paddock.tavernAnimalsRaidEvent = Obj<TavernAnimalsRaidEvent>();
         Set(paddock.tavernAnimalsRaidEvent, "paddock", paddock);
         Set(paddock.tavernAnimalsRaidEvent, "walkToTarget", Point("RaidTarget", new Vector3(0, 0, 5)));
+        // The enemies' raid on the tavern.
+        var enemyRaid = Obj<TavernEnemyRaidEvent>();
+        Set(enemyRaid, "walkToTarget", Point("EnemyRaidTarget", new Vector3(0, 0, 5)));
+        Set(enemyRaid, "spawnPoints", new List<Transform> { Point("EnemyRaidSpawn", new Vector3(0, 0, 40)) });
     }
 }

@@ -58,6 +58,12 @@ public static class Program {
             } else {
                 Debug.Log($"[host] console: {line}");
                 DebugLogConsole.ExecuteCommand(line);
+                Engine.RunSeconds(Settle);
+                if (GameStatus.Instance)
+                    Debug.Log($"[host] money={GameStatus.Instance.money.Value} exp={GameStatus.Instance.exp.Value} " +
+                        $"level={GameStatus.Instance.level.Value} time={DayNight.Instance.hours.Value:00}:{DayNight.Instance.minutes:00} " +
+                        $"customers={CustomersManager.Instance.CustomersList.Count} collectibles={CollectibleManager.Instance.collectibles.Count}");
+                continue;
             }
             Engine.RunSeconds(Settle);
         }
