@@ -182,6 +182,7 @@ public static partial class Scenes {
             Set(container, "_manualRegister", true);
             return container;
         }).ToArray();
+        Obj<TextChat>();
         Obj<Dissonance.DissonanceComms>().gameObject.AddComponent<Dissonance.VoiceBroadcastTrigger>();
         var ground = new GameObject("Ground").AddComponent<BoxCollider>();
         ground.size = new Vector3(200, 1, 200);

@@ -86,19 +86,23 @@ namespace UnityEngine {
             return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
         }
 
-        /// <summary>The engine never leaves a serialized string, array, list or [Serializable] class null: a fresh object gets empty ones.</summary>
+        /// <summary>The engine never leaves a serialized string, array, list or [Serializable] class null: it fills
+        /// empty ones, at every depth, in a new object and in one read from JSON.</summary>
         internal static void FillDefaults(object obj, int depth = 0) {
-            if (depth > 7) return;
+            if (obj == null || depth > 7) return;
             foreach (var f in Fields(obj.GetType())) {
                 var t = f.FieldType;
-                if (f.GetValue(obj) != null || typeof(Object).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t) || t.IsValueType) continue;
-                if (t == typeof(string)) f.SetValue(obj, "");
-                else if (t.IsArray) f.SetValue(obj, Array.CreateInstance(t.GetElementType(), 0));
-                else {
-                    var value = Create(t);
-                    if (!(value is IList)) FillDefaults(value, depth + 1);
-                    f.SetValue(obj, value);
+                if (t.IsPrimitive || t.IsEnum || typeof(Object).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t)) continue;
+                var value = f.GetValue(obj);
+                if (value == null)
+                    value = t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : Create(t);
+                if (value is IList list) {
+                    foreach (var e in list)
+                        if (e != null && !e.GetType().IsValueType && !(e is string) && !(e is Object)) FillDefaults(e, depth + 1);
+                } else if (!(value is string)) {
+                    FillDefaults(value, depth + 1);
                 }
+                f.SetValue(obj, value);
             }
         }
 
@@ -150,10 +154,14 @@ namespace UnityEngine {
                 FromJsonOverwrite(json, so);
                 return so;
             }
-            return JsonConvert.DeserializeObject(json, type, settings);
+            var result = JsonConvert.DeserializeObject(json, type, settings);
+            SerializedFields.FillDefaults(result);
+            return result;
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) =>
+        public static void FromJsonOverwrite(string json, object objectToOverwrite) {
             JsonConvert.PopulateObject(json, objectToOverwrite, settings);
+            SerializedFields.FillDefaults(objectToOverwrite);
+        }
     }
 }

@@ -1,0 +1,110 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using IngameDebugConsole;
+using Unity.Netcode;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The hosted game, as a player reaches it: New Game on the main menu, then the console and the game's own calls.</summary>
+public class GameTests : World {
+    public GameTests() => HostNewGame();
+
+    static GameStatus Status => GameStatus.Instance;
+
+    [Fact]
+    public void ConsoleCommandsAddMoneyExpAndTime() {
+        DebugLogConsole.ExecuteCommand("ma 100");
+        Assert.Equal(100UL, Status.money.Value);
+
+        // The first level takes 40 exp: 50 crosses it and the rest counts toward the next.
+        DebugLogConsole.ExecuteCommand("xa 50");
+        Assert.Equal(1, Status.level.Value);
+        Assert.Equal(10U, Status.exp.Value);
+
+        byte hours = DayNight.Instance.hours.Value;
+        DebugLogConsole.ExecuteCommand("ta 1");
+        Engine.Frame();
+        Assert.Equal(hours + 1, DayNight.Instance.hours.Value);
+
+        DebugLogConsole.ExecuteCommand("ma x");
+        Assert.Equal(100UL, Status.money.Value);
+    }
+
+    [Fact]
+    public void ExpClimbsEveryLevelItCrossesAndStopsAtTheLast() {
+        var levels = Status.gameStatsConfig.levelExp;
+        Status.AddExp(10000);
+        Assert.Equal(levels.Length - 1, Status.level.Value);
+        Assert.Equal(levels[levels.Length - 1], Status.exp.Value);
+    }
+
+    [Fact]
+    public void ADayPassesAtMidnight() {
+        uint day = DayNight.Instance.day.Value;
+        DebugLogConsole.ExecuteCommand("ta 24");
+        Engine.Frame();
+        Assert.Equal(day + 1, DayNight.Instance.day.Value);
+    }
+
+    [Fact]
+    public void ASpawnedCustomerWalksTowardTheTavern() {
+        DebugLogConsole.ExecuteCommand("scu");
+        var customer = Assert.Single(CustomersManager.Instance.CustomersList.Values);
+        var entrance = GameObject.Find("TavernEnter").transform.position;
+        float before = Vector3.Distance(customer.transform.position, entrance);
+        Engine.RunSeconds(3f);
+        Assert.True(Vector3.Distance(customer.transform.position, entrance) < before - 1f, "the customer comes closer");
+    }
+
+    [Fact]
+    public void AnItemIsSpawnedInFrontOfThePlayer() {
+        DebugLogConsole.ExecuteCommand("is 3");
+        var spawned = Assert.Single(CollectibleManager.Instance.collectibles.Values);
+        Assert.Equal(3, spawned.item.Value.dataId);
+        Assert.True(Vector3.Distance(spawned.transform.position, PlayerNet.Instance.transform.position) < 2f);
+    }
+
+    [Fact]
+    public void DamageIsLessenedByAResistEffectAndNoneReachesAGod() {
+        var player = PlayerNet.Instance;
+        short hp = player.hp.Value;
+        player.HitServerRpc(10, EffectsController.EffectType.Physical);
+        Assert.Equal(hp - 10, player.hp.Value);
+
+        DebugLogConsole.ExecuteCommand("ae ResistPhysical 60 50");
+        player.HitServerRpc(10, EffectsController.EffectType.Physical);
+        Assert.Equal(hp - 15, player.hp.Value);
+
+        DebugLogConsole.ExecuteCommand("god");
+        player.HitServerRpc(10, EffectsController.EffectType.Physical);
+        Assert.Equal(hp - 15, player.hp.Value);
+    }
+
+    [Fact]
+    public void AChatLineReachesEveryoneUnderItsSendersName() {
+        string said = null;
+        TextChat.Instance.onMessage += (name, text) => said = name + ": " + text;
+        TextChat.Instance.SendMessageServerRpc("hello");
+        Assert.Equal(AppSettingsManager.Instance.appSettings.avatar.name + ": hello", said);
+    }
+
+    [Fact]
+    public void ASavedGameIsBase64JsonAndLoadingItRestoresTheTavern() {
+        DebugLogConsole.ExecuteCommand("ma 250");
+        SaveManager.Instance.SaveGame();
+        var file = Path.Combine(Application.dataPath, "saves", "tavern0.sav");
+        var json = Encoding.UTF8.GetString(Convert.FromBase64String(File.ReadAllText(file)));
+        Assert.Equal(250UL, JsonUtility.FromJson<SaveData>(json).money);
+
+        Engine.Reset();
+        Boot();
+        RunUntilScene("MainMenu");
+        SaveManager.Instance.LoadGame("tavern0");
+        UipManager.Instance.StartHost();
+        RunUntilScene("Playtest");
+        Engine.Frame();
+        Assert.Equal(250UL, Status.money.Value);
+    }
+}
