@@ -61,7 +61,7 @@ public static class Program {
                 Engine.RunSeconds(Settle);
                 if (GameStatus.Instance)
                     Debug.Log($"[host] money={GameStatus.Instance.money.Value} exp={GameStatus.Instance.exp.Value} " +
-                        $"level={GameStatus.Instance.level.Value} time={DayNight.Instance.hours.Value:00}:{DayNight.Instance.minutes:00} " +
+                        $"level={GameStatus.Instance.level.Value} day={DayNight.Instance.day.Value} time={DayNight.Instance.hours.Value:00}:{DayNight.Instance.minutes:00} " +
                         $"customers={CustomersManager.Instance.CustomersList.Count} collectibles={CollectibleManager.Instance.collectibles.Count}");
                 continue;
             }
