@@ -183,6 +183,12 @@ public static partial class Scenes {
             return container;
         }).ToArray();
         Obj<TextChat>();
+        // The popup that tells the player of an item put in the inventory.
+        var pickedUp = Engine.NewPrefab("PickedUpItem", typeof(RectTransform), typeof(PickupedItemUI)).GetComponent<PickupedItemUI>();
+        Set(pickedUp, "rectTransform", pickedUp.transform);
+        Set(pickedUp, "itemText", Child<TMPro.TextMeshProUGUI>(pickedUp.transform, "Text"));
+        Set(pickedUp, "itemIcon", Child<UnityEngine.UI.Image>(pickedUp.transform, "Icon"));
+        Set(Obj<NewItemsPanel>(), "newItemPrefab", pickedUp);
         Obj<Dissonance.DissonanceComms>().gameObject.AddComponent<Dissonance.VoiceBroadcastTrigger>();
         var ground = new GameObject("Ground").AddComponent<BoxCollider>();
         ground.size = new Vector3(200, 1, 200);

@@ -107,4 +107,43 @@ public class GameTests : World {
         Engine.Frame();
         Assert.Equal(250UL, Status.money.Value);
     }
+
+    [Fact]
+    public void AnItemPutInThePlayersInventoryReachesItsListeners() {
+        var inventory = ContainerManager.Instance.playerContainers[0];
+        ushort added = ushort.MaxValue;
+        int changes = 0;
+        inventory.onAdd += order => added = order;
+        inventory.onContainerChanged += () => changes++;
+        ItemManager.Instance.GetItemData(2, out var carrot);
+
+        Assert.True(inventory.AddNewItem(new Item(carrot), out _));
+        Assert.Equal(0, added);
+        Assert.Equal(1, changes);
+        Assert.Equal(2, inventory.items[0].dataId);
+    }
+
+    [Fact]
+    public void CompletingTheCurrentQuestTellsTheJournal() {
+        var quests = QuestManager.Instance;
+        Assert.Contains((ushort)1, quests.activeQuests);
+        ushort told = 0;
+        quests.onQuestsChange += id => told = id;
+
+        DebugLogConsole.ExecuteCommand("qe");
+        Assert.DoesNotContain((ushort)1, quests.activeQuests);
+        Assert.Contains((ushort)1, quests.completedQuests);
+        Assert.Equal(1, told);
+    }
+
+    [Fact]
+    public void JoiningWhereNoHostAnswersEndsDisconnected() {
+        Engine.Reset();
+        Boot();
+        RunUntilScene("MainMenu");
+        NetManager.Instance.UTPJoin("localhost");
+        Engine.RunSeconds(1f);
+        Assert.Equal(UipManager.State.Disconnected, UipManager.Instance.state);
+        Assert.False(NetworkManager.Singleton.IsListening);
+    }
 }
