@@ -146,4 +146,19 @@ public class GameTests : World {
         Assert.Equal(UipManager.State.Disconnected, UipManager.Instance.state);
         Assert.False(NetworkManager.Singleton.IsListening);
     }
+
+    [Fact]
+    public void CountedGameEventsAddUpPerObjectAndInAll() {
+        var game = Game.Instance;
+        game.InvokeGameEvent(GameEvent.ItemCreated, 7);
+        game.InvokeGameEvent(GameEvent.ItemCreated, 7);
+        game.InvokeGameEvent(GameEvent.ItemCreated, 9);
+        // Item shelf puts count their value, not their number.
+        game.InvokeGameEvent(GameEvent.ItemShelfPut, 7, 5);
+
+        Assert.Equal(2, game.gameEventCounter[new V2ByteUint((byte)GameEvent.ItemCreatedCounter, 7)]);
+        Assert.Equal(1, game.gameEventCounter[new V2ByteUint((byte)GameEvent.ItemCreatedCounter, 9)]);
+        Assert.Equal(3, game.gameEventCounter[new V2ByteUint((byte)GameEvent.ItemCreatedCounter, 0)]);
+        Assert.Equal(5, game.gameEventCounter[new V2ByteUint((byte)GameEvent.ItemShelfPutCounter, 7)]);
+    }
 }
