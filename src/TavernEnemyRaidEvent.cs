@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using Unity.Netcode;
 using UnityEngine;
@@ -82,14 +83,17 @@ public class TavernEnemyRaidEvent : NetworkBehaviour
 
                 if (spawnable.TryGetComponent(out CreatureBase creature))
                 {
-                    ForceRaidInTavern(creature);
+                    StartCoroutine(ForceRaidInTavern(creature));
                 }
             }
         }
     }
 
-    private void ForceRaidInTavern(CreatureBase creature)
+    private IEnumerator ForceRaidInTavern(CreatureBase creature)
     {
+        // A creature drops state changes until its Start has run, the frame after it is spawned.
+        yield return null;
+
         // Each enemy gets its own random offset of up to endPointRandomness on x and z, snapped to
         // terrain height; it stays around there after a chase.
         var targetOffset = new Vector3(Random.Range(-endPointRandomness, endPointRandomness), 0, Random.Range(-endPointRandomness, endPointRandomness));
