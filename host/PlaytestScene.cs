@@ -8,6 +8,7 @@ using System.Linq;
 using NHance.Assets.Scripts;
 using NHance.Assets.Scripts.Items;
 using Unity.Netcode;
+using Unity.Netcode.Components;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Animations.Rigging;
@@ -123,6 +124,33 @@ public static partial class Scenes {
         return customer;
     }
 
+    /// <summary>The boar prefab, a hostile creature: its scripts on the root (it is its own animator and animation events' listener), its charge's particles.</summary>
+    static Spawnable BoarPrefab() {
+        var root = Engine.NewPrefab("Boar", typeof(NetworkObject), typeof(NavMeshAgent), typeof(Rigidbody), typeof(Animator), typeof(NetworkAnimator),
+            typeof(AnimListener), typeof(Interactive), typeof(Vulnerable), typeof(Spawnable), typeof(CreatureBoar));
+        root.GetComponent<NavMeshAgent>().stoppingDistance = 1.5f;
+        root.GetComponent<Vulnerable>().hpInit = 100;
+        var particles = Child<Transform>(root.transform, "ChargeParticles").gameObject;
+        particles.SetActive(false);
+        Set(root.GetComponent<CreatureBoar>(), "specialAttackParticles", particles);
+        var spawnable = root.GetComponent<Spawnable>();
+        spawnable.type = Spawnable.Type.Boar;
+        return spawnable;
+    }
+
+    /// <summary>The food delivery quest: its controller, with the places where the remote customer waits, and the customer prefab.</summary>
+    static FoodDeliveryController FoodDelivery() {
+        var controller = Obj<FoodDeliveryController>();
+        controller.customerSpawnPointsRoot = Point("FoodDeliveryPoints", Vector3.zero);
+        Point("FoodDeliveryPoint", new Vector3(-30, 0, 30)).SetParent(controller.customerSpawnPointsRoot);
+        var customer = Engine.NewPrefab("FoodDeliveryCustomer", typeof(NetworkObject), typeof(Interactive), typeof(InteractiveObject), typeof(FoodDeliveryCustomer));
+        var io = customer.GetComponent<InteractiveObject>();
+        io.type = InteractiveObject.Type.FoodDeliveryCustomer;
+        io.manualRegister = true;
+        controller.customerPrefab = customer.GetComponent<FoodDeliveryCustomer>();
+        return controller;
+    }
+
     /// <summary>A table (a piece of furniture) with one seat and its dish spot, where a customer is fed.</summary>
     static void Table(ItemData itemData, Vector3 position) {
         var table = Obj<Furniture>();
@@ -163,13 +191,15 @@ public static partial class Scenes {
         Set(dayNight, "moonLight", Child<Light>(dayNight.transform, "Moon"));
         Set(dayNight, "globalVolume", Volume(dayNight.transform, "GlobalVolume"));
         Set(dayNight, "darkForestVolume", Volume(dayNight.transform, "DarkForestVolume"));
-        Obj<QuestManager>().questDataHub = questHub;
+        var quests = Obj<QuestManager>();
+        quests.questDataHub = questHub;
+        quests.genericQuestControllers = new[] { FoodDelivery().gameObject };
+        Obj<InteractiveManager>();
         Obj<ItemManager>().itemDataHub = itemHub;
         Obj<RecipeManager>().recipeDataHub = recipeHub;
         Set(Obj<SoundManager>(), "_hub", soundHub);
         Set(Obj<JukeboxManager>(), "_jukeboxData", ScriptableObject.CreateInstance<JukeboxData>());
         Set(Obj<FurnitureManager>(), "furniturePlacesRoot", new GameObject("FurniturePlaces").transform);
-        Obj<SpawnManager>();
         Obj<GameCommands>();
 
         // The players: a prefab (both bodies), spawn points, an inventory container per player index, the voice chat.
@@ -193,6 +223,10 @@ public static partial class Scenes {
         var ground = new GameObject("Ground").AddComponent<BoxCollider>();
         ground.size = new Vector3(200, 1, 200);
         ground.center = new Vector3(0, -0.5f, 0);
+        // The creatures spawned on the ground.
+        var spawns = Obj<SpawnManager>();
+        Set(spawns, "spawnablePrefabs", new[] { BoarPrefab() });
+        Set(spawns, "groundLM", (LayerMask)(1 << ground.gameObject.layer));
 
         // Items dropped in the world.
         var collectible = Engine.NewPrefab("Collectible", typeof(NetworkObject), typeof(Rigidbody), typeof(BoxCollider), typeof(Interactive), typeof(CollectibleNet));
@@ -222,5 +256,6 @@ public static partial class Scenes {
         var enemyRaid = Obj<TavernEnemyRaidEvent>();
         Set(enemyRaid, "walkToTarget", Point("EnemyRaidTarget", new Vector3(0, 0, 5)));
         Set(enemyRaid, "spawnPoints", new List<Transform> { Point("EnemyRaidSpawn", new Vector3(0, 0, 40)) });
+        Set(enemyRaid, "enemyTypes", new List<Spawnable.Type> { Spawnable.Type.Boar });
     }
 }
