@@ -161,4 +161,41 @@ public class GameTests : World {
         Assert.Equal(3, game.gameEventCounter[new V2ByteUint((byte)GameEvent.ItemCreatedCounter, 0)]);
         Assert.Equal(5, game.gameEventCounter[new V2ByteUint((byte)GameEvent.ItemShelfPutCounter, 7)]);
     }
+
+    [Fact]
+    public void ASpawnedCreatureStandsOnTheGroundBeforeThePlayerAndMovesOff() {
+        DebugLogConsole.ExecuteCommand("scr 1");
+        var creature = Assert.Single(UnityEngine.Object.FindObjectsOfType<Spawnable>());
+        Assert.Equal(Spawnable.Type.Boar, creature.type);
+        var player = PlayerNet.Instance.transform;
+        var spot = player.position + player.forward * 5;
+        spot.y = 0;
+        Assert.True(Vector3.Distance(creature.transform.position, spot) < 0.01f, "5 units before the player, on the ground");
+        // It idles up to 10 s, then walks to a point over 2 units away and stops 1.5 short of it, or chases the player.
+        Engine.RunSeconds(12f);
+        Assert.True(Vector3.Distance(creature.transform.position, spot) > 0.4f, "it walks off");
+    }
+
+    [Fact]
+    public void AnEnemyRaidSendsItsEnemiesWalkingToTheTavern() {
+        DebugLogConsole.ExecuteCommand("tre false");
+        var enemy = Assert.Single(UnityEngine.Object.FindObjectsOfType<Spawnable>());
+        Assert.True(enemy.networkObject.IsSpawned && enemy.id.Value > 0, "the enemy is spawned under its id");
+        var target = GameObject.Find("EnemyRaidTarget").transform.position;
+        float before = Vector3.Distance(enemy.transform.position, target);
+        Engine.RunSeconds(3f);
+        Assert.Equal(CreatureBase.State.WalkToSpecificPoint, enemy.GetComponent<CreatureBase>().CurrentState);
+        Assert.True(Vector3.Distance(enemy.transform.position, target) < before - 5f, "the enemy comes closer");
+    }
+
+    [Fact]
+    public void AGenericQuestIsListedWithItsCustomerWaiting() {
+        var quests = QuestManager.Instance;
+        DebugLogConsole.ExecuteCommand($"gq {(byte)GenericQuestType.FoodDelivery}");
+        var raw = Assert.Single(quests.genericQuestRaw);
+        Assert.Equal(GenericQuestType.FoodDelivery, raw.type);
+        Assert.Equal("GQ_FoodDelivery_Title", quests.GetQuestData(raw.id).title);
+        var customer = Assert.Single(UnityEngine.Object.FindObjectsOfType<FoodDeliveryCustomer>());
+        Assert.Equal(raw.id, customer.questId);
+    }
 }
