@@ -12,6 +12,7 @@ public abstract class World : IDisposable {
     protected World() {
         Engine.Reset();
         Input.ReleaseAll();
+        UnityEngine.Random.InitState(1);
         Application.dataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
     }
 
