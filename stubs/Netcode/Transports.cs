@@ -9,17 +9,21 @@ namespace Unity.Netcode {
 
     public enum NetworkDelivery { Unreliable, UnreliableSequenced, Reliable, ReliableSequenced, ReliableFragmentedSequenced }
 
+    /// <summary>A transport with no wire: the members a transport implements, as no-ops that succeed.</summary>
     public abstract class NetworkTransport : UnityEngine.MonoBehaviour {
-        public abstract ulong ServerClientId { get; }
-        public abstract void Send(ulong clientId, ArraySegment<byte> payload, NetworkDelivery networkDelivery);
-        public abstract NetworkEvent PollEvent(out ulong clientId, out ArraySegment<byte> payload, out float receiveTime);
-        public abstract bool StartClient();
-        public abstract bool StartServer();
-        public abstract void DisconnectRemoteClient(ulong clientId);
-        public abstract void DisconnectLocalClient();
-        public abstract ulong GetCurrentRtt(ulong clientId);
-        public abstract void Shutdown();
-        public abstract void Initialize(NetworkManager networkManager = null);
+        public virtual ulong ServerClientId => 0;
+        public virtual void Send(ulong clientId, ArraySegment<byte> payload, NetworkDelivery networkDelivery) { }
+        public virtual NetworkEvent PollEvent(out ulong clientId, out ArraySegment<byte> payload, out float receiveTime) {
+            clientId = 0; payload = default; receiveTime = UnityEngine.Time.realtimeSinceStartup;
+            return NetworkEvent.Nothing;
+        }
+        public virtual bool StartClient() => true;
+        public virtual bool StartServer() => true;
+        public virtual void DisconnectRemoteClient(ulong clientId) { }
+        public virtual void DisconnectLocalClient() { }
+        public virtual ulong GetCurrentRtt(ulong clientId) => 0;
+        public virtual void Shutdown() { }
+        public virtual void Initialize(NetworkManager networkManager = null) { }
     }
 }
 
@@ -41,39 +45,11 @@ namespace Unity.Netcode.Transports.UTP {
 
         public void SetConnectionData(string ipv4Address, ushort port, string listenAddress = null) =>
             ConnectionData = new ConnectionAddressData { Address = ipv4Address, Port = port, ServerListenAddress = listenAddress };
-
-        public override ulong ServerClientId => 0;
-        public override void Send(ulong clientId, ArraySegment<byte> payload, NetworkDelivery networkDelivery) { }
-        public override NetworkEvent PollEvent(out ulong clientId, out ArraySegment<byte> payload, out float receiveTime) {
-            clientId = 0; payload = default; receiveTime = UnityEngine.Time.realtimeSinceStartup;
-            return NetworkEvent.Nothing;
-        }
-        public override bool StartClient() => true;
-        public override bool StartServer() => true;
-        public override void DisconnectRemoteClient(ulong clientId) { }
-        public override void DisconnectLocalClient() { }
-        public override ulong GetCurrentRtt(ulong clientId) => 0;
-        public override void Shutdown() { }
-        public override void Initialize(NetworkManager networkManager = null) { }
     }
 }
 
 namespace Netcode.Transports.Facepunch {
     public class FacepunchTransport : Unity.Netcode.NetworkTransport {
         public ulong targetSteamId;
-
-        public override ulong ServerClientId => 0;
-        public override void Send(ulong clientId, ArraySegment<byte> payload, Unity.Netcode.NetworkDelivery networkDelivery) { }
-        public override Unity.Netcode.NetworkEvent PollEvent(out ulong clientId, out ArraySegment<byte> payload, out float receiveTime) {
-            clientId = 0; payload = default; receiveTime = UnityEngine.Time.realtimeSinceStartup;
-            return Unity.Netcode.NetworkEvent.Nothing;
-        }
-        public override bool StartClient() => true;
-        public override bool StartServer() => true;
-        public override void DisconnectRemoteClient(ulong clientId) { }
-        public override void DisconnectLocalClient() { }
-        public override ulong GetCurrentRtt(ulong clientId) => 0;
-        public override void Shutdown() { }
-        public override void Initialize(Unity.Netcode.NetworkManager networkManager = null) { }
     }
 }
