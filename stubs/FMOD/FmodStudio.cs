@@ -76,25 +76,11 @@ namespace FMOD.Studio {
             return RESULT.OK;
         }
 
-        public RESULT getParameterByName(string name, out float value) {
-            value = 0f;
-            var s = state;
-            if (s == null) return RESULT.ERR_INVALID_HANDLE;
-            s.parameters.TryGetValue(name, out value);
-            return RESULT.OK;
-        }
-
         public RESULT setVolume(float volume) {
             var s = state;
             if (s == null) return RESULT.ERR_INVALID_HANDLE;
             s.volume = volume;
             return RESULT.OK;
-        }
-
-        public RESULT getVolume(out float volume) {
-            var s = state;
-            volume = s?.volume ?? 0f;
-            return s == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
         }
 
         public RESULT set3DAttributes(ATTRIBUTES_3D attributes) {
@@ -130,13 +116,6 @@ namespace FMOD.Studio {
             return RESULT.OK;
         }
 
-        public RESULT getVolume(out float volume) {
-            volume = 0f;
-            if (path == null) return RESULT.ERR_INVALID_HANDLE;
-            if (!volumes.TryGetValue(path, out volume)) volume = 1f;
-            return RESULT.OK;
-        }
-
         // No banks ship, so which events route through which bus is unknown: every instance stops.
         public RESULT stopAllEvents(STOP_MODE stopmode) {
             if (path == null) return RESULT.ERR_INVALID_HANDLE;
@@ -151,11 +130,6 @@ namespace FMOD.Studio {
 
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false) {
             parameters[name] = value;
-            return RESULT.OK;
-        }
-
-        public RESULT getParameterByName(string name, out float value) {
-            parameters.TryGetValue(name, out value);
             return RESULT.OK;
         }
     }

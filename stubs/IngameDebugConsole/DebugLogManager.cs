@@ -8,7 +8,7 @@ namespace IngameDebugConsole {
 
         public bool toggleWithKey = true;
 
-        public bool IsLogWindowVisible { get; private set; }
+        public bool IsLogWindowVisible => false;
 
         void Awake() {
             if (Instance == null) {
@@ -22,8 +22,5 @@ namespace IngameDebugConsole {
         void OnDestroy() {
             if (Instance == this) Instance = null;
         }
-
-        public void ShowLogWindow() { IsLogWindowVisible = true; }
-        public void HideLogWindow() { IsLogWindowVisible = false; }
     }
 }

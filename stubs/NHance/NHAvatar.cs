@@ -11,7 +11,6 @@ namespace NHance.Assets.Scripts {
         [SerializeField] List<NHItem> items = new List<NHItem>();
 
         public Gender Gender { get => gender; set => gender = value; }
-        public IReadOnlyList<NHItem> Items => items;
 
         public NHAvatar ClearItems() {
             items.Clear();

@@ -94,9 +94,6 @@ namespace Unity.Netcode {
                 if (oneByteChars) stream.WriteByte((byte)c); else WriteRaw((ushort)c);
         }
 
-        public void WriteNetworkSerializable<T>(in T value) where T : INetworkSerializable =>
-            value.NetworkSerialize(new BufferSerializer<BufferSerializerWriter>(new BufferSerializerWriter(this)));
-
         void WriteRaw<T>(T value) where T : unmanaged => stream.Write(MemoryMarshal.AsBytes(MemoryMarshal.CreateReadOnlySpan(ref value, 1)));
     }
 
@@ -121,11 +118,6 @@ namespace Unity.Netcode {
             var sb = new StringBuilder(length);
             for (int i = 0; i < length; i++) sb.Append(oneByteChars ? (char)ReadRaw<byte>() : (char)ReadRaw<ushort>());
             s = sb.ToString();
-        }
-
-        public void ReadNetworkSerializable<T>(out T value) where T : INetworkSerializable, new() {
-            value = new T();
-            value.NetworkSerialize(new BufferSerializer<BufferSerializerReader>(new BufferSerializerReader(this)));
         }
 
         T ReadRaw<T>() where T : unmanaged {

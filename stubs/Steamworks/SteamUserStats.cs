@@ -16,14 +16,12 @@ namespace Steamworks {
             return true;
         }
 
-        public static int GetStatInt(string name) => stats.TryGetValue(name, out var v) ? v : 0;
-
         public static bool SetStat(string name, int value) {
             stats[name] = value;
             return true;
         }
 
-        public static bool AddStat(string name, int amount = 1) => SetStat(name, GetStatInt(name) + amount);
+        public static bool AddStat(string name, int amount = 1) => SetStat(name, (stats.TryGetValue(name, out var v) ? v : 0) + amount);
     }
 }
 
@@ -32,8 +30,6 @@ namespace Steamworks.Data {
         internal string Value;
 
         public Achievement(string name) { Value = name; }
-
-        public bool State => SteamUserStats.achieved.Contains(Value);
 
         public bool Trigger(bool apply = true) {
             SteamUserStats.achieved.Add(Value);

@@ -10,7 +10,6 @@ namespace Unity.Services.Authentication {
 
         public event Action SignedIn;
 
-        public bool IsSignedIn { get; private set; }
         public string PlayerId { get; private set; }
 
         public string Profile =>
@@ -18,7 +17,6 @@ namespace Unity.Services.Authentication {
 
         public Task SignInAnonymouslyAsync() {
             PlayerId = ServiceIds.Id(ServiceIds.Hash(Profile), 28);
-            IsSignedIn = true;
             SignedIn?.Invoke();
             return Task.CompletedTask;
         }
