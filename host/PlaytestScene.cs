@@ -60,23 +60,42 @@ public static partial class Scenes {
         return feeder;
     }
 
-    /// <summary>The player prefab: the scripts PlayerNet reaches on the root, the first-person view (child 0, holding
-    /// the camera, with the hands as its child 1) and the third-person model with its avatar and name tag.</summary>
+    /// <summary>The player prefab: the scripts PlayerNet reaches on the root (a capsule standing on the root's point), the
+    /// first-person view at eye height (child 0, holding the camera, with the hands as its child 1) and the third-person
+    /// model with its avatar, animation events' listener and name tag. The local-only scripts are off in the prefab:
+    /// PlayerNet turns them on for the local player (before PlayerSound hears of the spawn), and the view off for the others.</summary>
     static PlayerNet PlayerPrefab(EffectResists resists) {
         var root = Engine.NewPrefab("Player", typeof(NetworkObject), typeof(CharacterController), typeof(PlayerInput), typeof(PlayerMovement),
-            typeof(PlayerInventory), typeof(EffectsController), typeof(PlayerSound), typeof(Interactive), typeof(PlayerNet));
-        Set(root.GetComponent<EffectsController>(), "effectResists", resists);
+            typeof(PlayerInventory), typeof(EffectsController), typeof(PlayerNet), typeof(PlayerSound), typeof(Interactive));
+        root.tag = "Player";
+        var body = root.GetComponent<CharacterController>();
+        body.center = new Vector3(0, 0.9f, 0);
+        body.height = 1.8f;
+        body.radius = 0.3f;
+        root.GetComponent<PlayerInput>().enabled = root.GetComponent<PlayerMovement>().enabled = false;
+        var inventory = root.GetComponent<PlayerInventory>();
+        inventory.enabled = false;
+        inventory.interactibleLM = LayerMask.GetMask("Interactive", "NonCollidingInteractive");
+        var effects = root.GetComponent<EffectsController>();
+        Set(effects, "effectResists", resists);
         var fpView = Child<Transform>(root.transform, "FpView");
-        Child<Camera>(fpView, "Camera").gameObject.AddComponent<PlayerCamera>();
-        Child<Transform>(fpView, "FpHands");
+        fpView.localPosition = new Vector3(0, body.height + root.GetComponent<PlayerMovement>().fpViewHeightOffset, 0);
+        var camera = Child<Camera>(fpView, "Camera");
+        camera.tag = "MainCamera";
+        camera.gameObject.AddComponent<PlayerCamera>();
+        Set(inventory, "fpHands", Child<Transform>(fpView, "FpHands"));
         var tp = Child<PlayerAnimTP>(root.transform, "TP");
         tp.gameObject.AddComponent<CapsuleCollider>();
         tp.gameObject.AddComponent<Animator>();
+        Set(root.GetComponent<PlayerSound>(), "_animListener", tp.gameObject.AddComponent<AnimListener>());
         tp.aimTransform = tp.handRoot = Child<Transform>(tp.transform, "Aim");
         var avatar = Child<PlayerAvatar>(tp.transform, "Avatar");
         avatar.avatar = avatar.gameObject.AddComponent<NHAvatar>();
         avatar.nhItems = avatar.itemIds.Select(_ => new PlayerAvatar.NHItemArr { nhItemArr = new NHItem[0] }).ToArray();
         Child<TMPro.TextMeshPro>(tp.transform, "Name");
+        var drunk = Child<ParticleSystem>(root.transform, "DrunkParticles").gameObject;
+        drunk.SetActive(false);
+        Set(effects, "drunkParticles", drunk);
         var player = root.GetComponent<PlayerNet>();
         player.fpView = fpView.gameObject;
         player.playerAnimTP = tp;
@@ -129,6 +148,7 @@ public static partial class Scenes {
         var root = Engine.NewPrefab("Boar", typeof(NetworkObject), typeof(NavMeshAgent), typeof(Rigidbody), typeof(Animator), typeof(NetworkAnimator),
             typeof(AnimListener), typeof(Interactive), typeof(Vulnerable), typeof(Spawnable), typeof(CreatureBoar));
         root.GetComponent<NavMeshAgent>().stoppingDistance = 1.5f;
+        root.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
         root.GetComponent<Vulnerable>().hpInit = 100;
         var particles = Child<Transform>(root.transform, "ChargeParticles").gameObject;
         particles.SetActive(false);
@@ -202,10 +222,7 @@ public static partial class Scenes {
         Set(Obj<FurnitureManager>(), "furniturePlacesRoot", new GameObject("FurniturePlaces").transform);
         Obj<GameCommands>();
 
-        // The players: a prefab (both bodies), spawn points, an inventory container per player index, the voice chat.
-        var players = Obj<PlayerManager>();
-        players.playerMalePrefab = players.playerFemalePrefab = PlayerPrefab(Asset<EffectResists>("EffectResists.json"));
-        players.playerSpawnPos = Enumerable.Range(0, 4).Select(i => Point($"PlayerSpawn{i}", new Vector3(i, 0, 0))).ToArray();
+        // The players' inventory container per player index, the voice chat.
         Obj<ContainerManager>().playerContainers = Enumerable.Range(0, 4).Select(i => {
             var container = Obj<ContainerNet>();
             container.initSize = new Vector2Int(10, 1);
@@ -244,7 +261,12 @@ public static partial class Scenes {
 
         // The paddock (Game registers its animal count), its troughs and the animals' raid.
         var paddock = Obj<Paddock>();
-        Set(paddock, "castCollider", paddock.gameObject.AddComponent<BoxCollider>());
+        paddock.transform.position = new Vector3(-15, 0, -10);
+        var pen = paddock.gameObject.AddComponent<BoxCollider>();
+        pen.isTrigger = true;
+        pen.center = new Vector3(0, 1, 0);
+        pen.size = new Vector3(8, 2, 8);
+        Set(paddock, "castCollider", pen);
         Set(paddock, "minIncreasePopulationTime", 300f);
         Set(paddock, "maxIncreasePopulationTime", 600f);
         paddock.feederBarley = Trough(Feeder.Type.Food);
@@ -257,5 +279,11 @@ public static partial class Scenes {
         Set(enemyRaid, "walkToTarget", Point("EnemyRaidTarget", new Vector3(0, 0, 5)));
         Set(enemyRaid, "spawnPoints", new List<Transform> { Point("EnemyRaidSpawn", new Vector3(0, 0, 40)) });
         Set(enemyRaid, "enemyTypes", new List<Spawnable.Type> { Spawnable.Type.Boar });
+
+        // The players: a prefab (both bodies) and spawn points. PlayerManager's Start spawns the local player, so it
+        // comes last: the Starts that wait for that spawn have run before it.
+        var players = Obj<PlayerManager>();
+        players.playerMalePrefab = players.playerFemalePrefab = PlayerPrefab(Asset<EffectResists>("EffectResists.json"));
+        players.playerSpawnPos = Enumerable.Range(0, 4).Select(i => Point($"PlayerSpawn{i}", new Vector3(i, 0, 0))).ToArray();
     }
 }

@@ -1,8 +1,8 @@
 // The start: does the engine's part. Sets Application.dataPath (--data <folder>, else ./Data), puts the
 // boot objects in place, has Scenes put each scene's objects in place when the code loads it, and runs
-// the player loop until Application.Quit(). Lines on standard input are the player's hands: a line that
-// names a Button of the open scene clicks it, any other line is typed into the in-game console. The end
-// of the input quits the game.
+// the player loop until Application.Quit(). Lines on standard input are the player's hands (Hands: keys,
+// clicks, typing, walking up to an object...); any other line is typed into the in-game console. After each
+// line in the game scene a status line tells the game's state. The end of the input quits the game.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -14,8 +14,11 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Program {
-    /// <summary>Simulated seconds the loop runs after each typed line, and before quitting at the end of input.</summary>
+    /// <summary>Simulated seconds the loop runs after each console command, and before quitting at the end of input.</summary>
     const float Settle = 5f;
+
+    /// <summary>Simulated seconds the loop runs after each of the hands' lines (a key, a click...).</summary>
+    const float HandSettle = 2f;
 
     /// <summary>Simulated seconds a line waits for its button or console command to appear.</summary>
     const float Patience = 60f;
@@ -49,25 +52,33 @@ public static class Program {
             }
             line = line.Trim();
             if (line.Length == 0) continue;
-            Engine.RunUntil(() => FindButton(line) != null || DebugLogConsole.HasCommand(line.Split(' ')[0]),
-                Mathf.CeilToInt(Patience / Engine.frameStep));
-            var button = FindButton(line);
-            if (button != null) {
-                Debug.Log($"[host] click {line}");
-                button.OnPointerClick(new PointerEventData(EventSystem.current));
-            } else {
-                Debug.Log($"[host] console: {line}");
-                DebugLogConsole.ExecuteCommand(line);
-                Engine.RunSeconds(Settle);
-                if (GameStatus.Instance)
-                    Debug.Log($"[host] money={GameStatus.Instance.money.Value} exp={GameStatus.Instance.exp.Value} " +
-                        $"level={GameStatus.Instance.level.Value} day={DayNight.Instance.day.Value} time={DayNight.Instance.hours.Value:00}:{DayNight.Instance.minutes:00} " +
-                        $"customers={CustomersManager.Instance.CustomersList.Count} collectibles={CollectibleManager.Instance.collectibles.Count}");
-                continue;
+            bool console = false;
+            Engine.RunUntil(() => Ready(line, out console), Mathf.CeilToInt(Patience / Engine.frameStep));
+            try {
+                if (console || !Hands.Do(line)) {
+                    console = true;
+                    Debug.Log($"[host] console: {line}");
+                    DebugLogConsole.ExecuteCommand(line);
+                }
+            } catch (Exception e) {
+                Debug.LogException(e);
             }
-            Engine.RunSeconds(Settle);
+            Engine.RunSeconds(console ? Settle : HandSettle);
+            if (GameStatus.Instance) Debug.Log("[host] " + Hands.Status());
         }
         return 0;
+    }
+
+    /// <summary>Whether the line can be done now: its object is there (a hand's line), or its console command is registered.</summary>
+    static bool Ready(string line, out bool console) {
+        console = false;
+        try {
+            if (Hands.Ready(line)) return true;
+        } catch (Exception) {
+            return true;
+        }
+        console = DebugLogConsole.HasCommand(line.Split(' ')[0]);
+        return console;
     }
 
     /// <summary>The active, interactable Button of the open scene whose object bears this name.</summary>

@@ -1,6 +1,6 @@
 // Stand-in for the engine's physics components (UnityEngine.Collider and its kinds, CharacterController,
 // Rigidbody, Collision): colliders have world bounds from their transform, center and size; a controller's
-// Move stops at solid colliders; a body holds its state and moves only when told; nothing is simulated.
+// Move stops at solid colliders and slides along them; a body falls and flies by its velocity until it meets a collider.
 using System;
 using System.Linq;
 
@@ -135,13 +135,35 @@ namespace UnityEngine {
         }
     }
 
-    /// <summary>Holds the body's state; position and rotation are the transform's; forces change the velocity,
-    /// which nothing integrates: bodies do not fall or fly.</summary>
+    /// <summary>Holds the body's state; position and rotation are the transform's. Each fixed step a
+    /// non-kinematic body falls under gravity and moves by its velocity until its colliders' box meets a
+    /// solid collider: on a floor it comes to rest, against a wall it slides.</summary>
     public partial class Rigidbody : Component {
         public float mass = 1f;
         public bool isKinematic;
         public bool useGravity = true;
         public Vector3 velocity, angularVelocity;
+
+        public Rigidbody() => Physics.Hook();
+
+        internal void Simulate(float dt) {
+            if (isKinematic || destroyed || !go.activeInHierarchy) return;
+            if (useGravity) velocity += Physics.gravity * dt;
+            var motion = velocity * dt;
+            if (motion.sqrMagnitude < 1E-12f) return;
+            var own = go.GetComponentsInChildren<Collider>().Where(c => c.live && !c.isTrigger && c.attachedRigidbody == this).ToList();
+            if (own.Count == 0) { transform.position += motion; return; }
+            var box = own[0].bounds;
+            foreach (var c in own) box.Encapsulate(c.bounds);
+            float len = motion.magnitude;
+            var dir = motion / len;
+            var hits = Physics.Sweep(box, dir, len, Physics.AllLayers, QueryTriggerInteraction.Ignore, false,
+                c => c.attachedRigidbody == this || c.transform.IsChildOf(transform));
+            if (hits.Count == 0) { transform.position += motion; return; }
+            var hit = hits.OrderBy(h => h.distance).First();
+            transform.position += dir * Mathf.Max(0f, hit.distance - 1E-3f);
+            velocity = hit.normal.y > 0.5f ? Vector3.zero : Vector3.ProjectOnPlane(velocity, hit.normal);
+        }
 
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }

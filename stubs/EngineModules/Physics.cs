@@ -1,6 +1,6 @@
 // Stand-in for the engine's physics queries and messages (UnityEngine.Physics, RaycastHit, LayerMask):
 // rays and sweeps are tested against the colliders' world boxes, honouring layer masks and triggers;
-// each fixed step, overlapping boxes raise OnTrigger* (a trigger is involved) or OnCollision* (a
+// each fixed step, non-kinematic bodies move (Rigidbody.Simulate), then overlapping boxes raise OnTrigger* (a trigger is involved) or OnCollision* (a
 // non-kinematic body is involved) on both objects' scripts.
 using System;
 using System.Collections.Generic;
@@ -13,7 +13,8 @@ namespace UnityEngine {
         public Vector3 point, normal;
         public float distance;
         public Collider collider { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
+        /// <summary>The attached body's transform when there is one, else the collider's, as in the engine.</summary>
+        public Transform transform => collider == null ? null : rigidbody != null ? rigidbody.transform : collider.transform;
         public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
         public Vector2 textureCoord => Vector2.zero;
     }
@@ -22,6 +23,8 @@ namespace UnityEngine {
         public const int IgnoreRaycastLayer = 1 << 2;
         public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
         internal const int AllLayers = ~0;
+        /// <summary>How near two shapes touch without overlapping.</summary>
+        internal const float ContactOffset = 0.01f;
 
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers { get; set; } = true;
@@ -65,9 +68,11 @@ namespace UnityEngine {
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) =>
             Query(layerMask, queryTriggerInteraction).Where(c => c.bounds.SqrDistance(position) <= radius * radius).ToArray();
 
+        /// <summary>Colliders the capsule's box overlaps by more than a contact: the floor it stands on is not among them.</summary>
         public static Collider[] OverlapCapsule(Vector3 point0, Vector3 point1, float radius, int layerMask = AllLayers,
             QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) {
             var box = CapsuleBox(point0, point1, radius);
+            box.extents -= Vector3.one * ContactOffset;
             return Query(layerMask, queryTriggerInteraction).Where(c => c.bounds.Intersects(box)).ToArray();
         }
 
@@ -123,7 +128,9 @@ namespace UnityEngine {
                 hit = new RaycastHit { collider = c, distance = 0f, point = Vector3.zero, normal = -direction };
                 return true;
             }
-            if (!grown.IntersectRay(new Ray(box.center, direction), out float d) || d > maxDistance || direction == Vector3.zero) return false;
+            // A box touching a face is outside the inner box: moving along or away from the face meets nothing.
+            var test = inner.extents.x > 0f && inner.extents.y > 0f && inner.extents.z > 0f ? inner : grown;
+            if (!test.IntersectRay(new Ray(box.center, direction), out float d) || d > maxDistance || direction == Vector3.zero) return false;
             var p = box.center + direction * d;
             hit = new RaycastHit { collider = c, distance = d, point = target.ClosestPoint(p), normal = FaceNormal(grown, p) };
             return true;
@@ -151,6 +158,10 @@ namespace UnityEngine {
         }
 
         static void Step() {
+            foreach (var go in GameObject.all.ToList())
+                if (go.activeInHierarchy)
+                    foreach (var c in go.components.ToList())
+                        if (c is Rigidbody body) body.Simulate(Time.deltaTime);
             var cols = Colliders().Select(c => (c, b: c.bounds)).OrderBy(x => x.b.min.x).ToList();
             var now = new Dictionary<(Collider, Collider), bool>();
             for (int i = 0; i < cols.Count; i++) {
