@@ -102,19 +102,24 @@ public static class Hands {
     public static GameObject Find(string name, IEnumerable<GameObject> among, bool required = true) {
         int n = 1, hash = name.LastIndexOf('#');
         if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth)) { n = nth; name = name.Substring(0, hash); }
-        var found = among.Where(go => go.name == name || Label(go) == name || IsPath(go, name)).Skip(n - 1).FirstOrDefault();
+        var found = among.Where(go => Named(go, name) || Label(go) == name || IsPath(go, name)).Skip(n - 1).FirstOrDefault();
         if (found == null && required) throw new ArgumentException($"nothing named \"{name}\" is there");
         return found;
     }
 
-    static string Label(GameObject go) => go.GetComponentInChildren<TMP_Text>()?.text;
+    /// <summary>An object's name; a clone answers to its prefab's name too.</summary>
+    static bool Named(GameObject go, string name) => go.name == name || go.name == name + "(Clone)";
+
+    /// <summary>The text the object shows: its own or a direct child's.</summary>
+    static string Label(GameObject go) =>
+        (go.GetComponent<TMP_Text>() ?? go.GetComponentsInChildren<TMP_Text>().FirstOrDefault(t => t.transform.parent == go.transform))?.text;
 
     static bool IsPath(GameObject go, string path) {
         var names = path.Split('/');
         if (names.Length < 2) return false;
         var t = go.transform;
         for (int i = names.Length - 1; i >= 0; i--, t = t.parent)
-            if (t == null || t.name != names[i]) return false;
+            if (t == null || !Named(t.gameObject, names[i])) return false;
         return true;
     }
 
@@ -217,6 +222,14 @@ public static class Hands {
 
     // ---- what the player sees ----
 
+    /// <summary>The texts the HUD shows now (its open panel, popups, prompt, event log), by the name of their object.</summary>
+    public static string Hud() {
+        var hud = PlayerUI.Instance;
+        if (hud == null) return "";
+        return string.Join(" | ", hud.GetComponentsInChildren<TMP_Text>().Where(t => !string.IsNullOrEmpty(t.text))
+            .Select(t => $"{t.name}: {t.text}"));
+    }
+
     /// <summary>Where the local player stands and how: position, heading, on the ground or not, the capsule's height.</summary>
     static string Body() {
         var body = PlayerNet.Instance.transform;
@@ -230,7 +243,7 @@ public static class Hands {
         var status = GameStatus.Instance;
         var text = new StringBuilder($"money={status.money.Value} exp={status.exp.Value} level={status.level.Value} " +
             $"reputation={status.reputation.Value} cleanliness={status.cleanliness.Value} tavern={(status.isTavernOpen.Value ? "open" : "closed")} " +
-            $"day={DayNight.Instance.day.Value} time={DayNight.Instance.hours.Value:00}:{DayNight.Instance.minutes:00}");
+            $"day={DayNight.Instance.day.Value} time={(int)DayNight.Instance.dayTime:00}:{DayNight.Instance.minutes:00}");
         var player = PlayerNet.Instance;
         if (player != null) text.Append($" hp={player.hp.Value} state={player.playerState.Value} {Body()}");
         text.Append($" customers={CustomersManager.Instance.CustomersList.Count} items={CollectibleManager.Instance.collectibles.Count}");

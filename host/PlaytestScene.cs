@@ -66,13 +66,16 @@ public static partial class Scenes {
     /// PlayerNet turns them on for the local player (before PlayerSound hears of the spawn), and the view off for the others.</summary>
     static PlayerNet PlayerPrefab(EffectResists resists) {
         var root = Engine.NewPrefab("Player", typeof(NetworkObject), typeof(CharacterController), typeof(PlayerInput), typeof(PlayerMovement),
-            typeof(PlayerInventory), typeof(EffectsController), typeof(PlayerNet), typeof(PlayerSound), typeof(Interactive));
+            typeof(PlayerInventory), typeof(EffectsController), typeof(PlayerNet), typeof(PlayerSound), typeof(Rigidbody), typeof(Interactive));
+        // A kinematic body: a look that hits the body's colliders reaches the root's Interactive.
+        root.GetComponent<Rigidbody>().isKinematic = true;
         root.tag = "Player";
         var body = root.GetComponent<CharacterController>();
         body.center = new Vector3(0, 0.9f, 0);
         body.height = 1.8f;
         body.radius = 0.3f;
         root.GetComponent<PlayerInput>().enabled = root.GetComponent<PlayerMovement>().enabled = false;
+        root.GetComponent<PlayerMovement>().recievesFallDamage = true;
         var inventory = root.GetComponent<PlayerInventory>();
         inventory.enabled = false;
         inventory.interactibleLM = LayerMask.GetMask("Interactive", "NonCollidingInteractive");
@@ -85,7 +88,18 @@ public static partial class Scenes {
         camera.gameObject.AddComponent<PlayerCamera>();
         Set(inventory, "fpHands", Child<Transform>(fpView, "FpHands"));
         var tp = Child<PlayerAnimTP>(root.transform, "TP");
-        tp.gameObject.AddComponent<CapsuleCollider>();
+        // Its body, standing or fallen, is what another player looks at (to revive it).
+        tp.gameObject.tag = "PlayerTP";
+        tp.gameObject.layer = LayerMask.NameToLayer("Interactive");
+        var capsule = tp.gameObject.AddComponent<CapsuleCollider>();
+        capsule.center = body.center;
+        capsule.height = body.height;
+        capsule.radius = body.radius;
+        var fallen = Child<BoxCollider>(tp.transform, "FallenBody");
+        fallen.gameObject.layer = tp.gameObject.layer;
+        fallen.center = new Vector3(0, 0.2f, 0);
+        fallen.size = new Vector3(0.6f, 0.4f, 1.8f);
+        Set(tp, "_deadColliders", new Collider[] { fallen });
         tp.gameObject.AddComponent<Animator>();
         Set(root.GetComponent<PlayerSound>(), "_animListener", tp.gameObject.AddComponent<AnimListener>());
         tp.aimTransform = tp.handRoot = Child<Transform>(tp.transform, "Aim");
@@ -204,18 +218,27 @@ public static partial class Scenes {
         var soundHub = ScriptableObject.CreateInstance<SoundEventHub>();
         soundHub.soundEventLists = Assets<SoundEventList>("SoundEvents");
 
-        Obj<Game>().gameEventText = ScriptableObject.CreateInstance<GameEventText>();
-        Obj<GameStatus>().gameStatsConfig = Asset<GameStatsConfig>("GameStatsConfig.json");
+        var game = Obj<Game>();
+        game.gameEventText = Asset<GameEventText>("GameEventText.json");
+        var stats = Obj<GameStatus>().gameStatsConfig = Asset<GameStatsConfig>("GameStatsConfig.json");
+        stats.levelItems = new[] { new[] { "Carrot" }, new[] { "Stew" }, new[] { "Stew", "Bowl" }, new[] { "Axe" } }
+            .Select(names => new GameStatsConfig.ItemDataArray { itemData = names.Select(Item).ToArray() }).ToArray();
         var dayNight = Obj<DayNight>();
-        Set(dayNight, "sunLight", Child<Light>(dayNight.transform, "Sun"));
-        Set(dayNight, "moonLight", Child<Light>(dayNight.transform, "Moon"));
+        var sun = Child<Light>(dayNight.transform, "Sun");
+        Set(dayNight, "sunLight", sun);
+        // The moon turns with the sun, on its far side.
+        var moon = Child<Light>(sun.transform, "Moon");
+        moon.transform.localRotation = Quaternion.Euler(180, 0, 0);
+        Set(dayNight, "moonLight", moon);
         Set(dayNight, "globalVolume", Volume(dayNight.transform, "GlobalVolume"));
         Set(dayNight, "darkForestVolume", Volume(dayNight.transform, "DarkForestVolume"));
         var quests = Obj<QuestManager>();
         quests.questDataHub = questHub;
         quests.genericQuestControllers = new[] { FoodDelivery().gameObject };
         Obj<InteractiveManager>();
-        Obj<ItemManager>().itemDataHub = itemHub;
+        var itemManager = Obj<ItemManager>();
+        itemManager.itemDataHub = itemHub;
+        itemManager.reviveItemData = Item("ReviveKit");
         Obj<RecipeManager>().recipeDataHub = recipeHub;
         Set(Obj<SoundManager>(), "_hub", soundHub);
         Set(Obj<JukeboxManager>(), "_jukeboxData", ScriptableObject.CreateInstance<JukeboxData>());
@@ -247,6 +270,7 @@ public static partial class Scenes {
 
         // Items dropped in the world.
         var collectible = Engine.NewPrefab("Collectible", typeof(NetworkObject), typeof(Rigidbody), typeof(BoxCollider), typeof(Interactive), typeof(CollectibleNet));
+        collectible.layer = LayerMask.NameToLayer("Interactive");
         collectible.GetComponent<CollectibleNet>().interactive = collectible.GetComponent<Interactive>();
         Obj<CollectibleManager>().defaultCollPrefab = collectible.GetComponent<CollectibleNet>();
 
@@ -279,6 +303,8 @@ public static partial class Scenes {
         Set(enemyRaid, "walkToTarget", Point("EnemyRaidTarget", new Vector3(0, 0, 5)));
         Set(enemyRaid, "spawnPoints", new List<Transform> { Point("EnemyRaidSpawn", new Vector3(0, 0, 40)) });
         Set(enemyRaid, "enemyTypes", new List<Spawnable.Type> { Spawnable.Type.Boar });
+
+        HudScene(game, Item, questHub.questData.First(q => q.id == 2));
 
         // The players: a prefab (both bodies) and spawn points. PlayerManager's Start spawns the local player, so it
         // comes last: the Starts that wait for that spawn have run before it.

@@ -39,6 +39,7 @@ public static class Program {
             lines.CompleteAdding();
         }) { IsBackground = true }.Start();
 
+        string shown = "";
         while (!Engine.hasQuit) {
             string line = null;
             // The loop runs while the player's next line is awaited, at most a frame a step of real time.
@@ -64,7 +65,11 @@ public static class Program {
                 Debug.LogException(e);
             }
             Engine.RunSeconds(console ? Settle : HandSettle);
-            if (GameStatus.Instance) Debug.Log("[host] " + Hands.Status());
+            if (!GameStatus.Instance) continue;
+            Debug.Log("[host] " + Hands.Status());
+            // The HUD's texts, when they changed.
+            string hud = Hands.Hud();
+            if (hud != shown) Debug.Log("[host] hud: " + (shown = hud));
         }
         return 0;
     }

@@ -322,7 +322,8 @@ public class DayNight : NetworkBehaviour
     private void SyncTime(byte oldHours, byte newHours)
     {
         // Clients snap to the whole hour the server sends, dropping minutes; between server hour
-        // changes each machine advances dayTime locally in Update.
+        // changes each machine advances dayTime locally in Update. The server keeps its own minutes.
+        if (IsServer) return;
         dayTime = newHours;
     }
 

@@ -132,15 +132,13 @@ public class GameCommands : MonoBehaviour
 
     void AddEffect(string effectType, int effectDuration, int value)
     {
-        // An unknown name leaves the default enum value, so the effect is still sent.
-        System.Enum.TryParse(effectType, out EffectsController.EffectType effect);
+        if (!System.Enum.TryParse(effectType, out EffectsController.EffectType effect)) return;
 
         EffectsController.Instance.AddEffectServerRpc(effect, effectDuration, value);
     }
 
     void HitPlayer(ulong playerId, short damage)
     {
-        PlayerNet.Instance.HitServerRpc(damage, EffectsController.EffectType.Physical);
         // The id indexes the player list directly, so an id past its end throws.
         PlayerManager.Instance.players[playerId].HitServerRpc(damage, EffectsController.EffectType.Physical);
     }

@@ -49,7 +49,7 @@ public class GameEventText : ScriptableObject
     public bool TryGetText(GameEvent e, uint obj, int value, out string text)
     {
         text = "";
-        if (e == GameEvent.Undefined || !gameEventDict.ContainsKey(e))
+        if (e == GameEvent.Undefined || !gameEventDict.ContainsKey(e) || !gameEventDict[e].show)
             return false;
 
         text = GetText(e, obj, value);

@@ -159,7 +159,7 @@ public class PlayerMovement : MonoBehaviour
                              fallMinMaxSub;
                 if (recievesFallDamage && lerp > 0f)
                 {
-                    Mathf.Lerp(fallDamageAtMinSpeed, fallDamageAtMaxSpeed, lerp);
+                    PlayerNet.Instance.HitServerRpc((short)Mathf.Lerp(fallDamageAtMinSpeed, fallDamageAtMaxSpeed, lerp), EffectsController.EffectType.Physical);
                     onSoundEvent?.Invoke(SoundEvent.FallDamage, 0);
                 }
                 else
