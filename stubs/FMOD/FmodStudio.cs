@@ -1,6 +1,8 @@
 // Stand-in for FMOD's Studio API (namespace FMOD.Studio): event instances, buses and the studio system
-// keep the state the scripts set and read back; nothing plays. Handles are structs, as in the library:
-// their state lives in a table keyed by handle, so copies share it.
+// keep the state the scripts set and read back; nothing is heard. An instance of an event whose length is
+// known (RuntimeManager.eventLengths) plays for that long in simulated (unscaled) time, its timeline
+// following, then stops by itself, as a non-looping event does; other instances play until stopped.
+// Handles are structs, as in the library: their state lives in a table keyed by handle, so copies share it.
 using System;
 using System.Collections.Generic;
 
@@ -14,6 +16,7 @@ namespace FMOD.Studio {
             internal bool released;
             internal float volume = 1f;
             internal int timelinePosition;
+            internal float length, startedAt;
             internal ATTRIBUTES_3D attributes;
             internal readonly Dictionary<string, float> parameters = new Dictionary<string, float>();
         }
@@ -23,9 +26,10 @@ namespace FMOD.Studio {
 
         public IntPtr handle;
 
-        internal static EventInstance Create() {
+        /// <summary>A new instance; a length above 0 (seconds) makes it stop by itself once played through.</summary>
+        internal static EventInstance Create(float length) {
             var instance = new EventInstance { handle = new IntPtr(++_nextHandle) };
-            instances[instance.handle] = new State();
+            instances[instance.handle] = new State { length = length };
             return instance;
         }
 
@@ -34,7 +38,22 @@ namespace FMOD.Studio {
             foreach (var h in new List<IntPtr>(instances.Keys)) new EventInstance { handle = h }.stop(STOP_MODE.IMMEDIATE);
         }
 
-        State state => instances.TryGetValue(handle, out var s) ? s : null;
+        // An instance whose length has played has stopped (and, released, is freed) by the time it is looked at.
+        State state {
+            get {
+                if (!instances.TryGetValue(handle, out var s)) return null;
+                if (s.playback != PLAYBACK_STATE.PLAYING || s.length <= 0f || Position(s) < s.length * 1000f) return s;
+                s.timelinePosition = (int)(s.length * 1000f);
+                s.playback = PLAYBACK_STATE.STOPPED;
+                if (!s.released) return s;
+                instances.Remove(handle);
+                return null;
+            }
+        }
+
+        // Milliseconds into the timeline: with a length, it moves on while playing.
+        static int Position(State s) => s.length > 0f && s.playback == PLAYBACK_STATE.PLAYING
+            ? s.timelinePosition + (int)Math.Round((UnityEngine.Time.unscaledTime - s.startedAt) * 1000f) : s.timelinePosition;
 
         public bool isValid() => state != null;
 
@@ -42,6 +61,8 @@ namespace FMOD.Studio {
             var s = state;
             if (s == null) return RESULT.ERR_INVALID_HANDLE;
             s.playback = PLAYBACK_STATE.PLAYING;
+            s.timelinePosition = 0;
+            s.startedAt = UnityEngine.Time.unscaledTime;
             return RESULT.OK;
         }
 
@@ -49,6 +70,7 @@ namespace FMOD.Studio {
         public RESULT stop(STOP_MODE mode) {
             var s = state;
             if (s == null) return RESULT.ERR_INVALID_HANDLE;
+            s.timelinePosition = Position(s);
             s.playback = PLAYBACK_STATE.STOPPED;
             if (s.released) instances.Remove(handle);
             return RESULT.OK;
@@ -90,17 +112,18 @@ namespace FMOD.Studio {
             return RESULT.OK;
         }
 
-        // The timeline holds the position last set (in milliseconds); nothing advances it.
+        // The timeline holds the position last set (in milliseconds), moved on as it plays when the length is known.
         public RESULT setTimelinePosition(int position) {
             var s = state;
             if (s == null) return RESULT.ERR_INVALID_HANDLE;
             s.timelinePosition = position;
+            s.startedAt = UnityEngine.Time.unscaledTime;
             return RESULT.OK;
         }
 
         public RESULT getTimelinePosition(out int position) {
             var s = state;
-            position = s?.timelinePosition ?? 0;
+            position = s == null ? 0 : Position(s);
             return s == null ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
         }
     }

@@ -1,6 +1,9 @@
 // Stand-in for FMOD's Unity integration (namespace FMODUnity): the runtime manager, event references,
-// the event emitter component. No banks ship, so every event and bus is taken to exist; nothing plays.
+// the event emitter component. No banks ship, so every event and bus is taken to exist; nothing is heard.
+// The host gives the lengths of the events it ships (eventLengths, by path): their instances stop by
+// themselves once played through.
 using System;
+using System.Collections.Generic;
 using FMOD;
 using FMOD.Studio;
 using UnityEngine;
@@ -19,7 +22,12 @@ namespace FMODUnity {
     public static class RuntimeManager {
         public static FMOD.Studio.System StudioSystem => default;
 
-        public static EventInstance CreateInstance(EventReference eventReference) => EventInstance.Create();
+        /// <summary>Seconds each event lasts, by its path, as the host gives them (the banks would know); an event
+        /// not listed plays until stopped.</summary>
+        public static readonly Dictionary<string, float> eventLengths = new Dictionary<string, float>();
+
+        public static EventInstance CreateInstance(EventReference eventReference) =>
+            EventInstance.Create(eventReference.Path != null && eventLengths.TryGetValue(eventReference.Path, out float length) ? length : 0f);
 
         // A one-shot is started, released and left to finish: nothing can reach it, so nothing is kept.
         public static void PlayOneShot(EventReference eventReference, Vector3 position = default) { }
