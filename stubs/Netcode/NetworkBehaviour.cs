@@ -1,6 +1,7 @@
 // Stand-in for Unity.Netcode's NetworkBehaviour and RPC attributes: a script on a NetworkObject that learns
 // of its spawn and despawn. Without the library's code generation, calling an RPC method runs its body in
-// this process, which is what the host does.
+// this process, which is what the host does; a ClientRpc whose ClientRpcParams target other clients only
+// does not run here (RpcTargets.cs).
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -16,6 +17,8 @@ namespace Unity.Netcode {
         bool varInit;
 
         internal readonly List<NetworkVariableBase> NetworkVariableFields = new List<NetworkVariableBase>();
+
+        protected NetworkBehaviour() => RpcTargets.Patch(GetType().Assembly);
 
         public NetworkManager NetworkManager => NetworkObject != null && NetworkObject.networkManager != null
             ? NetworkObject.networkManager : NetworkManager.Singleton;
