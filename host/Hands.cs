@@ -243,7 +243,8 @@ public static class Hands {
         var status = GameStatus.Instance;
         var text = new StringBuilder($"money={status.money.Value} exp={status.exp.Value} level={status.level.Value} " +
             $"reputation={status.reputation.Value} cleanliness={status.cleanliness.Value} tavern={(status.isTavernOpen.Value ? "open" : "closed")} " +
-            $"day={DayNight.Instance.day.Value} time={(int)DayNight.Instance.dayTime:00}:{DayNight.Instance.minutes:00}");
+            $"day={DayNight.Instance.day.Value} time={(int)DayNight.Instance.dayTime:00}:{DayNight.Instance.minutes:00} " +
+            $"sun={GameObject.Find("Sun")?.GetComponent<Light>().intensity:0.0} moon={GameObject.Find("Moon")?.GetComponent<Light>().intensity:0.0}");
         var player = PlayerNet.Instance;
         if (player != null) text.Append($" hp={player.hp.Value} state={player.playerState.Value} {Body()}");
         text.Append($" customers={CustomersManager.Instance.CustomersList.Count} items={CollectibleManager.Instance.collectibles.Count}");

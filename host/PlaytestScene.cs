@@ -37,6 +37,10 @@ public static partial class Scenes {
         return asset;
     }
 
+    /// <summary>An animator controller (no clips: its states, their lengths and events) from its JSON file in Assets/Animators/.</summary>
+    static RuntimeAnimatorController Controller(string name) =>
+        JsonUtility.FromJson<RuntimeAnimatorController>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "Animators", name + ".json")));
+
     /// <summary>The assets of a kind: every JSON file of Assets/folder, in name order.</summary>
     static T[] Assets<T>(string folder) where T : ScriptableObject =>
         Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "Assets", folder), "*.json").Order()

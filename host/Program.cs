@@ -39,7 +39,6 @@ public static class Program {
             lines.CompleteAdding();
         }) { IsBackground = true }.Start();
 
-        string shown = "";
         while (!Engine.hasQuit) {
             string line = null;
             // The loop runs while the player's next line is awaited, at most a frame a step of real time.
@@ -51,28 +50,36 @@ public static class Program {
                 Engine.Frame();
                 break;
             }
-            line = line.Trim();
-            if (line.Length == 0) continue;
-            bool console = false;
-            Engine.RunUntil(() => Ready(line, out console), Mathf.CeilToInt(Patience / Engine.frameStep));
-            try {
-                if (console || !Hands.Do(line)) {
-                    console = true;
-                    Debug.Log($"[host] console: {line}");
-                    DebugLogConsole.ExecuteCommand(line);
-                }
-            } catch (Exception e) {
-                Debug.LogException(e);
-            }
-            Engine.RunSeconds(console ? Settle : HandSettle);
-            if (!GameStatus.Instance) continue;
-            Debug.Log("[host] " + Hands.Status());
-            // The HUD's texts, when they changed.
-            string hud = Hands.Hud();
-            if (hud != shown) Debug.Log("[host] hud: " + (shown = hud));
+            Line(line);
         }
         return 0;
     }
+
+    /// <summary>One line of the player's: waits for its object or command, does it (a hand's line, else a console
+    /// command), lets the game run, then tells the game's state.</summary>
+    public static void Line(string line) {
+        line = line.Trim();
+        if (line.Length == 0) return;
+        bool console = false;
+        Engine.RunUntil(() => Ready(line, out console), Mathf.CeilToInt(Patience / Engine.frameStep));
+        try {
+            if (console || !Hands.Do(line)) {
+                console = true;
+                Debug.Log($"[host] console: {line}");
+                DebugLogConsole.ExecuteCommand(line);
+            }
+        } catch (Exception e) {
+            Debug.LogException(e);
+        }
+        Engine.RunSeconds(console ? Settle : HandSettle);
+        if (!GameStatus.Instance) return;
+        Debug.Log("[host] " + Hands.Status());
+        // The HUD's texts, when they changed.
+        string hud = Hands.Hud();
+        if (hud != shown) Debug.Log("[host] hud: " + (shown = hud));
+    }
+
+    static string shown = "";
 
     /// <summary>Whether the line can be done now: its object is there (a hand's line), or its console command is registered.</summary>
     static bool Ready(string line, out bool console) {

@@ -204,7 +204,9 @@ public static partial class Scenes {
             var n = Child<StatusNotification>(manager.transform, kind);
             n.gameObject.SetActive(false);
             Set(n, "valueText", Child<TextMeshProUGUI>(n.transform, "Value"));
-            Set(n, "animator", n.gameObject.AddComponent<Animator>());
+            var animator = n.gameObject.AddComponent<Animator>();
+            animator.runtimeAnimatorController = Controller("Notification");
+            Set(n, "animator", animator);
             Set(n, "fillBar", Child<Image>(n.transform, "Bar"));
             Set(manager, kind + "Notification", n);
         }
