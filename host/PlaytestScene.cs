@@ -213,6 +213,9 @@ public static partial class Scenes {
         recipes[0].itemData = Item("Stew");
         recipes[0].containerItemData = Item("Bowl");
         recipes[0].ingredients.Add(Item("Carrot"), 2);
+        Tool(Item("Axe"), Interactive.Layer.Vulnerable);
+        Tool(Item("Broom"), Interactive.Layer.Useable | Interactive.Layer.Mess);
+        Tool(Item("Hammer"), Interactive.Layer.Breakage);
         var itemHub = ScriptableObject.CreateInstance<ItemDataHub>();
         itemHub.itemData = items;
         var recipeHub = ScriptableObject.CreateInstance<RecipeDataHub>();

@@ -122,7 +122,9 @@ public static partial class Scenes {
 
         // The panels each player state opens: the info screen's four tabs, the death screen.
         var info = InfoScreen(hud, cell, ui);
-        var states = new PlayerUI.PlayerStateUI();
+        var states = hudStates = new PlayerUI.PlayerStateUI();
+        hudRoot = hud;
+        hudCell = cell;
         foreach (var state in new[] { PlayerInventory.State.Inventory, PlayerInventory.State.Recipes, PlayerInventory.State.Quests, PlayerInventory.State.Status })
             states.Add((int)state, info);
         states.Add((int)PlayerInventory.State.Dead, DeathScreen(hud));
@@ -224,6 +226,20 @@ public static partial class Scenes {
         Set(level, "container", container.transform);
         Set(level, "leftWing", Child<RectTransform>(container, "LeftWing"));
         Set(level, "rightWing", Child<RectTransform>(container, "RightWing"));
+    }
+
+    // ---- for the areas' panels, built after the HUD ----
+
+    static RectTransform hudRoot;
+    static PlayerUI.PlayerStateUI hudStates;
+    /// <summary>The inventory cell prefab the HUD's grids share.</summary>
+    static ContainerItemUI hudCell;
+
+    /// <summary>A HUD panel that a player state opens (a chest, a device, a shop...).</summary>
+    public static RectTransform StatePanel(PlayerInventory.State state, string name) {
+        var panel = Panel(hudRoot, name);
+        hudStates.Add((int)state, panel);
+        return panel;
     }
 
     // ---- prefabs and widgets the panels share ----
