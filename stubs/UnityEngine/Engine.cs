@@ -160,9 +160,11 @@ namespace UnityEngine {
             if (c is Behaviour b && b.m_Enabled && !c.destroyed && c.go.activeInHierarchy) Enable(b);
         }
 
+        // As in the engine, a behaviour joins the end of the update order when it is enabled (again).
         internal static void Enable(Behaviour b) {
             if (b.enabledState) return;
             b.enabledState = true;
+            if (creation.ContainsKey(b)) creation[b] = _order++;
             Send(b, "OnEnable");
         }
 
@@ -190,8 +192,9 @@ namespace UnityEngine {
             }
         }
 
+        // Those enabled during the pass get the message from the next frame on, as in the engine.
         static void Each(string message) {
-            foreach (var b in Alive().ToList()) {
+            foreach (var b in Alive().Where(b => b.enabledState).ToList()) {
                 if (b.destroyed || !b.enabledState || !(b is MonoBehaviour m) || !m.started) continue;
                 var mi = FindMethod(b.GetType(), message, 0);
                 if (mi != null) Call(b, mi, null);
