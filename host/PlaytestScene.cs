@@ -222,8 +222,6 @@ public static partial class Scenes {
         recipeHub.recipeData = recipes;
         var questHub = ScriptableObject.CreateInstance<QuestDataHub>();
         questHub.questData = Assets<QuestData>("Quests");
-        var soundHub = ScriptableObject.CreateInstance<SoundEventHub>();
-        soundHub.soundEventLists = Assets<SoundEventList>("SoundEvents");
 
         var game = Obj<Game>();
         game.gameEventText = Asset<GameEventText>("GameEventText.json");
@@ -247,8 +245,8 @@ public static partial class Scenes {
         itemManager.itemDataHub = itemHub;
         itemManager.reviveItemData = Item("ReviveKit");
         Obj<RecipeManager>().recipeDataHub = recipeHub;
-        Set(Obj<SoundManager>(), "_hub", soundHub);
-        Set(Obj<JukeboxManager>(), "_jukeboxData", ScriptableObject.CreateInstance<JukeboxData>());
+        Set(Obj<SoundManager>(), "_hub", SoundHub());
+        Set(Obj<JukeboxManager>(), "_jukeboxData", Asset<JukeboxData>("Jukebox.json"));
         Set(Obj<FurnitureManager>(), "furniturePlacesRoot", new GameObject("FurniturePlaces").transform);
         Obj<GameCommands>();
 
@@ -312,6 +310,7 @@ public static partial class Scenes {
         Set(enemyRaid, "enemyTypes", new List<Spawnable.Type> { Spawnable.Type.Boar });
 
         HudScene(game, Item, questHub.questData.First(q => q.id == 2));
+        MiscScene(Item);
 
         // The players: a prefab (both bodies) and spawn points. PlayerManager's Start spawns the local player, so it
         // comes last: the Starts that wait for that spawn have run before it.

@@ -24,8 +24,10 @@ public static partial class Scenes {
         volume.profile.Add<LensDistortion>();
         volume.gameObject.AddComponent<GlobalVolumeSettings>();
         var music = Obj<GameMusic>();
-        foreach (var track in new[] { "_dayMusic", "_nightMusic", "_battleMusic", "_caveMusic" })
+        foreach (var (track, seconds) in new[] { ("_dayMusic", 150f), ("_nightMusic", 150f), ("_battleMusic", 90f), ("_caveMusic", 120f) }) {
             Set(music, track, new FMODUnity.EventReference { Path = "event:/Music/" + track.Substring(1) });
+            FMODUnity.RuntimeManager.eventLengths["event:/Music/" + track.Substring(1)] = seconds;
+        }
 
         // Eating from the bag: a dish restores health and speeds its eater up. The second level opens a quest.
         Obj<InventoryItemUseManager>().food.Add(new UsableInventoryItem {

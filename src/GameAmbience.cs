@@ -27,6 +27,7 @@ public class GameAmbience : MonoBehaviour
 
     private void Start()
     {
+        SetAmbience(Ambience.Forest);
     }
 
     public void SetAmbience(Ambience a)
