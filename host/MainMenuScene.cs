@@ -132,7 +132,7 @@ public static partial class Scenes {
 
         var video = panels[1];
         Set(m, "scrResCL", Carousel(video, "Resolution", m.OnScrResDD));
-        Set(m, "scrModeCL", Carousel(video, "ScreenMode", m.OnScrModeDD, "Fullscreen", "Exclusive", "Windowed"));
+        Set(m, "scrModeCL", Carousel(video, "ScreenMode", m.OnScrModeDD, "Exclusive", "FullScreenWindow", "Windowed"));
         Set(m, "qualityCL", Carousel(video, "Quality", m.OnQualityDD, "Low", "Medium", "High"));
         Set(m, "fpsLimitCL", Carousel(video, "FpsLimit", m.OnFpsLimitDD,
             AppSettingsMenu.fpsLimitArray.Select(f => f == 0 ? "Unlimited" : f.ToString()).ToArray()));
@@ -268,11 +268,14 @@ public static partial class Scenes {
         return f;
     }
 
+    /// <summary>A carousel with its label and its left and right arrow buttons ("Name<", "Name>").</summary>
     static CarouselList Carousel(Transform parent, string name, UnityAction<int> onValueChanged, params string[] options) {
         var c = Child<CarouselList>(parent, name);
         Set(c, "_labelText", Child<TextMeshProUGUI>(c.transform, "Label"));
         c.options.AddRange(options);
         c.onValueChanged.AddListener(onValueChanged);
+        Btn(c.transform, name + "<", c.OnLeftButton);
+        Btn(c.transform, name + ">", c.OnRightButton);
         return c;
     }
 }

@@ -1,0 +1,46 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The menus as the player uses them: the host's input lines on the main menu, its panels and the pause menu.</summary>
+public class MenuTests : World {
+    /// <summary>One of the player's lines, as the host does it: waits for its object, does it, lets the game run.</summary>
+    static void Do(string line) {
+        Assert.True(Engine.RunUntil(() => Hands.Ready(line), 3000), line + " is there");
+        Assert.True(Hands.Do(line), line);
+        Engine.RunSeconds(2f);
+    }
+
+    static string SettingsFile => File.ReadAllText(Path.Combine(Application.dataPath, "settings.json"));
+
+    static void MainMenu() {
+        Boot();
+        RunUntilScene("MainMenu");
+    }
+
+    [Fact]
+    public void AScreenModeTrialRevertsUnconfirmedAndARebindSwapsTheKeyInUse() {
+        MainMenu();
+        Do("Settings");
+        Do("Video");
+        Do("ScreenMode>");
+        Do("Apply");
+        Assert.Equal(FullScreenMode.FullScreenWindow, Screen.fullScreenMode);
+        Engine.RunSeconds(10f);
+        Assert.Equal(FullScreenMode.ExclusiveFullScreen, Screen.fullScreenMode);
+        Assert.Contains("\"screenMode\": 0", SettingsFile);
+
+        Do("ScreenMode>");
+        Do("Apply");
+        Do("Confirm");
+        Assert.Contains("\"screenMode\": 1", SettingsFile);
+
+        Do("Settings");
+        Do("Keybinds");
+        Do("use");
+        Do("key W");
+        Do("Apply");
+        Assert.Contains("\"use\": 119", SettingsFile);
+        Assert.Contains("\"forward\": 101", SettingsFile);
+    }
+}
