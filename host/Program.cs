@@ -54,6 +54,7 @@ public static class Program {
             if (line.Length == 0) continue;
             bool console = false;
             Engine.RunUntil(() => Ready(line, out console), Mathf.CeilToInt(Patience / Engine.frameStep));
+            Engine.Frame(); // the frame that shows it: a new scene's Starts run before the player acts
             try {
                 if (console || !Hands.Do(line)) {
                     console = true;

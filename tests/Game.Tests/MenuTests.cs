@@ -16,6 +16,7 @@ public class MenuTests : World {
     static void MainMenu() {
         Boot();
         RunUntilScene("MainMenu");
+        Engine.RunSeconds(1f);
     }
 
     [Fact]
@@ -42,5 +43,43 @@ public class MenuTests : World {
         Do("Apply");
         Assert.Contains("\"use\": 119", SettingsFile);
         Assert.Contains("\"forward\": 101", SettingsFile);
+    }
+
+    [Fact]
+    public void TheCharacterCreatorsLookIsSavedAndTheHostedPlayerGetsIt() {
+        MainMenu();
+        Do("Avatar");
+        Do("Female");
+        Do("type PlayerName Innkeeper");
+        Do("HairI+");
+        Do("Apply");
+        var avatar = AppSettingsManager.Instance.appSettings.avatar;
+        Assert.Equal(1, avatar.body);
+        Assert.Contains("\"name\": \"Innkeeper\"", SettingsFile);
+
+        Do("NewGame");
+        RunUntilScene("Playtest");
+        Engine.RunSeconds(1f);
+        Assert.Equal("Innkeeper", Master.Instance.clientNames[0]);
+        Assert.Equal(1, Master.Instance.clientBodies[0]);
+        Assert.Equal(avatar.itemIds, Master.Instance.clientSkins[0]);
+    }
+
+    [Fact]
+    public void ANewGameTakesATypedFreeNameAndItsHostOptionReachesTheGame() {
+        MainMenu();
+        File.WriteAllText(Path.Combine(Application.dataPath, "saves", "mytav.sav"), "");
+        SaveManager.Instance.UpdSaveGames();
+        Do("type GameName MyTav");
+        Assert.False(Hands.Ready("NewGame"), "a taken name is refused");
+        Do("type GameName Inn");
+        Do("HostOptions");
+        Do("ForbidClientsRemoveFurniture");
+        Do("Back");
+        Do("NewGame");
+        RunUntilScene("Playtest");
+        Engine.RunSeconds(1f);
+        Assert.Equal("inn", SaveManager.Instance.saveName);
+        Assert.True(FurnitureManager.Instance.forbidClientsRemoveFurniture.Value);
     }
 }
