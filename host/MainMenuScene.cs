@@ -77,7 +77,7 @@ public static partial class Scenes {
         SetButton(load, "backups", backupsButton);
         Set(load, "confirmDeleteUI", confirmDelete.gameObject);
         Set(load, "confirmDeleteText", Child<TextMeshProUGUI>(confirmDelete, "Text"));
-        Set(load, "loadBackupUI", Panel(load.transform, "LoadBackup").gameObject);
+        Set(load, "loadBackupUI", LoadBackupPanel(load, menu, element).gameObject);
         Set(load, "forbidClientsRemoveFurnitureToggle", Tog(load.transform, "ForbidClientsRemoveFurniture", menu.ForbidClientsRemoveFurniture));
 
         // Joining: by address (Uip), a Steam lobby's friends-only filter; the error and loading texts.
@@ -105,6 +105,19 @@ public static partial class Scenes {
             Debug.Log($"[host] main menu shows \"{version.text}\", game name \"{name.text}\"");
         };
         Engine.onUpdate += shown;
+    }
+
+    /// <summary>The backups' panel of the Load Game screen: a save's backups, listed as its saves are, with their own host
+    /// options and a LoadBackup button (its Load would clash with the screen's).</summary>
+    static LoadBackupUI LoadBackupPanel(LoadGameUI load, MainMenu menu, SavedGameElement element) {
+        var ui = Panel(load.transform, "LoadBackup").gameObject.AddComponent<LoadBackupUI>();
+        Set(ui, "savedGamesRoot", Panel(ui.transform, "Backups", true));
+        Set(ui, "savedGameElementPrefab", element);
+        Set(ui, "friendsOnlyLoad", Tog(ui.transform, "FriendsOnly"));
+        Set(ui, "forbidClientsRemoveFurnitureToggle", Tog(ui.transform, "ForbidClientsRemoveFurniture", menu.ForbidClientsRemoveFurniture));
+        SetButton(ui, "loadGame", Btn(ui.transform, "LoadBackup", ui.LoadGame));
+        Btn(ui.transform, "Back", load.HideLoadBackup);
+        return ui;
     }
 
     /// <summary>The settings menu on its state screen: five tabs of controls wired to their handlers.</summary>

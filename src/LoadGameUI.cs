@@ -133,6 +133,13 @@ public class LoadGameUI : MonoBehaviour
         savedGameElements.Clear();
         _selectables.Clear();
         _selectedIndex = 0;
+        // Nothing is selected until a record is: Load, Delete and Backups wait for it.
+        gameName = "";
+        _canLoadGame = false;
+        loadGameButton.interactable = deleteGameButton.interactable = backupsButton.interactable = false;
+        Color offColor = Color.white;
+        offColor.a = 0.25f;
+        loadGameButtonImg.color = loadGameButtonText.color = deleteGameButtonImg.color = deleteGameButtonText.color = backupsButtonImg.color = backupsButtonText.color = offColor;
 
         foreach (Transform box in savedGamesRoot) Destroy(box.gameObject);
 

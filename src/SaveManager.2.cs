@@ -157,14 +157,9 @@ public class SaveManager : MonoBehaviour
                 StopAllCoroutines();
             }
 
-            if (_enableAutoSave && !NetworkManager.Singleton.IsServer)
-            {
-                // Only the server writes saves. This clears the flag for the rest of the session,
-                // so a client that later hosts gets no autosave until Start runs again.
-                _enableAutoSave = false;
-            }
-
-            if (_enableAutoSave)
+            // Only the server writes saves, and only the game scene has a game to save; the network
+            // scene loads before anything is hosted.
+            if (_enableAutoSave && scene.name == Master.Instance.gameSceneName && NetworkManager.Singleton.IsServer)
             {
                 StartCoroutine(AutoSaveC());
             }

@@ -1,3 +1,4 @@
+using IngameDebugConsole;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -18,6 +19,14 @@ public class MenuTests : World {
         RunUntilScene("MainMenu");
         Engine.RunSeconds(1f);
     }
+
+    /// <summary>The player quits and starts the game again, with the data folder as it was left.</summary>
+    static void Restart() {
+        Engine.Reset();
+        MainMenu();
+    }
+
+    static string Saves => Path.Combine(Application.dataPath, "saves");
 
     [Fact]
     public void AScreenModeTrialRevertsUnconfirmedAndARebindSwapsTheKeyInUse() {
@@ -81,5 +90,49 @@ public class MenuTests : World {
         Engine.RunSeconds(1f);
         Assert.Equal("inn", SaveManager.Instance.saveName);
         Assert.True(FurnitureManager.Instance.forbidClientsRemoveFurniture.Value);
+    }
+
+    [Fact]
+    public void TheAutosaveSavesOnItsPeriodKeepsTheSettingsCountOfBackupsAndABackupLoads() {
+        MainMenu();
+        Do("Settings");
+        Do("set AutosavePeriod 1");
+        Do("Apply");
+        var settings = Path.Combine(Application.dataPath, "settings.json");
+        File.WriteAllText(settings, SettingsFile.Replace("\"autoSaveBackupCount\": 10", "\"autoSaveBackupCount\": 1"));
+        var oldBackup = Path.Combine(Saves, "tavern0_2020-01-01_00-00.bk");
+        File.WriteAllText(oldBackup, "");
+        Restart();
+
+        Do("NewGame");
+        RunUntilScene("Playtest");
+        DebugLogConsole.ExecuteCommand("ma 100");
+        Engine.RunSeconds(61f);
+        Assert.True(File.Exists(Path.Combine(Saves, "tavern0.sav")), "the autosave saved after a minute");
+        DebugLogConsole.ExecuteCommand("ma 50");
+        Engine.RunSeconds(60f);
+        var backups = Directory.GetFiles(Saves, "tavern0_*.bk");
+        Assert.Single(backups);
+        Assert.DoesNotContain(oldBackup, backups);
+
+        Restart();
+        Do("LoadGame");
+        Do("Backups");
+        Do("LoadBackup");
+        RunUntilScene("Playtest");
+        Engine.RunSeconds(1f);
+        Assert.Equal(100UL, GameStatus.Instance.money.Value);
+    }
+
+    [Fact]
+    public void ADeletedSaveLeavesNothingSelectedToLoad() {
+        MainMenu();
+        File.WriteAllText(Path.Combine(Saves, "inn.sav"), "");
+        Do("LoadGame");
+        Do("Delete");
+        Do("Confirm");
+        Assert.False(File.Exists(Path.Combine(Saves, "inn.sav")));
+        Assert.False(Hands.Ready("Load"), "Load is off with nothing selected");
+        Assert.False(Hands.Ready("Backups"));
     }
 }
