@@ -383,8 +383,8 @@ public class MainMenu : MonoBehaviour
 
     public void JoinIP()
     {
-        UipManager.Instance.StartClient(hostIP.text);
         SetLoad();
+        UipManager.Instance.StartClient(hostIP.text);
     }
 
     public void ForbidClientsRemoveFurniture(bool v)

@@ -207,6 +207,7 @@ public class SteamManager : MonoBehaviour
 		Master.Instance.clientNames.Clear();
 		Master.Instance.clientBodies.Clear();
 		Master.Instance.clientSkins.Clear();
+		Master.Instance.clientPlatformIds.Clear();
 
 		Lobby? lobby = await SteamMatchmaking.CreateLobbyAsync(maxMembers);
 		if (!lobby.HasValue)

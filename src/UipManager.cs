@@ -146,6 +146,7 @@ public class UipManager : MonoBehaviour
             Master.Instance.clientNames.Clear();
             Master.Instance.clientBodies.Clear();
             Master.Instance.clientSkins.Clear();
+            Master.Instance.clientPlatformIds.Clear();
 
             // The host is stored under id 0 here because OnConnectionApproval skips id 0 and never
             // fills these entries for it.
@@ -241,6 +242,8 @@ public class UipManager : MonoBehaviour
             if (clientId == 0 || clientId == NetworkManager.Singleton.LocalClient.ClientId)
             {
                 state = State.Disconnected;
+                // A join that failed from the menu shows its error there; LoadMenu does nothing in it.
+                if (Master.Instance.state == Master.State.MainMenu) MainMenu.Instance.SetError("Connection failed");
                 Master.Instance.LoadMenu();
                 return;
             }

@@ -374,6 +374,7 @@ public class UrelayManager : MonoBehaviour
                 Master.Instance.clientNames.Clear();
                 Master.Instance.clientBodies.Clear();
                 Master.Instance.clientSkins.Clear();
+                Master.Instance.clientPlatformIds.Clear();
 
                 // The host is client id 0 and sends no connection payload, so its avatar data is
                 // entered here directly.
@@ -465,6 +466,8 @@ public class UrelayManager : MonoBehaviour
             {
                 LeaveLoby();
                 state = State.Disconnected;
+                // A join that failed from the menu shows its error there; LoadMenu does nothing in it.
+                if (Master.Instance.state == Master.State.MainMenu) MainMenu.Instance.SetError("Connection failed");
                 Master.Instance.LoadMenu();
             }
         }

@@ -1,5 +1,5 @@
 // Stand-in for Unity.Netcode's transports: NetworkTransport, Unity Transport (Unity.Netcode.Transports.UTP)
-// and the Facepunch (Steam) transport. No wire: they keep their settings, and starting always succeeds;
+// and the Facepunch (Steam) transport. No wire: they keep their settings, and starting succeeds (a UTP client needs an address);
 // the NetworkManager plays out what follows in this one process.
 using System;
 using Unity.Networking.Transport.Relay;
@@ -42,6 +42,9 @@ namespace Unity.Netcode.Transports.UTP {
         RelayServerData m_RelayServerData;
 
         public void SetRelayServerData(RelayServerData serverData) => m_RelayServerData = serverData;
+
+        // No address is no endpoint: the client does not start, as the library refuses an invalid endpoint.
+        public override bool StartClient() => !string.IsNullOrEmpty(ConnectionData.Address);
 
         public void SetConnectionData(string ipv4Address, ushort port, string listenAddress = null) =>
             ConnectionData = new ConnectionAddressData { Address = ipv4Address, Port = port, ServerListenAddress = listenAddress };

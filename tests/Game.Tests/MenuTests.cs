@@ -1,6 +1,10 @@
+using System.Linq;
+using TMPro;
+using Unity.Netcode;
 using IngameDebugConsole;
 using System.IO;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using Xunit;
 
 /// <summary>The menus as the player uses them: the host's input lines on the main menu, its panels and the pause menu.</summary>
@@ -134,5 +138,33 @@ public class MenuTests : World {
         Assert.False(File.Exists(Path.Combine(Saves, "inn.sav")));
         Assert.False(Hands.Ready("Load"), "Load is off with nothing selected");
         Assert.False(Hands.Ready("Backups"));
+    }
+
+    [Fact]
+    public void AJoinWhereNoHostAnswersEndsOnTheErrorScreenAndAGuestJoinsASecondHosting() {
+        MainMenu();
+        Do("JoinGame");
+        Do("type HostIP localhost");
+        Do("Join");
+        // The error screen shows (only what is active is found).
+        Assert.Equal("Connection failed", Object.FindObjectsOfType<TextMeshProUGUI>().FirstOrDefault(t => t.name == "Error")?.text);
+        Do("Back");
+        Do("JoinGame");
+        Do("type HostIP ");
+        Do("Join");
+        Assert.Equal("Connection failed", Object.FindObjectsOfType<TextMeshProUGUI>().FirstOrDefault(t => t.name == "Error")?.text);
+
+        Do("Back");
+        Do("NewGame");
+        RunUntilScene("Playtest");
+        Do("connect Guest");
+        Game.Instance.Exit(); // the pause menu's ConfirmExit
+        RunUntilScene("MainMenu");
+        Do("NewGame");
+        RunUntilScene("Playtest");
+        Engine.RunSeconds(1f);
+        Do("connect Guest");
+        Assert.Equal(2, NetworkManager.Singleton.ConnectedClientsIds.Count);
+        Assert.Contains("Guest", Master.Instance.clientNames.Values);
     }
 }
