@@ -80,11 +80,14 @@ public static partial class Scenes {
         Set(load, "loadBackupUI", LoadBackupPanel(load, menu, element).gameObject);
         Set(load, "forbidClientsRemoveFurnitureToggle", Tog(load.transform, "ForbidClientsRemoveFurniture", menu.ForbidClientsRemoveFurniture));
 
-        // Joining: by address (Uip), a Steam lobby's friends-only filter; the error and loading texts.
+        // Joining: by address (Uip), a Steam lobby (its list and friends-only filter), a Relay lobby; the error and loading texts.
         var hostIP = Field(At(State.JoinIP), "HostIP");
         Set(menu, "hostIP", hostIP);
         Btn(At(State.JoinIP), "Join", menu.JoinIP);
-        Set(menu, "friendsOnlyJoin", Tog(At(State.JoinGame), "FriendsOnly"));
+        var friendsOnlyJoin = Tog(At(State.JoinGame), "FriendsOnly");
+        Set(menu, "friendsOnlyJoin", friendsOnlyJoin);
+        JoinSteamPanel(At(State.JoinGame), friendsOnlyJoin);
+        JoinRelayPanel(At(State.JoinRelay));
         foreach (var s in new[] { State.JoinIP, State.JoinGame, State.JoinRelay, State.Error, State.SteamError })
             Btn(At(s), "Back", Go(State.Home));
         Set(menu, "errorText", Child<TextMeshProUGUI>(At(State.Error), "Error"));
@@ -118,6 +121,48 @@ public static partial class Scenes {
         SetButton(ui, "loadGame", Btn(ui.transform, "LoadBackup", ui.LoadGame));
         Btn(ui.transform, "Back", load.HideLoadBackup);
         return ui;
+    }
+
+    /// <summary>The Steam lobbies' list on the Join Game screen: rows of lobbies, Refresh and JoinLobby.</summary>
+    static void JoinSteamPanel(Transform t, Toggle friendsOnly) {
+        var ui = t.gameObject.AddComponent<JoinSteamUI>();
+        Set(ui, "friendsOnlyJoin", friendsOnly);
+        Set(ui, "_lobbyListEmpty", Panel(t, "NoLobbies").gameObject);
+        Set(ui, "_hostListContainer", Panel(t, "Lobbies", true).gameObject);
+        var row = LobbyRow<SteamLobbyListElement>("SteamLobby");
+        Set(row, "loadingGO", Panel(row.transform, "Loading").gameObject);
+        Set(ui, "_lobbyListElementPrefab", row);
+        Set(ui, "_lobbyRefresh", Btn(t, "Refresh", ui.Refresh));
+        SetButton(ui, "_lobbyJoin", Btn(t, "JoinLobby", ui.JoinSelectedLobby));
+    }
+
+    /// <summary>The Relay join screen: a lobby code's field and JoinByCode, the list of lobbies with Refresh and JoinSelected,
+    /// and the two tabs (Code, List).</summary>
+    static void JoinRelayPanel(Transform t) {
+        var ui = t.gameObject.AddComponent<JoinRelayUI>();
+        Btn(t, "Code", () => ui.OnTab(0));
+        Btn(t, "List", () => ui.OnTab(1));
+        Set(ui, "_lobbyCodeTMP", Field(t, "LobbyCode", _ => ui.OnLobbyCodeValidate()));
+        var byCode = Btn(t, "JoinByCode", ui.JoinByCode);
+        byCode.interactable = false; // until a code is typed
+        SetButton(ui, "_joinByCode", byCode);
+        Set(ui, "_lobbyListEmpty", Panel(t, "NoLobbies").gameObject);
+        Set(ui, "_hostListContainer", Panel(t, "Lobbies", true).gameObject);
+        Set(ui, "_unityLobbyListElementPrefab", LobbyRow<UnityLobbyListElement>("UnityLobby"));
+        Set(ui, "_lobbyRefresh", Btn(t, "Refresh", ui.Refresh));
+        var selected = Btn(t, "JoinSelected", ui.JoinSelectedLobby);
+        selected.interactable = false; // until a lobby is listed
+        SetButton(ui, "_joinSelected", selected);
+    }
+
+    /// <summary>A lobby list's row prefab: a button with the row's script, the lobby's name, its players and a selection mark.</summary>
+    static T LobbyRow<T>(string name) where T : Component {
+        var prefab = Engine.NewPrefab(name, typeof(Button), typeof(T));
+        var row = prefab.GetComponent<T>();
+        Set(row, "_nameText", Child<TextMeshProUGUI>(prefab.transform, "Name"));
+        Set(row, "_propText", Child<TextMeshProUGUI>(prefab.transform, "Players"));
+        Set(row, "selectedGO", Panel(prefab.transform, "Selected").gameObject);
+        return row;
     }
 
     /// <summary>The settings menu on its state screen: five tabs of controls wired to their handlers.</summary>

@@ -280,6 +280,8 @@ public static partial class Scenes {
         Set(enemyRaid, "spawnPoints", new List<Transform> { Point("EnemyRaidSpawn", new Vector3(0, 0, 40)) });
         Set(enemyRaid, "enemyTypes", new List<Spawnable.Type> { Spawnable.Type.Boar });
 
+        MenusInGame();
+
         // The players: a prefab (both bodies) and spawn points. PlayerManager's Start spawns the local player, so it
         // comes last: the Starts that wait for that spawn have run before it.
         var players = Obj<PlayerManager>();

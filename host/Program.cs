@@ -29,6 +29,8 @@ public static class Program {
         Scenes.CopyStreamingAssets();
         Engine.sceneBuilder = Scenes.Build;
         Engine.Build(Scenes.Boot);
+        int net = Array.IndexOf(args, "--net"); // the transport Master's inspector holds: Steam, Steam480...
+        if (net >= 0 && net + 1 < args.Length) Master.Instance.netTransportType = Enum.Parse<Master.NetTransportType>(args[net + 1], true);
         UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
             Debug.Log($"[host] scene \"{scene.name}\" loaded; Master.state={Master.Instance?.state}");
 

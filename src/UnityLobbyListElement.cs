@@ -5,10 +5,9 @@ using Unity.Services.Lobbies.Models;
 using TMPro;
 
 /// <summary>
-/// Row for a Unity Lobbies entry; it does not declare the select interfaces, so the event system
-/// will not call OnSelect or OnDeselect.
+/// Row for a Unity Lobbies entry that shows its name and player count and reports the lobby when selected.
 /// </summary>
-public class UnityLobbyListElement : MonoBehaviour
+public class UnityLobbyListElement : MonoBehaviour, ISelectHandler, IDeselectHandler
 {
     [SerializeField] private TextMeshProUGUI _nameText;
     [SerializeField] private TextMeshProUGUI _propText;

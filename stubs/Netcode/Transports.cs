@@ -1,5 +1,5 @@
 // Stand-in for Unity.Netcode's transports: NetworkTransport, Unity Transport (Unity.Netcode.Transports.UTP)
-// and the Facepunch (Steam) transport. No wire: they keep their settings, and starting succeeds (a UTP client needs an address);
+// and the Facepunch (Steam) transport, which starts the Steam client. No wire: they keep their settings, and starting succeeds (a UTP client needs an address);
 // the NetworkManager plays out what follows in this one process.
 using System;
 using Unity.Networking.Transport.Relay;
@@ -52,7 +52,22 @@ namespace Unity.Netcode.Transports.UTP {
 }
 
 namespace Netcode.Transports.Facepunch {
+    /// <summary>Starts the Steam client under its app id as it wakes, runs its callbacks each frame, and shuts it down
+    /// when destroyed, as the library's transport does.</summary>
     public class FacepunchTransport : Unity.Netcode.NetworkTransport {
+        [UnityEngine.SerializeField] uint steamAppId = 480;
         public ulong targetSteamId;
+
+        void Awake() {
+            try {
+                Steamworks.SteamClient.Init(steamAppId, false);
+            } catch (Exception e) {
+                UnityEngine.Debug.LogError($"[FacepunchTransport] - Caught an exeption during initialization of Steam client: {e}");
+            }
+        }
+
+        void Update() => Steamworks.SteamClient.RunCallbacks();
+
+        void OnDestroy() => Steamworks.SteamClient.Shutdown();
     }
 }

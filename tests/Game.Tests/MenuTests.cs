@@ -1,3 +1,7 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Netcode.Transports.Facepunch;
+using Steamworks;
 using System.Linq;
 using TMPro;
 using Unity.Netcode;
@@ -166,5 +170,62 @@ public class MenuTests : World {
         Do("connect Guest");
         Assert.Equal(2, NetworkManager.Singleton.ConnectedClientsIds.Count);
         Assert.Contains("Guest", Master.Instance.clientNames.Values);
+    }
+
+    /// <summary>The start with the transport Master's inspector holds (the host's --net argument).</summary>
+    static void MainMenu(Master.NetTransportType net) {
+        Boot();
+        Master.Instance.netTransportType = net;
+        RunUntilScene("MainMenu");
+        Engine.RunSeconds(1f);
+    }
+
+    [Fact]
+    public void TheSteamAndSteam480StartsStartTheSteamClientAndReachTheMainMenu() {
+        foreach (var net in new[] { Master.NetTransportType.Steam, Master.NetTransportType.Steam480 }) {
+            Engine.Reset();
+            MainMenu(net);
+            Assert.True(SteamClient.IsValid);
+            Assert.Equal(net, Master.Instance.netTransportType);
+            Assert.Equal(Master.State.MainMenu, Master.Instance.state);
+        }
+    }
+
+    [Fact]
+    public void ASteamLobbyIsListedAndAJoinThatFindsNoHostGoesBackToTheMenu() {
+        // Another player's lobby on Steam.
+        var lobby = SteamMatchmaking.CreateLobbyAsync(4).Result.Value;
+        lobby.SetPublic();
+        lobby.SetData("name", "Guest: inn");
+        try {
+            MainMenu(Master.NetTransportType.Steam);
+            Do("JoinGame");
+            Do("Guest: inn");
+            Do("JoinLobby");
+            Assert.Equal(lobby.Owner.Id.Value, Object.FindObjectOfType<FacepunchTransport>().targetSteamId);
+            Engine.RunSeconds(2f);
+            Assert.Equal(Master.State.MainMenu, Master.Instance.state);
+            Assert.True(Hands.Ready("NewGame"), "the menu is back home");
+        } finally {
+            lobby.Leave();
+        }
+    }
+
+    [Fact]
+    public void ASteamSoloGameHostsAndCountsTheMoneyEarnedInSteamsStats() {
+        MainMenu(Master.NetTransportType.SteamSolo);
+        Do("NewGame");
+        RunUntilScene("Playtest");
+        Engine.RunSeconds(1f);
+        Assert.True(NetworkManager.Singleton.IsHost);
+        int before = SteamStat("STAT_MONEY_EARNED");
+        DebugLogConsole.ExecuteCommand("ma 100");
+        Assert.Equal(before + 100, SteamStat("STAT_MONEY_EARNED"));
+    }
+
+    /// <summary>A stat as Steam holds it for the local user.</summary>
+    static int SteamStat(string name) {
+        var stats = (Dictionary<string, int>)typeof(SteamUserStats).GetField("stats", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        return stats.TryGetValue(name, out int v) ? v : 0;
     }
 }

@@ -9,6 +9,7 @@ using Xunit;
 public class StartTests : World {
     [Fact]
     public void MasterLoadsTheNetSceneAfterItsDelayAndFollowsIt() {
+        Engine.sceneBuilder = null; // Master alone: the scenes it loads hold nothing
         Engine.Build(() => {
             var boot = new GameObject("Master");
             boot.AddComponent<DebugLog>();
