@@ -1,3 +1,6 @@
+using Unity.Services.Lobbies;
+using Unity.Services.Lobbies.Models;
+using Unity.Services.Relay;
 using System.Collections.Generic;
 using System.Reflection;
 using Netcode.Transports.Facepunch;
@@ -227,5 +230,45 @@ public class MenuTests : World {
     static int SteamStat(string name) {
         var stats = (Dictionary<string, int>)typeof(SteamUserStats).GetField("stats", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
         return stats.TryGetValue(name, out int v) ? v : 0;
+    }
+
+    /// <summary>Another player's Relay game: its relay allocation and its public lobby holding the join code.</summary>
+    static Lobby GuestLobby(string name) {
+        var allocation = RelayService.Instance.CreateAllocationAsync(3).Result;
+        var code = RelayService.Instance.GetJoinCodeAsync(allocation.AllocationId).Result;
+        return LobbyService.Instance.CreateLobbyAsync(name, 4, new CreateLobbyOptions {
+            Player = new Player(id: name),
+            Data = new() { { "relayJoinCode", new DataObject(DataObject.VisibilityOptions.Member, code) } }
+        }).Result;
+    }
+
+    [Fact]
+    public void ARelayLobbyIsJoinedBySelectionOrByCodeAndAFriendsOnlyHostedOneIsPrivate() {
+        var lobby = GuestLobby("GuestA");
+        GuestLobby("GuestB"); // the newer one: listed first
+        MainMenu(Master.NetTransportType.Urelay);
+        Do("JoinGame");
+        Do("List");
+        Do("Refresh");
+        Do("GuestA");
+        Do("JoinSelected");
+        Assert.Equal(lobby.Id, UrelayManager.Instance.lobby.Id);
+        string code = UrelayManager.Instance.lobby.LobbyCode; // a member sees it
+        Do("Back"); // no host answers: the error screen
+
+        Do("JoinGame");
+        Do("type LobbyCode " + code.ToLower());
+        Do("JoinByCode");
+        Assert.Equal(lobby.Id, UrelayManager.Instance.lobby.Id);
+        Do("Back");
+
+        Do("HostOptions");
+        Do("FriendsOnly");
+        Do("Back");
+        Do("NewGame");
+        RunUntilScene("Playtest");
+        Engine.RunSeconds(1f);
+        Assert.True(NetworkManager.Singleton.IsHost);
+        Assert.True(UrelayManager.Instance.lobby.IsPrivate);
     }
 }
