@@ -1,5 +1,5 @@
 // Stand-in for the Dissonance voice chat components (namespace Dissonance): they keep their settings;
-// no voice is carried, so the only player in the session is the local one.
+// no voice is carried; the session's players are the local one and the connected clients.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -17,9 +17,12 @@ namespace Dissonance {
         public string LocalPlayerName { get => _playerName; set => _playerName = value; }
         public bool IsDeafened { get => _isDeafened; set => _isDeafened = value; }
 
-        // Null for a player not in the session, as in the library.
+        // The session's players are the local one and each connected client (named by its client id, as the game
+        // names them); null for a player not in the session, as in the library.
         public VoicePlayerState FindPlayer(string playerId) {
-            if (playerId == null || playerId != _playerName) return null;
+            var net = Unity.Netcode.NetworkManager.Singleton;
+            bool connected = ulong.TryParse(playerId, out ulong id) && net != null && System.Linq.Enumerable.Contains(net.ConnectedClientsIds, id);
+            if (playerId == null || playerId != _playerName && !connected) return null;
             if (!players.TryGetValue(playerId, out var state)) players[playerId] = state = new VoicePlayerState();
             return state;
         }

@@ -1,3 +1,5 @@
+using Dissonance;
+using UnityEngine.SceneManagement;
 using Unity.Services.Lobbies;
 using Unity.Services.Lobbies.Models;
 using Unity.Services.Relay;
@@ -165,7 +167,9 @@ public class MenuTests : World {
         Do("NewGame");
         RunUntilScene("Playtest");
         Do("connect Guest");
-        Game.Instance.Exit(); // the pause menu's ConfirmExit
+        Do("key Escape");
+        Do("Exit");
+        Do("ConfirmExit");
         RunUntilScene("MainMenu");
         Do("NewGame");
         RunUntilScene("Playtest");
@@ -224,6 +228,14 @@ public class MenuTests : World {
         int before = SteamStat("STAT_MONEY_EARNED");
         DebugLogConsole.ExecuteCommand("ma 100");
         Assert.Equal(before + 100, SteamStat("STAT_MONEY_EARNED"));
+
+        Do("connect Guest 42");
+        Do("key Escape");
+        Do("Players");
+        Do("Ban2");
+        Assert.Contains("42", File.ReadAllText(Path.Combine(Application.dataPath, "steam.json")));
+        Do("connect Guest 42");
+        Assert.Equal(2, NetworkManager.Singleton.ConnectedClientsIds.Count); // the host and the first Guest: the banned one is refused
     }
 
     /// <summary>A stat as Steam holds it for the local user.</summary>
@@ -270,5 +282,42 @@ public class MenuTests : World {
         Engine.RunSeconds(1f);
         Assert.True(NetworkManager.Singleton.IsHost);
         Assert.True(UrelayManager.Instance.lobby.IsPrivate);
+        Do("key Escape");
+        Assert.True(Hands.Ready(UrelayManager.Instance.lobby.LobbyCode), "the pause menu shows the lobby's code");
+    }
+
+    [Fact]
+    public void APauseMenuSaveLoadsAfterExitingToTheMainMenu() {
+        MainMenu();
+        Do("NewGame");
+        RunUntilScene("Playtest");
+        DebugLogConsole.ExecuteCommand("ma 250");
+        Do("key Escape");
+        Do("Save");
+        Do("Exit");
+        Do("ConfirmExit");
+        RunUntilScene("MainMenu");
+        Do("LoadGame");
+        Do("Load");
+        RunUntilScene("Playtest");
+        Engine.RunSeconds(1f);
+        Assert.Equal(250UL, GameStatus.Instance.money.Value);
+    }
+
+    [Fact]
+    public void ThePauseMenusPlayersPageSetsAGuestsVoiceVolumeAndKicksItWhileTheHostStays() {
+        MainMenu();
+        Do("NewGame");
+        RunUntilScene("Playtest");
+        Do("connect Guest");
+        Do("key Escape");
+        Do("Settings");
+        Do("Back");
+        Do("Players");
+        Do("set Volume2 0.3");
+        Assert.Equal(0.3f, Object.FindObjectOfType<DissonanceComms>().FindPlayer("1").Volume);
+        Do("Kick2");
+        Assert.True(NetworkManager.Singleton.IsHost, "the host stays");
+        Assert.Equal("Playtest", SceneManager.GetActiveScene().name);
     }
 }
