@@ -77,14 +77,17 @@ public static partial class Scenes {
         SetButton(load, "backups", backupsButton);
         Set(load, "confirmDeleteUI", confirmDelete.gameObject);
         Set(load, "confirmDeleteText", Child<TextMeshProUGUI>(confirmDelete, "Text"));
-        Set(load, "loadBackupUI", Panel(load.transform, "LoadBackup").gameObject);
+        Set(load, "loadBackupUI", LoadBackupPanel(load, menu, element).gameObject);
         Set(load, "forbidClientsRemoveFurnitureToggle", Tog(load.transform, "ForbidClientsRemoveFurniture", menu.ForbidClientsRemoveFurniture));
 
-        // Joining: by address (Uip), a Steam lobby's friends-only filter; the error and loading texts.
+        // Joining: by address (Uip), a Steam lobby (its list and friends-only filter), a Relay lobby; the error and loading texts.
         var hostIP = Field(At(State.JoinIP), "HostIP");
         Set(menu, "hostIP", hostIP);
         Btn(At(State.JoinIP), "Join", menu.JoinIP);
-        Set(menu, "friendsOnlyJoin", Tog(At(State.JoinGame), "FriendsOnly"));
+        var friendsOnlyJoin = Tog(At(State.JoinGame), "FriendsOnly");
+        Set(menu, "friendsOnlyJoin", friendsOnlyJoin);
+        JoinSteamPanel(At(State.JoinGame), friendsOnlyJoin);
+        JoinRelayPanel(At(State.JoinRelay));
         foreach (var s in new[] { State.JoinIP, State.JoinGame, State.JoinRelay, State.Error, State.SteamError })
             Btn(At(s), "Back", Go(State.Home));
         Set(menu, "errorText", Child<TextMeshProUGUI>(At(State.Error), "Error"));
@@ -105,6 +108,61 @@ public static partial class Scenes {
             Debug.Log($"[host] main menu shows \"{version.text}\", game name \"{name.text}\"");
         };
         Engine.onUpdate += shown;
+    }
+
+    /// <summary>The backups' panel of the Load Game screen: a save's backups, listed as its saves are, with their own host
+    /// options and a LoadBackup button (its Load would clash with the screen's).</summary>
+    static LoadBackupUI LoadBackupPanel(LoadGameUI load, MainMenu menu, SavedGameElement element) {
+        var ui = Panel(load.transform, "LoadBackup").gameObject.AddComponent<LoadBackupUI>();
+        Set(ui, "savedGamesRoot", Panel(ui.transform, "Backups", true));
+        Set(ui, "savedGameElementPrefab", element);
+        Set(ui, "friendsOnlyLoad", Tog(ui.transform, "FriendsOnly"));
+        Set(ui, "forbidClientsRemoveFurnitureToggle", Tog(ui.transform, "ForbidClientsRemoveFurniture", menu.ForbidClientsRemoveFurniture));
+        SetButton(ui, "loadGame", Btn(ui.transform, "LoadBackup", ui.LoadGame));
+        Btn(ui.transform, "Back", load.HideLoadBackup);
+        return ui;
+    }
+
+    /// <summary>The Steam lobbies' list on the Join Game screen: rows of lobbies, Refresh and JoinLobby.</summary>
+    static void JoinSteamPanel(Transform t, Toggle friendsOnly) {
+        var ui = t.gameObject.AddComponent<JoinSteamUI>();
+        Set(ui, "friendsOnlyJoin", friendsOnly);
+        Set(ui, "_lobbyListEmpty", Panel(t, "NoLobbies").gameObject);
+        Set(ui, "_hostListContainer", Panel(t, "Lobbies", true).gameObject);
+        var row = LobbyRow<SteamLobbyListElement>("SteamLobby");
+        Set(row, "loadingGO", Panel(row.transform, "Loading").gameObject);
+        Set(ui, "_lobbyListElementPrefab", row);
+        Set(ui, "_lobbyRefresh", Btn(t, "Refresh", ui.Refresh));
+        SetButton(ui, "_lobbyJoin", Btn(t, "JoinLobby", ui.JoinSelectedLobby));
+    }
+
+    /// <summary>The Relay join screen: a lobby code's field and JoinByCode, the list of lobbies with Refresh and JoinSelected,
+    /// and the two tabs (Code, List).</summary>
+    static void JoinRelayPanel(Transform t) {
+        var ui = t.gameObject.AddComponent<JoinRelayUI>();
+        Btn(t, "Code", () => ui.OnTab(0));
+        Btn(t, "List", () => ui.OnTab(1));
+        Set(ui, "_lobbyCodeTMP", Field(t, "LobbyCode", _ => ui.OnLobbyCodeValidate()));
+        var byCode = Btn(t, "JoinByCode", ui.JoinByCode);
+        byCode.interactable = false; // until a code is typed
+        SetButton(ui, "_joinByCode", byCode);
+        Set(ui, "_lobbyListEmpty", Panel(t, "NoLobbies").gameObject);
+        Set(ui, "_hostListContainer", Panel(t, "Lobbies", true).gameObject);
+        Set(ui, "_unityLobbyListElementPrefab", LobbyRow<UnityLobbyListElement>("UnityLobby"));
+        Set(ui, "_lobbyRefresh", Btn(t, "Refresh", ui.Refresh));
+        var selected = Btn(t, "JoinSelected", ui.JoinSelectedLobby);
+        selected.interactable = false; // until a lobby is listed
+        SetButton(ui, "_joinSelected", selected);
+    }
+
+    /// <summary>A lobby list's row prefab: a button with the row's script, the lobby's name, its players and a selection mark.</summary>
+    static T LobbyRow<T>(string name) where T : Component {
+        var prefab = Engine.NewPrefab(name, typeof(Button), typeof(T));
+        var row = prefab.GetComponent<T>();
+        Set(row, "_nameText", Child<TextMeshProUGUI>(prefab.transform, "Name"));
+        Set(row, "_propText", Child<TextMeshProUGUI>(prefab.transform, "Players"));
+        Set(row, "selectedGO", Panel(prefab.transform, "Selected").gameObject);
+        return row;
     }
 
     /// <summary>The settings menu on its state screen: five tabs of controls wired to their handlers.</summary>
@@ -132,7 +190,7 @@ public static partial class Scenes {
 
         var video = panels[1];
         Set(m, "scrResCL", Carousel(video, "Resolution", m.OnScrResDD));
-        Set(m, "scrModeCL", Carousel(video, "ScreenMode", m.OnScrModeDD, "Fullscreen", "Exclusive", "Windowed"));
+        Set(m, "scrModeCL", Carousel(video, "ScreenMode", m.OnScrModeDD, "Exclusive", "FullScreenWindow", "Windowed"));
         Set(m, "qualityCL", Carousel(video, "Quality", m.OnQualityDD, "Low", "Medium", "High"));
         Set(m, "fpsLimitCL", Carousel(video, "FpsLimit", m.OnFpsLimitDD,
             AppSettingsMenu.fpsLimitArray.Select(f => f == 0 ? "Unlimited" : f.ToString()).ToArray()));
@@ -268,11 +326,14 @@ public static partial class Scenes {
         return f;
     }
 
+    /// <summary>A carousel with its label and its left and right arrow buttons ("Name<", "Name>").</summary>
     static CarouselList Carousel(Transform parent, string name, UnityAction<int> onValueChanged, params string[] options) {
         var c = Child<CarouselList>(parent, name);
         Set(c, "_labelText", Child<TextMeshProUGUI>(c.transform, "Label"));
         c.options.AddRange(options);
         c.onValueChanged.AddListener(onValueChanged);
+        Btn(c.transform, name + "<", c.OnLeftButton);
+        Btn(c.transform, name + ">", c.OnRightButton);
         return c;
     }
 }

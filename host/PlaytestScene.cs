@@ -310,6 +310,7 @@ public static partial class Scenes {
         Set(enemyRaid, "enemyTypes", new List<Spawnable.Type> { Spawnable.Type.Boar });
 
         HudScene(game, Item, questHub.questData.First(q => q.id == 2));
+        MenusInGame();
         MiscScene(Item);
 
         // The players: a prefab (both bodies) and spawn points. PlayerManager's Start spawns the local player, so it
