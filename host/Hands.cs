@@ -44,7 +44,7 @@ public static class Hands {
                 Click(Find(rest, Clickables()), PointerEventData.InputButton.Left, 2);
                 return true;
             case "drag":
-                Drag(Find(words[1], Draggables()), words[2] == "out" ? null : Find(words[2], AllObjects()));
+                Drag(Find(words[1], Draggables()), words[2] == "out" ? null : Find(words[2], Droppables()));
                 return true;
             case "type":
                 Type(Find(words[1], AllObjects()).GetComponent<TMP_InputField>(), rest.Substring(words[1].Length).Trim());
@@ -98,17 +98,24 @@ public static class Hands {
     static IEnumerable<GameObject> Draggables() => AllObjects().Where(go =>
         go.GetComponents<Component>().Any(c => c is IBeginDragHandler && Live(c)));
 
-    /// <summary>The object a name stands for: its name, its label's text or a parent/child path, with #n for the n-th of them.</summary>
+    /// <summary>Objects a drag can be let go over: those in a drop handler.</summary>
+    static IEnumerable<GameObject> Droppables() => AllObjects().Where(go =>
+        go.GetComponentsInParent<Component>().Any(c => c is IDropHandler && Live(c)));
+
+    /// <summary>The object a name stands for: its name, its label's text, its image's sprite or a parent/child path of these, with #n for the n-th of them.</summary>
     public static GameObject Find(string name, IEnumerable<GameObject> among, bool required = true) {
         int n = 1, hash = name.LastIndexOf('#');
         if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth)) { n = nth; name = name.Substring(0, hash); }
-        var found = among.Where(go => Named(go, name) || Label(go) == name || IsPath(go, name)).Skip(n - 1).FirstOrDefault();
+        var found = among.Where(go => Shows(go, name) || IsPath(go, name)).Skip(n - 1).FirstOrDefault();
         if (found == null && required) throw new ArgumentException($"nothing named \"{name}\" is there");
         return found;
     }
 
     /// <summary>An object's name; a clone answers to its prefab's name too.</summary>
     static bool Named(GameObject go, string name) => go.name == name || go.name == name + "(Clone)";
+
+    /// <summary>Whether the object bears the name, shows it as its label, or shows the sprite of that name (an item's icon).</summary>
+    static bool Shows(GameObject go, string name) => Named(go, name) || Label(go) == name || go.GetComponent<Image>()?.sprite?.name == name;
 
     /// <summary>The text the object shows: its own or a direct child's.</summary>
     static string Label(GameObject go) =>
@@ -119,7 +126,7 @@ public static class Hands {
         if (names.Length < 2) return false;
         var t = go.transform;
         for (int i = names.Length - 1; i >= 0; i--, t = t.parent)
-            if (t == null || !Named(t.gameObject, names[i])) return false;
+            if (t == null || !Shows(t.gameObject, names[i])) return false;
         return true;
     }
 
@@ -183,7 +190,7 @@ public static class Hands {
     /// <summary>The local player walks up to the object, within reach, turns to it and looks at its middle.</summary>
     static void Go(GameObject target) {
         var player = PlayerMovement.Instance;
-        var colliders = target.GetComponentsInChildren<Collider>().Where(c => c.enabled).ToList();
+        var colliders = target.GetComponentsInChildren<Collider>().Where(c => c.enabled && !c.isTrigger).ToList();
         var box = colliders.Count > 0 ? colliders[0].bounds : new Bounds(target.transform.position, Vector3.zero);
         foreach (var c in colliders) box.Encapsulate(c.bounds);
         var flat = box.center - player.transform.position;
@@ -250,8 +257,8 @@ public static class Hands {
         text.Append($" customers={CustomersManager.Instance.CustomersList.Count} items={CollectibleManager.Instance.collectibles.Count}");
         var inventory = PlayerInventory.Instance;
         if (inventory != null && inventory.inventory != null) {
-            var bag = inventory.inventory.items.AsEnumerable().Where(i => i.dataId != 0)
-                .Select(i => ItemManager.Instance.GetItemData(i.dataId, out var data) ? $"{data.name} x{i.amount}" : $"#{i.dataId} x{i.amount}");
+            var bag = inventory.inventory.items.AsEnumerable().Where(i => i.dataId != 0).OrderBy(i => i.order).Select(i =>
+                $"{i.order + 1}:" + (ItemManager.Instance.GetItemData(i.dataId, out var data) ? $"{data.name} x{i.amount}" : $"#{i.dataId} x{i.amount}"));
             text.Append($" slot={inventory.selectedSlot + 1} bag=[{string.Join(", ", bag)}]");
         }
         return text.ToString();

@@ -247,6 +247,10 @@ public static partial class Scenes {
     /// <summary>An inventory cell: the item's icon, its amount and its wear bar.</summary>
     public static ContainerItemUI CellPrefab() {
         var cell = Engine.NewPrefab("Cell", typeof(RectTransform), typeof(Image), typeof(ContainerItemUI)).GetComponent<ContainerItemUI>();
+        // Anchored at its grid's top left corner, from where ContainerUI lays out its cells, 88 apart.
+        var rt = (RectTransform)cell.transform;
+        rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2(0, 1);
+        rt.sizeDelta = new Vector2(80, 80);
         Set(cell, "_image", cell.GetComponent<Image>());
         Child<TextMeshProUGUI>(cell.transform, "Amount");
         Set(cell, "_durabilityRT", Child<RectTransform>(Child<RectTransform>(cell.transform, "Durability"), "Bar"));
@@ -258,6 +262,8 @@ public static partial class Scenes {
     public static ContainerUI Grid(Transform parent, string name, ContainerItemUI cell) {
         var grid = Child<RectTransform>(parent, name).gameObject.AddComponent<ContainerUI>();
         Set(grid, "invItemImg", cell);
+        // Its cells go under it even when it is bound before its panel first opens (before its Awake).
+        Set(grid, "itemSpawnRoot", grid.transform);
         return grid;
     }
 
