@@ -120,12 +120,25 @@ public static partial class Scenes {
         return player;
     }
 
-    /// <summary>The customer prefab: its scripts on the root, a skin container per human type (male, female), the popups.</summary>
+    /// <summary>The customer prefab: its scripts on the root (its body on the Interactive layer, a trigger around it that
+    /// senses danger), its patience and meal times, a skin container per human type (male, female) with its network
+    /// animator and the dishes held in hand, the popups with two order lines.</summary>
     static Customer CustomerPrefab() {
         var root = Engine.NewPrefab("Customer", typeof(NetworkObject), typeof(NavMeshAgent), typeof(CapsuleCollider), typeof(Interactive),
             typeof(Customer), typeof(CustomerNavigation), typeof(CustomerNameManager), typeof(CustomerSkins), typeof(CustomerView), typeof(CustomerAnimations));
         var customer = root.GetComponent<Customer>();
         customer.humanTypeIndex.Value = -1;
+        root.layer = LayerMask.NameToLayer("Interactive");
+        var body = root.GetComponent<CapsuleCollider>();
+        body.center = new Vector3(0, 1, 0);
+        body.height = 1.8f;
+        body.radius = 0.3f;
+        var sense = root.AddComponent<SphereCollider>();
+        sense.isTrigger = true;
+        sense.radius = 2f;
+        customer.timeUntilBadServiceExit = 30;
+        Set(customer, "eatingTime", 10f);
+        Set(customer, "maxRestAnimationDelay", 12);
         var names = root.GetComponent<CustomerNameManager>();
         Set(customer, "customerNameManager", names);
         Set(names, "customer", customer);
@@ -141,10 +154,12 @@ public static partial class Scenes {
         foreach (var type in new[] { "Male", "Female" }) {
             var skin = Child<CustomerSkinContainer>(root.transform, type);
             skin.gameObject.AddComponent<Animator>();
+            skin.gameObject.AddComponent<NetworkAnimator>();
             skin.gameObject.AddComponent<NHAvatar>();
             skin.headRig = skin.gameObject.AddComponent<Rig>();
             skin.lookAtTarget = Child<Transform>(skin.transform, "LookAt");
             skin.inHandItemsContainer = Child<Transform>(skin.transform, "InHand");
+            foreach (var held in new[] { "Mug", "Fork", "Spoon" }) Child<Transform>(skin.inHandItemsContainer, held).gameObject.SetActive(false);
             skins.humanTypes.Add(skin);
         }
         // One avatar item (no art) stands for every skin, hair, brows and eyes choice.
@@ -158,6 +173,13 @@ public static partial class Scenes {
             Set(view, popup, t);
             Set(view, bar, Child<SlicedFilledImage>(t, "BadServiceBar"));
         }
+        var orderList = root.transform.Find("orderItemsListPopup");
+        Set(view, "orderPopupItems", Enumerable.Range(0, 2).Select(i => {
+            var line = Child<OrderPopupItem>(orderList, "Order" + i);
+            Set(line, "orderItemIcon", Child<UnityEngine.UI.Image>(line.transform, "Icon"));
+            Set(line, "orderItemName", Child<TMPro.TextMeshProUGUI>(line.transform, "Name"));
+            return line;
+        }).ToList());
         return customer;
     }
 
@@ -199,7 +221,7 @@ public static partial class Scenes {
         Set(customerTable, "furniture", table);
         var seat = Child<TableFeedPlace>(table.transform, "Seat");
         seat.sittingPosition = seat.transform;
-        Set(seat, "dishSpawnPoints", new List<DishSpawnPoint> { Child<DishSpawnPoint>(table.transform, "DishSpot") });
+        Set(seat, "dishSpawnPoints", Enumerable.Range(0, 3).Select(i => Child<DishSpawnPoint>(table.transform, "DishSpot" + i)).ToList());
         Set(seat, "<Table>k__BackingField", customerTable);
         Set(seat, "<LookAtTarget>k__BackingField", table.transform);
         customerTable.FeedPlaces.Add(seat);
@@ -312,6 +334,7 @@ public static partial class Scenes {
         Set(enemyRaid, "enemyTypes", new List<Spawnable.Type> { Spawnable.Type.Boar });
 
         HudScene(game, Item, questHub.questData.First(q => q.id == 2));
+        EconomyScene(items, Item, recipes[0]);
 
         // The players: a prefab (both bodies) and spawn points. PlayerManager's Start spawns the local player, so it
         // comes last: the Starts that wait for that spawn have run before it.

@@ -50,7 +50,7 @@ public class ContainerManager : NetworkBehaviour
         {
             // Overwriting AddContainer because of hardcoded ids
             containers.Add((ushort)(i + 1 + 4), chestContainers[i]);
-            chestContainers[i].id.Value = (ushort)(i + 1 + 9);
+            chestContainers[i].id.Value = (ushort)(i + 1 + 4);
         }
 
         if (NetworkManager.Singleton.IsServer && SaveManager.Instance.isLoadingGame)

@@ -91,6 +91,8 @@ public partial class ContainerNet : NetworkBehaviour
                         items.Add(item);
                     }
                 }
+                if (!_manualRegister)
+                    ContainerManager.Instance.AddContainer(this);
             }
             else
             {
@@ -98,6 +100,8 @@ public partial class ContainerNet : NetworkBehaviour
                 {
                     size.Value = initSize;
                 }
+                if (!_manualRegister)
+                    ContainerManager.Instance.AddContainer(this);
                 if (initItems != null && initItems.Length > 0)
                 {
                     ushort place = 0;
@@ -105,13 +109,12 @@ public partial class ContainerNet : NetworkBehaviour
                     {
                         initItems[i].id = ItemManager.Instance.GenId();
                         initItems[i].order = place++;
+                        initItems[i].contId = id.Value;
                         items.Add(initItems[i]);
                         ItemManager.Instance.AddItem(initItems[i].id, id.Value);
                     }
                 }
             }
-            if (!_manualRegister)
-                ContainerManager.Instance.AddContainer(this);
         }
         Resize(size.Value);
         UpdItemOrder();

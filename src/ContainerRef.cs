@@ -21,7 +21,7 @@ public class ContainerRef : NetworkBehaviour
 
 	private void Awake()
 	{
-		_hasInteractive = (_interactive != null && _containerNet != null);
+		_hasInteractive = _interactive != null;
 		if (_hasInteractive)
 		{
 			_interactive.onInteract += Interact;
@@ -32,9 +32,10 @@ public class ContainerRef : NetworkBehaviour
 	public override void OnNetworkSpawn()
 	{
 		base.OnNetworkSpawn();
-		// OnValueChanged fires only on later changes, so an id already set at spawn is not
-		// resolved by this handler.
+		// OnValueChanged fires only on later changes, so an id already set at spawn is resolved
+		// here.
 		containerId.OnValueChanged += OnContainerIdChanged;
+		OnContainerIdChanged(containerId.Value, containerId.Value);
 		_initialized = true;
 	}
 

@@ -106,6 +106,7 @@ public class InfoUI : MonoBehaviour
         Vector3 p = selUnderline.position;
         p.x = stateButtons[0].transform.position.x;
         selUnderline.position = p;
+        invBP.SetContainer(PlayerInventory.Instance.inventory, false);
     }
 
     private void OnDestroy()

@@ -89,10 +89,11 @@ public class MessManager : NetworkBehaviour {
 
         base.OnNetworkSpawn();
 
-        // Only the server spawns mess and runs the web timer.
+        // Only the server spawns mess, runs the web timer and gives the first cleanliness figure.
         if (IsServer) {
             SpawnJunkOnStart();
             StartCoroutine(SpawnWebAfterDelay());
+            GameStatus.Instance.UpdateTavernCleanliness(GetCleanlinessPercent());
         }
     }
     

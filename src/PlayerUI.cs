@@ -40,6 +40,8 @@ public class PlayerUI : MonoBehaviour
 	[SerializeField]
 	private ContainerUI invBP;
 	[SerializeField]
+	private ContainerUI invExt;
+	[SerializeField]
 	private RectTransform selectedRT;
 	[SerializeField]
 	private TextMeshProUGUI selectedItemNameText;
@@ -145,6 +147,7 @@ public class PlayerUI : MonoBehaviour
 
 		EffectsController.Instance.effects.OnListChanged += OnEffect;
 		invNums.SetContainer(PlayerInventory.Instance.inventory, false);
+		invBP.SetContainer(PlayerInventory.Instance.inventory, false);
 		PlayerInput.Instance.onGamepadActive += OnGamepadActive;
 		// Called once by hand so the hints match the current device before the first change event
 		// arrives.
@@ -241,6 +244,8 @@ public class PlayerUI : MonoBehaviour
 		{
 			playerStateUI[(byte)state].gameObject.SetActive(true);
 		}
+		if (state == PlayerInventory.State.Storage)
+			invExt.SetContainer(PlayerInventory.Instance.extContainer, true);
 
 		bool isGamepadActive = PlayerInput.Instance.isGamepadActive;
 		// A gamepad keeps the cursor locked even in menu states, since there is no pointer to

@@ -164,6 +164,7 @@ public class ShopUI : MonoBehaviour
         selUnderline.position = p;
 
         GameStatus.Instance.money.OnValueChanged += OnMoney;
+        invBP.SetContainer(PlayerInventory.Instance.inventory, false);
     }
 
     void OnDestroy() {

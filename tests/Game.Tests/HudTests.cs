@@ -99,7 +99,7 @@ public class HudTests : World {
         Program.Line("key F3");
         Assert.Equal("1", Shown("level"));
         Assert.Equal("0/40", Shown("exp"));
-        Assert.Equal("67/100", Shown("reputation"));
+        Assert.Equal("100/100", Shown("reputation"));
 
         Program.Line("key F3");
         Program.Line("xa 40");
