@@ -98,17 +98,22 @@ public static class Hands {
     static IEnumerable<GameObject> Draggables() => AllObjects().Where(go =>
         go.GetComponents<Component>().Any(c => c is IBeginDragHandler && Live(c)));
 
-    /// <summary>The object a name stands for: its name, its label's text or a parent/child path, with #n for the n-th of them.</summary>
+    /// <summary>The object a name stands for: its name, its label's text, a parent/child path or its image's sprite, with #n for the n-th of them.</summary>
     public static GameObject Find(string name, IEnumerable<GameObject> among, bool required = true) {
         int n = 1, hash = name.LastIndexOf('#');
         if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth)) { n = nth; name = name.Substring(0, hash); }
-        var found = among.Where(go => Named(go, name) || Label(go) == name || IsPath(go, name)).Skip(n - 1).FirstOrDefault();
+        // A name goes before a label or a path (a prompt may show a device's name), and those before an image's sprite.
+        var found = new Func<GameObject, bool>[] { go => Named(go, name), go => Label(go) == name || IsPath(go, name), go => Shows(go, name) }
+            .Select(match => among.Where(match).Skip(n - 1).FirstOrDefault()).FirstOrDefault(go => go != null);
         if (found == null && required) throw new ArgumentException($"nothing named \"{name}\" is there");
         return found;
     }
 
     /// <summary>An object's name; a clone answers to its prefab's name too.</summary>
     static bool Named(GameObject go, string name) => go.name == name || go.name == name + "(Clone)";
+
+    /// <summary>Whether the object's image shows the sprite of that name (a bag's cell shows its item's icon).</summary>
+    static bool Shows(GameObject go, string name) => go.GetComponent<Image>()?.sprite?.name == name;
 
     /// <summary>The text the object shows: its own or a direct child's.</summary>
     static string Label(GameObject go) =>
@@ -119,7 +124,7 @@ public static class Hands {
         if (names.Length < 2) return false;
         var t = go.transform;
         for (int i = names.Length - 1; i >= 0; i--, t = t.parent)
-            if (t == null || !Named(t.gameObject, names[i])) return false;
+            if (t == null || !Named(t.gameObject, names[i]) && !Shows(t.gameObject, names[i])) return false;
         return true;
     }
 
