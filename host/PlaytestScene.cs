@@ -210,9 +210,10 @@ public static partial class Scenes {
         var items = Assets<ItemData>("Items");
         ItemData Item(string name) => items.First(i => i.name == name);
         var recipes = Assets<RecipeData>("Recipes");
-        recipes[0].itemData = Item("Stew");
-        recipes[0].containerItemData = Item("Bowl");
-        recipes[0].ingredients.Add(Item("Carrot"), 2);
+        var stew = recipes.First(r => r.name == "Stew");
+        stew.itemData = Item("Stew");
+        stew.containerItemData = Item("Bowl");
+        stew.ingredients.Add(Item("Carrot"), 2);
         Tool(Item("Axe"), Interactive.Layer.Vulnerable);
         Tool(Item("Broom"), Interactive.Layer.Useable | Interactive.Layer.Mess);
         Tool(Item("Hammer"), Interactive.Layer.Breakage);
@@ -312,6 +313,7 @@ public static partial class Scenes {
         Set(enemyRaid, "enemyTypes", new List<Spawnable.Type> { Spawnable.Type.Boar });
 
         HudScene(game, Item, questHub.questData.First(q => q.id == 2));
+        DevicesScene(items, recipes);
 
         // The players: a prefab (both bodies) and spawn points. PlayerManager's Start spawns the local player, so it
         // comes last: the Starts that wait for that spawn have run before it.
