@@ -221,9 +221,11 @@ public static partial class Scenes {
     static void ItemDevices(Func<string, ItemData> item, RecipeData juice, RecipeData salad) {
         Place("LogPlace", new Vector3(9, 0, -6), item("Log"));
 
+        // The places come first: each learns of its item before the combiner hears of the change.
+        var places = new[] { Place("CarrotPlace", new Vector3(12, 0, -3.5f), item("Carrot")), Place("OnionPlace", new Vector3(14.5f, 0, -6), item("Onion")) };
         var combiner = Part<ItemCombiner>(null, "JuiceTable", new Vector3(12, 0, -6));
         combiner.interactive = combiner.GetComponent<Interactive>();
-        combiner.itemPlaces = new[] { Place("CarrotPlace", new Vector3(12, 0, -3.5f), item("Carrot")), Place("OnionPlace", new Vector3(14.5f, 0, -6), item("Onion")) };
+        combiner.itemPlaces = places;
         combiner.recipeDatas = new[] { juice, salad };
         combiner.takeEvent = Interactive.Event.UseDown;
         var view = combiner.gameObject.AddComponent<ItemCombinerView>();
@@ -322,7 +324,7 @@ public static partial class Scenes {
         Set(auto, "_ssDirtyMugs", Supply(auto.transform, "AutoDirtyMugs", new Vector3(2.5f, 0, 0), 3, 0, Interactive.Event.UseDown, (item("DirtyMug"), 1)));
         Set(auto, "_ssDirtyPlates", Supply(auto.transform, "AutoDirtyPlates", new Vector3(5, 0, 0), 3, 0, Interactive.Event.UseDown, (item("DirtyPlate"), 1)));
         foreach (var (kind, x) in new[] { ("Mug", 7.5f), ("Plate", 10f) }) {
-            var clean = Supply(auto.transform, $"AutoClean{kind}s", new Vector3(x, 0, 0), 1, 0, 0);
+            var clean = Supply(auto.transform, $"AutoClean{kind}s", new Vector3(x, 0, 0), 3, 0, 0);
             var take = clean.gameObject.AddComponent<ItemDispenser>();
             take.interactive = clean.interactive;
             take.supplySource = clean;
