@@ -217,9 +217,9 @@ public class AutoDishwasher : NetworkBehaviour
 		// Conditions are checked again after the wait, because stock may have changed during it.
 		yield return new WaitForSeconds(_timeToWash);
 
-		// Mugs are washed only when there are more dirty mugs than dirty plates; on a tie plates
-		// go first.
-		if (_ssDirtyMugs.value.Value > 0 && _ssCleanMugs.value.Value < _ssCleanMugs.maxValue && _ssDirtyMugs.value.Value > _ssDirtyPlates.value.Value)
+		// Mugs are washed when there are more dirty mugs than dirty plates, or when no clean plate
+		// fits; on a tie plates go first.
+		if (_ssDirtyMugs.value.Value > 0 && _ssCleanMugs.value.Value < _ssCleanMugs.maxValue && (_ssDirtyMugs.value.Value > _ssDirtyPlates.value.Value || _ssCleanPlates.value.Value >= _ssCleanPlates.maxValue))
 		{
 			// A dirty item is removed before the water. If the water removal fails, that item is
 			// used up with no clean output.

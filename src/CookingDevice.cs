@@ -167,7 +167,7 @@ public class CookingDevice : NetworkBehaviour {
             || state.Value == (byte)State.Ruined || state.Value == (byte)State.NoEnergy)
             return;
 
-        if (_haveEnergySource && energySource.charge.Value <= 0)
+        if (_haveEnergySource && energySource.charge.Value <= 0 && state.Value == (byte)State.Cooking)
             SetState(State.NoEnergy);
 
         if (state.Value == (byte)State.Cooking) {

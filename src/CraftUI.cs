@@ -37,6 +37,7 @@ public class CraftUI : MonoBehaviour
         // Spawned elements are despawned in OnDisable, so every enable rebuilds the recipe list
         // from the current device.
         SetCraftingDevice(PlayerInventory.Instance.craftingDevice);
+        craftButton.interactable = false;
     }
 
     public void SetCraftingDevice(CraftingDevice cd)

@@ -88,7 +88,7 @@ public class CraftingDevice : NetworkBehaviour
 
         if (hasInteractive)
         {
-            interactive.onInteract += Interact;
+            interactive.onInteract -= Interact;
         }
 
         state.OnValueChanged -= OnState;
@@ -299,14 +299,15 @@ public class CraftingDevice : NetworkBehaviour
 
         if (_haveEnergySource)
         {
-            if (energySource.charge.Value <= 0)
+            if (energySource.charge.Value <= 0 && state.Value == State.Cooking)
             {
                 SetState(State.NoEnergy);
             }
         }
 
         cookingTimeLeft -= Time.fixedDeltaTime;
-        progress.Value = (byte)(100 * (currentRecipe.cookingTime - cookingTimeLeft) / currentRecipe.cookingTime);
+        if (state.Value == State.Cooking)
+            progress.Value = (byte)(100 * (currentRecipe.cookingTime - cookingTimeLeft) / currentRecipe.cookingTime);
         if (state.Value == State.Cooking && cookingTimeLeft <= 0)
         {
             itemAmount = currentRecipe.itemAmount;

@@ -234,7 +234,7 @@ public class ItemCharger : NetworkBehaviour
 							}
 						}
 						// груудная догадка поиск контейнера на зареядку
-						else if (data.containerClean != null && itemData.containerClean != null && data.containerClean.id == itemData.containerClean.id)
+						else if (data.containerClean != null && selectedItem.dataId == data.containerClean.id)
 						{
 							selectedItemData = data;
 							selectedContainerItemId = itemId;

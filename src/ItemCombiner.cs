@@ -512,7 +512,8 @@ public class ItemCombiner : NetworkBehaviour
         if (!canCraft) return;
 
         // removing
-        foreach (KeyValuePair<ItemData, byte> ingredient in _recipeData.ingredients)
+        RecipeData recipeData = _recipeData;
+        foreach (KeyValuePair<ItemData, byte> ingredient in recipeData.ingredients)
         {
             Item placeItem = _itemPlaces[ingredient.Key.id].item.Value;
             if (ingredient.Key.maxStack > 1)
@@ -528,17 +529,17 @@ public class ItemCombiner : NetworkBehaviour
             // which selects the recipe again.
             _itemPlaces[ingredient.Key.id].item.Value = placeItem;
         }
-        if (requiresContainer)
+        if (recipeData.itemData.containerClean != null)
         {
-            container.RemoveAmount(_recipeData.itemData.containerClean.id, 1);
+            container.RemoveAmount(recipeData.itemData.containerClean.id, 1);
         }
 
         // One result item per take, whatever itemAmount is.
-        Item resultItem = new Item(_recipeData.itemData);
+        Item resultItem = new Item(recipeData.itemData);
         
         container.AddNewItem(resultItem, PlayerManager.Instance.GetPlayerDropPos(clientId), false);
 
         // The event reports one created item of the result type.
-        Game.Instance.InvokeGameEvent(GameEvent.ItemCreated, _recipeData.itemData.id, 1);
+        Game.Instance.InvokeGameEvent(GameEvent.ItemCreated, recipeData.itemData.id, 1);
     }
 }

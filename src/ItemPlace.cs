@@ -420,7 +420,7 @@ public class ItemPlace : NetworkBehaviour
         }
 
         //энергия исчерпана, берем DirtyItem
-        if (item.Value.charge == 0)
+        if (itemData.maxCharge > 0 && item.Value.charge == 0)
         {
             Item newItem = new Item(itemData.containerDirty);
             pContainer.AddNewItem(newItem, PlayerManager.Instance.GetPlayerDropPos(senderClientId));

@@ -151,7 +151,7 @@ public class ItemTransformer : NetworkBehaviour
 
         if (itemId > 0 && pContainer.GetItemById(itemId, out Item itemIn, true) && _transitions.ContainsKey(itemIn.dataId))
         {
-            if (pContainer.RemoveItemById(itemId))
+            if (pContainer.RemoveItemAmount(itemId, 1))
             {
                 newItem = new Item(_transitions[itemIn.dataId].itemOut);
                 itemTransformed = true;
@@ -174,6 +174,7 @@ public class ItemTransformer : NetworkBehaviour
 
         if (itemTransformed && newItem.dataId > 0)
         {
+            newItem.amount = 1;
             if (requiresSupplySources)
             {
                 foreach (var item in ingredientsAmount)

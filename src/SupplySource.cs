@@ -190,13 +190,13 @@ public class SupplySource : NetworkBehaviour {
                     var unitRest = playerContainer.TryRemoveCharge(itemData.id, value2MaxRemainUnit, out var itemId2);
                     if (unitRest >= value2MaxRemainUnit) continue;
                     
-                    value.Value += (ushort) ((value2MaxRemainUnit - unitRest));
+                    value.Value = (ushort) Mathf.Min(maxValue, value.Value + (value2MaxRemainUnit - unitRest) * unitValue);
                     if (value.Value == maxValue) break;
                 }
                 else {
                     var restAmount = playerContainer.TryRemoveAmount(itemData.id, value2MaxRemainUnit);
                     if (restAmount < value2MaxRemainUnit) {
-                        value.Value += (ushort) ((value2MaxRemainUnit - restAmount));
+                        value.Value = (ushort) Mathf.Min(maxValue, value.Value + (value2MaxRemainUnit - restAmount) * unitValue);
                         if (value.Value == maxValue) break;
                     }
                 }

@@ -196,11 +196,9 @@ public class WineCrushBasket : NetworkBehaviour
             }
 
             Game.Instance.InvokeGameEvent(GameEvent.ItemCreated, itemData.id, 1);
-        }
 
-        // Reset runs even when taking failed, so a refused take still uses up the wine and the
-        // grapes.
-        completionPercent.Value = 0;
-        supplySource.RemoveAmount(supplySource.value.Value);
+            completionPercent.Value = 0;
+            supplySource.RemoveAmount(supplySource.value.Value);
+        }
     }
 }
