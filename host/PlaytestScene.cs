@@ -314,6 +314,7 @@ public static partial class Scenes {
 
         HudScene(game, Item, questHub.questData.First(q => q.id == 2));
         DevicesScene(items, recipes);
+        MenusInGame();
 
         // The players: a prefab (both bodies) and spawn points. PlayerManager's Start spawns the local player, so it
         // comes last: the Starts that wait for that spawn have run before it.
