@@ -42,10 +42,13 @@ public class DeviceTests : World {
         Give("Carrot", 2);
         Give("Onion", 1);
         Give("Bowl", 1);
-        Lines("go Firebox", "key E", "go Stove", "key E", "Stew", "Less", "dclick CookBag/Carrot", "Cook", "wait 4");
+        Lines("go Stove", "key E", "Stew", "Less", "dclick CookBag/Carrot", "Cook");
         var stove = Device<CookingDevice>("Stove");
+        Assert.Equal((byte)CookingDevice.State.NoEnergy, stove.state.Value);
+        Lines("go Firebox", "key E", "wait 4");
         Assert.Equal((byte)CookingDevice.State.Loading, stove.state.Value);
         Assert.Equal(1, stove.cookingStage.Value);
+        Assert.True(stove.GetComponent<CookingDeviceView>().canvasGO.activeSelf, "the stove shows the stew between its stages");
         Lines("go Stove", "key E", "dclick CookBag/Onion", "Cook", "wait 4");
         Assert.Equal((byte)CookingDevice.State.Ready, stove.state.Value);
         Lines("key E");
