@@ -6,6 +6,7 @@
 // the player looks at is an object of its own with its collider on the Interactive layer; the devices stand in rows
 // east of the players' spawn: cooking and item devices at z = -6, washing and wine at z = -12, the lab at z = -18.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using TMPro;
 using Unity.Netcode;
@@ -266,7 +267,7 @@ public static partial class Scenes {
             Set(slot, "selectionObject", Child<Transform>(slot.transform, "Selection").gameObject);
             table.slots.Add(slot);
         }
-        Set(new GameObject("ServingTableManager").AddComponent<ServingTableManager>(), "servingTables", new System.Collections.Generic.List<ServingTable> { table });
+        Set(new GameObject("ServingTableManager").AddComponent<ServingTableManager>(), "servingTables", new List<ServingTable> { table });
     }
 
     // ---- 4. dishwashing and supplies ----
@@ -317,7 +318,7 @@ public static partial class Scenes {
         particles.SetActive(false);
         Set(mg, "washParticles", particles);
         Set(mg, "canvasGroup", Child<CanvasGroup>(sink.transform, "AfkHint"));
-        Set(mg, "dirtyDishPrefabs", new System.Collections.Generic.List<GameObject> { DishPrefab("MugDish"), DishPrefab("PlateDish"), DishPrefab("BowlDish") });
+        Set(mg, "dirtyDishPrefabs", new List<GameObject> { DishPrefab("MugDish"), DishPrefab("PlateDish"), DishPrefab("BowlDish") });
 
         var auto = Unit<AutoDishwasher>("AutoDishwasher", new Vector3(15, 0, -12));
         Set(auto, "_ssWater", Supply(auto.transform, "AutoWater", Vector3.zero, 10, Interactive.Event.UseDown, Interactive.Event.UseHold, (item("Water"), 3)));
