@@ -102,11 +102,13 @@ public static class Hands {
     static IEnumerable<GameObject> Droppables() => AllObjects().Where(go =>
         go.GetComponentsInParent<Component>().Any(c => c is IDropHandler && Live(c)));
 
-    /// <summary>The object a name stands for: its name, its label's text, its image's sprite or a parent/child path of these, with #n for the n-th of them.</summary>
+    /// <summary>The object a name stands for: its name, its label's text, a parent/child path or its image's sprite, with #n for the n-th of them.</summary>
     public static GameObject Find(string name, IEnumerable<GameObject> among, bool required = true) {
         int n = 1, hash = name.LastIndexOf('#');
         if (hash > 0 && int.TryParse(name.Substring(hash + 1), out int nth)) { n = nth; name = name.Substring(0, hash); }
-        var found = among.Where(go => Shows(go, name) || IsPath(go, name)).Skip(n - 1).FirstOrDefault();
+        // A name goes before a label or a path (a prompt may show a device's name), and those before an image's sprite.
+        var found = new Func<GameObject, bool>[] { go => Named(go, name), go => Label(go) == name || IsPath(go, name), go => Sprite(go) == name }
+            .Select(match => among.Where(match).Skip(n - 1).FirstOrDefault()).FirstOrDefault(go => go != null);
         if (found == null && required) throw new ArgumentException($"nothing named \"{name}\" is there");
         return found;
     }
@@ -114,8 +116,10 @@ public static class Hands {
     /// <summary>An object's name; a clone answers to its prefab's name too.</summary>
     static bool Named(GameObject go, string name) => go.name == name || go.name == name + "(Clone)";
 
-    /// <summary>Whether the object bears the name, shows it as its label, or shows the sprite of that name (an item's icon).</summary>
-    static bool Shows(GameObject go, string name) => Named(go, name) || Label(go) == name || go.GetComponent<Image>()?.sprite?.name == name;
+    /// <summary>Whether the object bears the name, shows it as its label, or shows the sprite of that name (a bag's cell shows its item's icon).</summary>
+    static bool Shows(GameObject go, string name) => Named(go, name) || Label(go) == name || Sprite(go) == name;
+
+    static string Sprite(GameObject go) => go.GetComponent<Image>()?.sprite?.name;
 
     /// <summary>The text the object shows: its own or a direct child's.</summary>
     static string Label(GameObject go) =>
@@ -190,7 +194,9 @@ public static class Hands {
     /// <summary>The local player walks up to the object, within reach, turns to it and looks at its middle.</summary>
     static void Go(GameObject target) {
         var player = PlayerMovement.Instance;
-        var colliders = target.GetComponentsInChildren<Collider>().Where(c => c.enabled && !c.isTrigger).ToList();
+        // Its solid body, else (a pad, a zone) its triggers.
+        var colliders = target.GetComponentsInChildren<Collider>().Where(c => c.enabled).OrderBy(c => c.isTrigger).ToList();
+        colliders = colliders.Where(c => c.isTrigger == colliders.FirstOrDefault()?.isTrigger).ToList();
         var box = colliders.Count > 0 ? colliders[0].bounds : new Bounds(target.transform.position, Vector3.zero);
         foreach (var c in colliders) box.Encapsulate(c.bounds);
         var flat = box.center - player.transform.position;
