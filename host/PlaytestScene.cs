@@ -54,16 +54,6 @@ public static partial class Scenes {
         return volume;
     }
 
-    /// <summary>A paddock trough with its supply.</summary>
-    static Feeder Trough(Feeder.Type type) {
-        var supply = Obj<SupplySource>();
-        supply.maxValue = 10;
-        var feeder = supply.gameObject.AddComponent<Feeder>();
-        feeder.type = type;
-        feeder.supplySource = supply;
-        return feeder;
-    }
-
     /// <summary>The player prefab: the scripts PlayerNet reaches on the root (a capsule standing on the root's point), the
     /// first-person view at eye height (child 0, holding the camera, with the hands as its child 1) and the third-person
     /// model with its avatar, animation events' listener and name tag. The local-only scripts are off in the prefab:
@@ -189,22 +179,6 @@ public static partial class Scenes {
         return controller;
     }
 
-    /// <summary>A table (a piece of furniture) with one seat and its dish spot, where a customer is fed.</summary>
-    static void Table(ItemData itemData, Vector3 position) {
-        var table = Obj<Furniture>();
-        table.transform.position = position;
-        table.itemData = itemData;
-        Set(table, "interactive", table.gameObject.AddComponent<Interactive>());
-        var customerTable = table.gameObject.AddComponent<CustomerTable>();
-        Set(customerTable, "furniture", table);
-        var seat = Child<TableFeedPlace>(table.transform, "Seat");
-        seat.sittingPosition = seat.transform;
-        Set(seat, "dishSpawnPoints", new List<DishSpawnPoint> { Child<DishSpawnPoint>(table.transform, "DishSpot") });
-        Set(seat, "<Table>k__BackingField", customerTable);
-        Set(seat, "<LookAtTarget>k__BackingField", table.transform);
-        customerTable.FeedPlaces.Add(seat);
-    }
-
     static void PlaytestScene() {
         // The data assets, with the references between them that the inspector holds.
         var items = Assets<ItemData>("Items");
@@ -288,23 +262,7 @@ public static partial class Scenes {
         Set(customers, "tavernEnter", Point("TavernEnter", new Vector3(0, 0, 10)));
         Set(customers, "customerPrefab", CustomerPrefab());
         Obj<FeedPlacesManager>();
-        Table(Item("Table"), new Vector3(0, 0, 5));
 
-        // The paddock (Game registers its animal count), its troughs and the animals' raid.
-        var paddock = Obj<Paddock>();
-        paddock.transform.position = new Vector3(-15, 0, -10);
-        var pen = paddock.gameObject.AddComponent<BoxCollider>();
-        pen.isTrigger = true;
-        pen.center = new Vector3(0, 1, 0);
-        pen.size = new Vector3(8, 2, 8);
-        Set(paddock, "castCollider", pen);
-        Set(paddock, "minIncreasePopulationTime", 300f);
-        Set(paddock, "maxIncreasePopulationTime", 600f);
-        paddock.feederBarley = Trough(Feeder.Type.Food);
-        paddock.feederWater = Trough(Feeder.Type.Water);
-        paddock.tavernAnimalsRaidEvent = Obj<TavernAnimalsRaidEvent>();
-        Set(paddock.tavernAnimalsRaidEvent, "paddock", paddock);
-        Set(paddock.tavernAnimalsRaidEvent, "walkToTarget", Point("RaidTarget", new Vector3(0, 0, 5)));
         // The enemies' raid on the tavern.
         var enemyRaid = Obj<TavernEnemyRaidEvent>();
         Set(enemyRaid, "walkToTarget", Point("EnemyRaidTarget", new Vector3(0, 0, 5)));
@@ -312,6 +270,7 @@ public static partial class Scenes {
         Set(enemyRaid, "enemyTypes", new List<Spawnable.Type> { Spawnable.Type.Boar });
 
         HudScene(game, Item, questHub.questData.First(q => q.id == 2));
+        WorldScene(Item, recipes[0]);
 
         // The players: a prefab (both bodies) and spawn points. PlayerManager's Start spawns the local player, so it
         // comes last: the Starts that wait for that spawn have run before it.

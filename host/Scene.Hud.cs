@@ -35,13 +35,13 @@ public static partial class Scenes {
         });
         Set(game, "_levelUpQuestDatas", new[] { null, levelUpQuest });
 
-        // The tavern's hall opens at level 1: its wall sinks. The mess manager learns of the area.
+        // The tavern's hall opens at level 1: its wall sinks. The mess manager, there before the areas open, learns of the area.
+        var mess = Obj<MessManager>();
         var areas = Obj<TavernAreaManager>();
         var wall = new GameObject("HallWall").AddComponent<BoxCollider>();
         wall.transform.position = new Vector3(0, 1, 14);
         wall.size = new Vector3(6, 2, 0.2f);
         areas.unlockableAreas.Add(new TavernAreaManager.UnlockableArea { name = "Hall", messArea = 1, unlockLevel = 1, areaWalls = { wall.transform } });
-        var mess = Obj<MessManager>();
         mess.tavernAreaManager = areas;
         mess.activeWebs = new List<ushort>();
         mess.activeJunk = new List<MessManager.SavedGO>();

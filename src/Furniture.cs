@@ -667,6 +667,8 @@ public class Furniture : NetworkBehaviour {
         
         reliability.Value = (ushort)newRel;
         isBroken.Value = false;
+        // Being mended lifts the block that the break put on pickup.
+        CheckRemoveAvailability();
         
         Game.Instance.InvokeGameEvent(GameEvent.FurnitureFix, itemData.id, 1);
         if (_debugLog) Debug.Log($"Furniture.Repair {itemData.name}({id.Value}) repairCount={repairCount}, reliability={reliability.Value}", this);

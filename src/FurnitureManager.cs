@@ -118,6 +118,7 @@ public class FurnitureManager : NetworkBehaviour
                 }
                 
                 var netObject = Instantiate(placeFurniturePair.Value.netPrefab, furniturePlace.transform.position, furniturePlace.transform.rotation, furnitureRoot).GetComponent<NetworkObject>();
+                netObject.GetComponent<Furniture>().placeId = placeFurniturePair.Key;
 
                 if (Master.Instance.HasConnectingClients() && AppSettingsManager.Instance.appSettings.system.useSpawnQueue)
                 {
@@ -287,6 +288,8 @@ public class FurnitureManager : NetworkBehaviour
                 var id = GenId();
                 dev.id.Value = id;
                 dev.placeId = placeId;
+                dev.reliability.Value = item.durability;
+                dev.repairCount = (byte)item.repairCount;
 
                 _occupiedFurniturePlaces.Add(placeId);
                 
@@ -360,6 +363,7 @@ public class FurnitureManager : NetworkBehaviour
                 f.id.Value = id;
                 f.placeId = 0;
                 f.reliability.Value = item.durability;
+                f.repairCount = (byte)item.repairCount;
                 
                 go.GetComponent<InteractiveObject>().typeId.Value = id;
 

@@ -1,0 +1,78 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>The world around the tavern: furniture, mess and cleaning, the garden and fruit tree, the paddock, fishing.</summary>
+public class WorldTests : World {
+    readonly List<(GameEvent e, uint obj, int value)> events = new List<(GameEvent, uint, int)>();
+
+    public WorldTests() {
+        HostNewGame();
+        Game.Instance.onGameEvent += (e, obj, value) => events.Add((e, obj, value));
+    }
+
+    static ContainerNet Bag => PlayerInventory.Instance.inventory;
+
+    static ItemData Data(string name) => ItemManager.Instance.itemDataHub.itemData.First(i => i.name == name);
+
+    static void Give(string name, ushort amount = 1) => Assert.True(Bag.AddNewItem(new Item(Data(name)) { amount = amount }, out _));
+
+    /// <summary>Puts the item in hand: the key of its bag slot.</summary>
+    static void Hold(string name) {
+        var item = Bag.items.AsEnumerable().First(i => i.dataId == Data(name).id);
+        Program.Line($"key Alpha{(item.order + 1) % 10}");
+    }
+
+    bool Saw(GameEvent e) => events.Any(x => x.e == e);
+
+    static T Find<T>(string name) where T : Component => Object.FindObjectsOfType<T>().First(c => c.name.StartsWith(name));
+
+    /// <summary>What the cook panel does for the player (its recipe row, the carrots loaded, Cook), then the cook's time.</summary>
+    static void Cook(CookingDevice device) {
+        Give("Carrot", 2);
+        device.SetRecipeServerRpc(1);
+        device.OnItemDrop(Bag.items.AsEnumerable().First(i => i.dataId == Data("Carrot").id).id);
+        device.Cook();
+        Engine.RunSeconds(8f);
+    }
+
+    [Fact]
+    public void FurnitureIsPickedUpPlacedOnASlotAndFreelyAndAWornPieceBreaksAndIsMendedWithTheHammer() {
+        Program.Line("go Table");
+        Program.Line("key X 2.5");
+        Assert.Equal(1u, Bag.GetItemAmount(Data("Table").id));
+        Program.Line("go TableSlot2");
+        Program.Line("key E");
+        Assert.True(FurnitureManager.Instance.IsPlaceOccupied(2));
+        Assert.Equal(new Vector3(4, 0, 5), Find<Furniture>("Table").transform.position);
+
+        Program.Line("go Grill");
+        Program.Line("key X 2.5");
+        Program.Line("key R");
+        Program.Line("key E");
+        var grill = Find<Furniture>("Grill");
+        Assert.Equal(45f, grill.transform.eulerAngles.y, 1);
+        Assert.Equal(2, events.Count(x => x.e == GameEvent.FurniturePlace));
+
+        // The first cook wears the grill out; the second breaks it.
+        Cook(grill.cookingDevices[0]);
+        Program.Line("go Grill");
+        Program.Line("key E");
+        Assert.Equal(0, grill.reliability.Value);
+        Cook(grill.cookingDevices[0]);
+        Assert.True(grill.isBroken.Value);
+        Assert.True(Saw(GameEvent.FurnitureGotBroken));
+
+        Give("Hammer");
+        Hold("Hammer");
+        foreach (var point in grill.GetComponentsInChildren<BreakPoint>().Where(p => p.isActive.Value).ToList()) {
+            Program.Line($"go {point.name}");
+            Program.Line("key Mouse0 5");
+        }
+        Assert.False(grill.isBroken.Value);
+        Assert.Equal(1, grill.repairCount);
+        Assert.Equal(90, grill.reliability.Value);
+        Assert.True(Saw(GameEvent.FurnitureFix));
+    }
+}
