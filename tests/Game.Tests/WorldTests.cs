@@ -75,4 +75,54 @@ public class WorldTests : World {
         Assert.Equal(90, grill.reliability.Value);
         Assert.True(Saw(GameEvent.FurnitureFix));
     }
+
+    [Fact]
+    public void WebsAndJunkAppearAndTheBroomSweepsThemAwayAsTheCleanlinessFollows() {
+        Give("Broom");
+        Engine.RunSeconds(60f);
+        Assert.Equal(96, GameStatus.Instance.cleanliness.Value);
+        Program.Line("go Web");
+        Program.Line("key Mouse0 1");
+        Assert.Empty(Object.FindObjectsOfType<Mess>().Where(m => m.type == Mess.Type.Web));
+        Assert.Equal(100, GameStatus.Instance.cleanliness.Value);
+
+        // The hall's hay lies there from the start, and counts once the hall opens.
+        Program.Line("xa 40");
+        Assert.Single(MessManager.Instance.activeJunk);
+        Program.Line("go Hay");
+        Program.Line("key Mouse0 1");
+        Assert.Empty(MessManager.Instance.activeJunk);
+        Assert.Equal(2, events.Count(x => x.e == GameEvent.ClearArea));
+    }
+
+    [Fact]
+    public void ABedIsPlowedFedPlantedAndWateredItsPlantTakenAndTheAppleTreeHarvestedAndRegrown() {
+        foreach (var item in new[] { "Hoe", "WateringCan", "CarrotSeed", "Compost" }) Give(item);
+        Program.Line("go GardenBed");
+        Program.Line("key Mouse0 1");
+        Program.Line("key Alpha4");
+        Program.Line("key E");
+        Program.Line("key Alpha3");
+        Program.Line("key E");
+        Program.Line("key Alpha2");
+        Program.Line("key Mouse0 0.5");
+        var bed = Find<GardenBed>("GardenBed");
+        Assert.True(bed.isWatered.Value);
+        Assert.Equal(0u, Bag.GetItemAmount(Data("Compost").id));
+        Program.Line("wait 10");
+        Program.Line("key E 2.5");
+        Assert.Equal(3u, Bag.GetItemAmount(Data("Carrot").id));
+        Assert.Equal(new[] { GameEvent.PlowBed, GameEvent.PlantSeed, GameEvent.TakePlant },
+            events.Select(x => x.e).Where(e => e is GameEvent.PlowBed or GameEvent.PlantSeed or GameEvent.TakePlant));
+
+        Program.Line("go AppleTree");
+        Program.Line("key E 2.5");
+        uint apples = Bag.GetItemAmount(Data("Apple").id);
+        Assert.InRange(apples, 2u, 5u);
+        Program.Line("key E 2.5");
+        Assert.Equal(apples, Bag.GetItemAmount(Data("Apple").id));
+        Program.Line("wait 30");
+        Program.Line("key E 2.5");
+        Assert.True(Bag.GetItemAmount(Data("Apple").id) > apples, "the tree has grown new apples");
+    }
 }
