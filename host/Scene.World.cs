@@ -280,7 +280,13 @@ public static partial class Scenes {
         var nest = Obj<EggsSource>();
         nest.name = "Nest";
         nest.transform.position = paddock.transform.position + new Vector3(3, 0, 3);
-        Set(nest, "spawnItems", new List<ItemData> { item("Egg") });
+        var egg = item("Egg");
+        var eggPrefab = Engine.NewPrefab("Egg", typeof(NetworkObject), typeof(Rigidbody), typeof(Interactive), typeof(CollectibleNet));
+        InteractiveBox(eggPrefab, new Vector3(0, 0.05f, 0), Vector3.one * 0.1f);
+        eggPrefab.GetComponent<CollectibleNet>().itemData = egg;
+        eggPrefab.GetComponent<CollectibleNet>().interactive = eggPrefab.GetComponent<Interactive>();
+        egg.collectiblePrefab = eggPrefab;
+        Set(nest, "spawnItems", new List<ItemData> { egg });
         Set(nest, "minSpawnTime", 30);
     }
 

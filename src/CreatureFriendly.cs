@@ -73,6 +73,7 @@ public class CreatureFriendly : CreatureBase
     {
         _stateRunning = true;
         _agent.ResetPath();
+        _agent.isStopped = false;
         _animator.SetInteger("State", 1);
         destPoint = _specificWalkPoint;
         _agent.SetDestination(destPoint);
@@ -142,6 +143,7 @@ public class CreatureFriendly : CreatureBase
     {
         _stateRunning = true;
         _agent.ResetPath();
+        _agent.isStopped = false;
         _agent.speed = speed;
         // Any wander or flee re-enables wandering that a specific-point walk may have turned off.
         canWalk = true;

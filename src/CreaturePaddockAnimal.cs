@@ -14,6 +14,7 @@ public class CreaturePaddockAnimal : CreatureFriendly
     {
         _stateRunning = true;
         _agent.ResetPath();
+        _agent.isStopped = false;
         _animator.SetInteger(_apState, 1);
 
         destPoint = _specificWalkPoint;
@@ -58,6 +59,7 @@ public class CreaturePaddockAnimal : CreatureFriendly
     {
         _stateRunning = true;
         _agent.ResetPath();
+        _agent.isStopped = false;
         _agent.speed = speed;
         canWalk = true;
         _animator.SetInteger(_apState, 1);

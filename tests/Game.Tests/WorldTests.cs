@@ -125,4 +125,40 @@ public class WorldTests : World {
         Program.Line("key E 2.5");
         Assert.True(Bag.GetItemAmount(Data("Apple").id) > apples, "the tree has grown new apples");
     }
+
+    [Fact]
+    public void ChickensCarriedIntoThePenAreCountedFedBredAndWalkedOffByTheRaid() {
+        Give("Chicken");
+        Give("Chicken");
+        Give("Barley", 2);
+        Give("Water", 2);
+        Program.Line("go Paddock");
+        Program.Line("key W 0.5");
+        Program.Line("key G");
+        Program.Line("key Alpha2");
+        Program.Line("key G");
+        Assert.Equal(2, Paddock.Instance.GetAnimalCount(GameEvent.AnimalCountInPaddock, 0));
+        Assert.Contains((GameEvent.AnimalCountInPaddock, 0u, 2), events);
+
+        Program.Line("key Alpha3");
+        Program.Line("go FeederBarley");
+        Program.Line("key E");
+        Program.Line("key Alpha4");
+        Program.Line("go FeederWater");
+        Program.Line("key E");
+        Assert.Contains((GameEvent.PaddockFeederFill, 1u, 10), events);
+        Assert.Contains((GameEvent.PaddockFeederFill, 2u, 10), events);
+        Program.Line("wait 60");
+        Assert.Contains((GameEvent.AnimalBorn, 1u, 1), events);
+        Program.Line("go Egg");
+        Program.Line("key E");
+        Assert.True(Bag.GetItemAmount(Data("Egg").id) > 0);
+
+        // The chickens have wandered and stood still; the raid sends them all to the tavern.
+        var chickens = Object.FindObjectsOfType<PaddockAnimal>();
+        Assert.Equal(3, chickens.Length);
+        Program.Line("tra");
+        Program.Line("wait 5");
+        Assert.All(chickens, c => Assert.InRange(Vector3.Distance(c.transform.position, new Vector3(0, 0, 5)), 0f, 4f));
+    }
 }
