@@ -337,7 +337,7 @@ public static partial class Scenes {
         water.center = new Vector3(0, 0.25f, 0);
         water.size = new Vector3(6, 0.5f, 6);
         Set(spot, "fishingData", data);
-        Set(spot, "minBiteTime", 3);
+        Set(spot, "minBiteTime", 5);
         Set(spot, "maxBiteTime", 6);
 
         var rod = item("FishingRod");

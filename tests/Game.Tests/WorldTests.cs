@@ -161,4 +161,62 @@ public class WorldTests : World {
         Program.Line("wait 5");
         Assert.All(chickens, c => Assert.InRange(Vector3.Distance(c.transform.position, new Vector3(0, 0, 5)), 0f, 4f));
     }
+
+    [Fact]
+    public void TheRodCastAtTheSpotCatchesAFishHeldOnItAndLosesOneSteeredOffAndWearsOut() {
+        Give("FishingRod");
+        Program.Line("go FishingSpot");
+        Program.Line("key Mouse0");
+        Program.Line("wait 10");
+        Assert.Contains((GameEvent.FishCaught, (uint)Data("Fish").id, 1), events);
+        Assert.Equal(10, Bag.items.AsEnumerable().First(i => i.dataId == Data("FishingRod").id).durability);
+
+        Program.Line("key Mouse0");
+        Program.Line("wait 3");
+        Program.Line("axis MouseY 5 4");
+        Assert.Equal(PlayerInventory.State.Play, PlayerInventory.Instance.state);
+        Assert.Equal(1u, Bag.GetItemAmount(Data("Fish").id));
+        Assert.Equal(0u, Bag.GetItemAmount(Data("FishingRod").id));
+    }
+
+    [Fact]
+    public void APieceMendedWithTheHammerCanBePickedUpAgain() {
+        // The debug build's Delete key breaks the piece in sight.
+        Master.Instance.isDebug = true;
+        Program.Line("go Table");
+        Program.Line("key Delete");
+        var table = Find<Furniture>("Table");
+        Assert.True(table.isBroken.Value);
+        Give("Hammer");
+        Program.Line("go BreakPoint0");
+        Program.Line("key Mouse0 5");
+        Assert.False(table.isBroken.Value);
+        Program.Line("go Table");
+        Program.Line("key X 2.5");
+        Assert.Equal(1u, Bag.GetItemAmount(Data("Table").id));
+    }
+
+    [Fact]
+    public void ANewGamesFurnitureKeepsItsSlot() {
+        Assert.True(FurnitureManager.Instance.IsPlaceOccupied(1));
+        Give("Table");
+        Engine.RunSeconds(1f);
+        Assert.False(Find<FurniturePlace>("TableSlot1").allowedFurniture[0].placeholderPreview.activeSelf);
+        Assert.True(Find<FurniturePlace>("TableSlot2").allowedFurniture[0].placeholderPreview.activeSelf);
+    }
+
+    [Fact]
+    public void APlacedPieceKeepsItsWearAndRepairsOnASlotAndFreely() {
+        Assert.True(Bag.AddNewItem(new Item(Data("Table")) { durability = 70, repairCount = 2 }, out _));
+        Program.Line("go TableSlot2");
+        Program.Line("key E");
+        var table = Object.FindObjectsOfType<Furniture>().First(f => f.placeId == 2);
+        Assert.Equal((70, 2), (table.reliability.Value, table.repairCount));
+
+        Assert.True(Bag.AddNewItem(new Item(Data("Grill")) { durability = 50, repairCount = 1 }, out _));
+        Program.Line("go PlayerSpawn3");
+        Program.Line("key E");
+        var grill = Object.FindObjectsOfType<Furniture>().First(f => f.itemData.name == "Grill" && f.placeId == 0);
+        Assert.Equal((50, 1), (grill.reliability.Value, grill.repairCount));
+    }
 }
