@@ -99,7 +99,12 @@ public class MiscTests : World {
     }
 
     [Fact]
-    public void TheBellRingsTheCandleLightsTheTavernTheDoorTeleportsAndTheWellFillsABucket() {
+    public void TheSignOpensTheTavernTheBellRingsTheCandleLightsItTheDoorTeleportsAndTheWellFillsABucket() {
+        Program.Line("go TavernStateTablet");
+        Program.Line("key E");
+        Assert.Contains((GameEvent.TavernStatus, 2u, 1), events);
+        Assert.Contains((ushort)1, QuestManager.Instance.completedQuests);
+
         Program.Line("go Bell");
         Program.Line("key E");
         Assert.Contains((GameEvent.BellRing, 0u, 1), events);
