@@ -736,5 +736,6 @@ public class BossCultist : CreatureHostile {
         SetBossHealSteps(hp);
         _vulnerable.hpMax.Value = hp;
         _vulnerable.hp.Value = hp;
+        UpdateInitHpClientRpc(hp);
     }
 }

@@ -344,7 +344,7 @@ public class CaveSpawnManager : NetworkBehaviour
     
     private void DespawnCaveObjects()
     {
-        foreach (var vulnerable in spawnedCreatures)
+        foreach (var vulnerable in spawnedCreatures.ToList())
         {
             if (vulnerable != null)
             {
@@ -366,8 +366,7 @@ public class CaveSpawnManager : NetworkBehaviour
                 }
             }
         }
-        // Cleared after iterating; Kill may raise onDeath, which removes from the list, so this
-        // assumes Kill does not invoke OnCreatureDeath synchronously during the loop.
+        // Iterates a copy: Kill raises onDeath, whose handler removes the creature from the list.
         spawnedCreatures.Clear();
         
         foreach (var vulnerable in spawnedLoot)
@@ -485,6 +484,7 @@ public class CaveSpawnManager : NetworkBehaviour
                 spawnable.transform.DOScale(1f, 1f).From(0f); // Scaling pop effect
                 var vulnerable = spawnable.GetComponent<Vulnerable>();
                 vulnerable.hpInit = (ushort)(vulnerable.hpMax.Value / 3);
+                vulnerable.hp.Value = vulnerable.hpInit;
                 // Punches the chosen portal on all clients to show where the summon came from.
                 DoPortalPunchAnimationClientRpc(pNum);
                 if (spawnable.TryGetComponent(out Vulnerable monster))

@@ -186,6 +186,7 @@ public class CreatureHostile : CreatureBase
 		_animator.SetInteger("State", 1);
 
 		destPoint = _specificWalkPoint;
+		_agent.isStopped = false;
 		_agent.SetDestination(destPoint);
 		_agent.speed = walkSpeed;
 
@@ -296,6 +297,7 @@ public class CreatureHostile : CreatureBase
 		RemoveChasedPlayer();
 
 		_agent.ResetPath();
+		_agent.isStopped = false;
 		_agent.speed = walkSpeed;
 		_animator.SetInteger("State", 1);
 		

@@ -333,7 +333,7 @@ public class GunTool : MonoBehaviour
 
         PlayerInventory.Instance.inventory.RemoveAmountServerRpc(ammoData.id, ammoToTake);
         //Update Item charge on server
-        PlayerInventory.Instance.inventory.AddItemChargeServerRpc(_gunItemId, 1);
+        PlayerInventory.Instance.inventory.AddItemChargeServerRpc(_gunItemId, ammoToTake);
         
         
         SoundManager.Instance.Play(_reloadSoundEvent,transform.position);

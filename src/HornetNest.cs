@@ -59,6 +59,7 @@ public class HornetNest : NetworkBehaviour
         _vulnerable = GetComponent<Vulnerable>();
 
         _interactive.onInteractTool += OnInteractTool;
+        _interactive.onInteract += OnInteract;
         
         if(!NetworkManager.Singleton.IsServer) return;
         
@@ -95,6 +96,7 @@ public class HornetNest : NetworkBehaviour
         base.OnNetworkDespawn();
 
         _interactive.onInteractTool -= OnInteractTool;
+        _interactive.onInteract -= OnInteract;
         state.OnValueChanged -= OnState;
         _vulnerable.onDeath -= OnDeath;
         

@@ -214,7 +214,7 @@ public class HuntingQuestController : MonoBehaviour
                 : nestEnemiesSpawnPositions[Random.Range(0, nestEnemiesSpawnPositions.Length)].position;
             var rot = Quaternion.Euler(0f, Random.Range(0, 360), 0f);
             Spawnable s;
-            SpawnManager.Instance.ManualSpawn(Spawnable.Type.Bear, pos, rot, out s);
+            if (SpawnManager.Instance.ManualSpawn(Spawnable.Type.Bear, pos, rot, out s)) bearsSpawned.Add(s.id.Value);
         }
     }
 

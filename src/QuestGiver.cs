@@ -96,7 +96,7 @@ public class QuestGiver : NetworkBehaviour
 
         _currentPlayer = PlayerNet.Instance;
         
-        if (gameObject.activeInHierarchy) StartCoroutine(CheckDistToPlayers());
+        if (gameObject.activeInHierarchy && !_isCoroutineRunning) StartCoroutine(CheckDistToPlayers());
     }
 
     public override void OnNetworkDespawn()
