@@ -74,6 +74,7 @@ public static partial class Scenes {
         // A kinematic body: a look that hits the body's colliders reaches the root's Interactive.
         root.GetComponent<Rigidbody>().isKinematic = true;
         root.tag = "Player";
+        root.layer = LayerMask.NameToLayer("Player");
         var body = root.GetComponent<CharacterController>();
         body.center = new Vector3(0, 0.9f, 0);
         body.height = 1.8f;
@@ -159,21 +160,6 @@ public static partial class Scenes {
             Set(view, bar, Child<SlicedFilledImage>(t, "BadServiceBar"));
         }
         return customer;
-    }
-
-    /// <summary>The boar prefab, a hostile creature: its scripts on the root (it is its own animator and animation events' listener), its charge's particles.</summary>
-    static Spawnable BoarPrefab() {
-        var root = Engine.NewPrefab("Boar", typeof(NetworkObject), typeof(NavMeshAgent), typeof(Rigidbody), typeof(Animator), typeof(NetworkAnimator),
-            typeof(AnimListener), typeof(Interactive), typeof(Vulnerable), typeof(Spawnable), typeof(CreatureBoar));
-        root.GetComponent<NavMeshAgent>().stoppingDistance = 1.5f;
-        root.AddComponent<BoxCollider>().center = new Vector3(0, 0.5f, 0);
-        root.GetComponent<Vulnerable>().hpInit = 100;
-        var particles = Child<Transform>(root.transform, "ChargeParticles").gameObject;
-        particles.SetActive(false);
-        Set(root.GetComponent<CreatureBoar>(), "specialAttackParticles", particles);
-        var spawnable = root.GetComponent<Spawnable>();
-        spawnable.type = Spawnable.Type.Boar;
-        return spawnable;
     }
 
     /// <summary>The food delivery quest: its controller, with the places where the remote customer waits, and the customer prefab.</summary>
@@ -270,9 +256,8 @@ public static partial class Scenes {
         var ground = new GameObject("Ground").AddComponent<BoxCollider>();
         ground.size = new Vector3(200, 1, 200);
         ground.center = new Vector3(0, -0.5f, 0);
-        // The creatures spawned on the ground.
+        // The creatures spawned on the ground (their prefabs: QuestsScene).
         var spawns = Obj<SpawnManager>();
-        Set(spawns, "spawnablePrefabs", new[] { BoarPrefab() });
         Set(spawns, "groundLM", (LayerMask)(1 << ground.gameObject.layer));
 
         // Items dropped in the world.
@@ -312,6 +297,7 @@ public static partial class Scenes {
         Set(enemyRaid, "enemyTypes", new List<Spawnable.Type> { Spawnable.Type.Boar });
 
         HudScene(game, Item, questHub.questData.First(q => q.id == 2));
+        QuestsScene(Item, questHub.questData, quests, spawns);
 
         // The players: a prefab (both bodies) and spawn points. PlayerManager's Start spawns the local player, so it
         // comes last: the Starts that wait for that spawn have run before it.

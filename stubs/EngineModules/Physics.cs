@@ -200,7 +200,7 @@ namespace UnityEngine {
 
         static readonly string[] names = {
             "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI",
-            "Interactive", "NonCollidingInteractive", "FurniturePlace",
+            "Interactive", "NonCollidingInteractive", "FurniturePlace", "Player",
         };
 
         public int value { get => m_Mask; set => m_Mask = value; }
