@@ -14,6 +14,8 @@ namespace UnityEngine {
         internal readonly IEnumerator root;
         readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         object waitingOn;
+        /// <summary>When a WaitForSeconds yielded ends: kept per coroutine, as one instance may be yielded by several.</summary>
+        float until;
         internal bool done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine) {
@@ -33,7 +35,7 @@ namespace UnityEngine {
                 case null: return kind == Wait.Frame;
                 case WaitForFixedUpdate _: return kind == Wait.FixedUpdate;
                 case WaitForEndOfFrame _: return kind == Wait.EndOfFrame;
-                case WaitForSeconds w: return kind == Wait.Frame && Time.time >= w.until;
+                case WaitForSeconds _: return kind == Wait.Frame && Time.time >= until;
                 case WaitForSecondsRealtime w: return kind == Wait.Frame && !w.keepWaiting;
                 case CustomYieldInstruction c: return kind == Wait.Frame && !c.keepWaiting;
                 case Coroutine c: return kind == Wait.Frame && c.done;
@@ -62,7 +64,7 @@ namespace UnityEngine {
                 }
                 var y = top.Current;
                 if (y is IEnumerator nested) { stack.Push(nested); continue; }
-                if (y is WaitForSeconds w) w.until = Time.time + w.seconds;
+                if (y is WaitForSeconds w) until = Time.time + w.seconds;
                 if (y is WaitForSecondsRealtime r) r.Begin();
                 waitingOn = y;
                 return;
@@ -72,7 +74,6 @@ namespace UnityEngine {
 
     public sealed partial class WaitForSeconds : YieldInstruction {
         internal readonly float seconds;
-        internal float until;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
