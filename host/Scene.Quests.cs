@@ -146,7 +146,8 @@ public static partial class Scenes {
     }
 
     /// <summary>The remote customer of a food delivery: a body to look at and press E on, and places for the dishes
-    /// handed over; the dish is served as its own object. The controller keeps its points as its Prepare button does.</summary>
+    /// handed over; the dish is served as its own object. The controller keeps its points as its Prepare button does;
+    /// a taken delivery fails after two minutes.</summary>
     static void DeliveryCustomer(FoodDeliveryController controller, ItemData dish) {
         var customer = controller.customerPrefab.gameObject;
         Body(customer, new Vector3(0.8f, 2, 0.8f));
@@ -154,6 +155,7 @@ public static partial class Scenes {
         Set(controller.customerPrefab, "dishSpawnPlaces", new List<Transform> { Child<Transform>(customer.transform, "DishPlace0"),
             Child<Transform>(customer.transform, "DishPlace1") });
         dish.netPrefab = Engine.NewPrefab(dish.name + "Dish", typeof(NetworkObject));
+        controller.questExpireTime = 120;
         typeof(FoodDeliveryController).GetMethod("Prepare", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
             .Invoke(controller, null);
     }
