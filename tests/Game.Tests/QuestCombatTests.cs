@@ -164,4 +164,71 @@ public class QuestCombatTests : World {
         var customer = Assert.Single(All<FoodDeliveryCustomer>());
         Assert.Equal(Quests.genericQuestRaw[0].id, customer.questId);
     }
+
+    // ---- quest chains ----
+
+    /// <summary>Exp added by the console up to a level.</summary>
+    static void ReachLevel(int level) {
+        var table = Status.gameStatsConfig.levelExp;
+        long need = -Status.exp.Value;
+        for (int l = Status.level.Value; l < level; l++) need += table[l];
+        Line($"xa {need}");
+        Assert.Equal(level, Status.level.Value);
+    }
+
+    static int Count(string name) => Object.FindObjectsOfType<Transform>().Count(t => t.name == name + "(Clone)" || t.name.StartsWith(name + "("));
+
+    [Fact]
+    public void EachChainStartsItsMerchantQuestAtItsLevelAndItsFirstQuestsBringTheirSpawns() {
+        FinishTutorial();
+        var merchants = new (int level, ushort quest)[] { (2, 10), (4, 40), (5, 20), (5, 30), (5, 70), (9, 60), (12, 50), (16, 80), (18, 90) };
+        foreach (var level in merchants.Select(m => m.level).Distinct()) {
+            ReachLevel(level);
+            foreach (var (at, quest) in merchants) Assert.Equal(at <= level, Quests.activeQuests.Contains(quest));
+        }
+        // The dams and the evil nests stand from the start.
+        Assert.Equal(2, Count("ToxicDam"));
+        Assert.Equal(2, Count("EvilNest"));
+
+        // The merchant's quest done, the farmer appears; talking to him launches the wild barley's quest.
+        Quests.CompleteQuest(10);
+        Line("go Farmer");
+        Line("key E");
+        Engine.RunSeconds(3f);
+        Assert.Contains((ushort)12, Quests.activeQuests);
+        Assert.Equal(3, Count("WildBarley"));
+        // Every other chain, its merchant's and its launch's quests done.
+        foreach (var (merchant, launch) in new[] { (20, 21), (30, 31), (40, 41), (50, 0), (60, 61), (70, 71), (80, 81), (90, 0) }) {
+            Quests.CompleteQuest((ushort)merchant);
+            if (launch > 0) Quests.CompleteQuest((ushort)launch);
+        }
+        Engine.RunSeconds(2f);
+        Assert.All(GameObject.Find("Stumps").GetComponent<VulnerableGroup>().GetVulnerables(), s => Assert.False(s.invinsible.Value));
+        Assert.Equal(2, All<Spawnable>().Count(s => s.type == Spawnable.Type.Turtle));
+        Assert.Equal(3, All<Vulnerable>().Count(v => v.name.StartsWith("Bear") && v.gameEventObjectType == (ushort)Spawnable.Type.Bear));
+        Assert.Equal(2, All<Vulnerable>().Count(v => v.name.StartsWith("Bear") && v.gameEventObjectType == 51));
+        Assert.Equal(new[] { 2, 2, 2 }, new[] { Count("HutFire"), Count("HutDirt"), Count("HutCrate") });
+        Assert.Equal(new[] { 2, 2 }, new[] { Count("CarriageDirt"), Count("Wheel") });
+        Assert.True(GameObject.Find("Carriage"));
+        Assert.False(GameObject.Find("CaveRubble"), "the boss's quest opens the cave");
+        Line("go TotemAltar");
+        Line("key E");
+        Assert.Contains(All<Spawnable>(), s => s.type == Spawnable.Type.Wolf);
+    }
+
+    [Fact]
+    public void TheHuntsBearsAreLetGoOnceTheHuntIsDone() {
+        FinishTutorial();
+        ReachLevel(4);
+        Quests.CompleteQuest(40);
+        Quests.CompleteQuest(41);
+        Assert.Equal(3, All<Spawnable>().Count(s => s.type == Spawnable.Type.Bear));
+        // Far from the player, hunted bears stay while the hunt lasts, and are despawned as any creature after it.
+        Line("go FoodDeliveryPoint");
+        Assert.Equal(3, All<Spawnable>().Count(s => s.type == Spawnable.Type.Bear));
+        Quests.CompleteQuest(42);
+        Engine.RunSeconds(1f);
+        Assert.DoesNotContain(All<Spawnable>(), s => s.type == Spawnable.Type.Bear);
+    }
 }
+
