@@ -107,8 +107,8 @@ public static class Hands {
         return found;
     }
 
-    /// <summary>An object's name; a clone answers to its prefab's name too.</summary>
-    static bool Named(GameObject go, string name) => go.name == name || go.name == name + "(Clone)";
+    /// <summary>An object's name; a clone answers to its prefab's name too, also when renamed "prefab(id)" as spawned creatures are.</summary>
+    static bool Named(GameObject go, string name) => go.name == name || go.name == name + "(Clone)" || go.name.StartsWith(name + "(");
 
     /// <summary>The text the object shows: its own or a direct child's.</summary>
     static string Label(GameObject go) =>

@@ -212,12 +212,12 @@ public static partial class Scenes {
             Creature<CreatureFriendly>("Rabbit", Spawnable.Type.Rabbit, 10, hide).AsSpawnable(),
             Creature<CreatureHostile>("PoisonedWolf", Spawnable.Type.PoisonedWolf, 80, hide).AsSpawnable(),
             Bear("PoisonedBear", Spawnable.Type.PoisonedBear, hide),
-            Creature<CreatureHostile>("OrcMelee", Spawnable.Type.OrcMelee, 120, item("Bolt")).AsSpawnable(),
-            Creature<CreatureHostile>("UnarmedZombie", Spawnable.Type.UnarmedZombie, 60, hide).AsSpawnable(),
+            Creature<CreatureHostile>("OrcMelee", Spawnable.Type.OrcMelee, 120, item("Bolt"), 2).AsSpawnable(),
+            Creature<CreatureHostile>("UnarmedZombie", Spawnable.Type.UnarmedZombie, 60, hide, 1.8f).AsSpawnable(),
             Creature<CreatureHostile>("Spider", Spawnable.Type.Spider, 50, hide).AsSpawnable(),
             Ranged("RangedSpider", Spawnable.Type.RangedSpider, ProjectileBase.Type.WebSpit),
             Creature<CreatureHostile>("ZombieHound", Spawnable.Type.ZombieHound, 60, hide).AsSpawnable(),
-            Creature<CreatureHostile>("Ghoul", Spawnable.Type.Ghoul, 90, hide).AsSpawnable() };
+            Creature<CreatureHostile>("Ghoul", Spawnable.Type.Ghoul, 90, hide, 1.8f).AsSpawnable() };
         foreach (var type in new[] { Spawnable.Type.LootCrate, Spawnable.Type.LootBarrel, Spawnable.Type.Scull, Spawnable.Type.Mask })
             list.Add(LootProp(type));
         foreach (var (type, name) in new[] { (Spawnable.Type.MushroomAmanita, "MushroomAmanita"), (Spawnable.Type.MushroomAzure, "MushroomAzure"),
@@ -231,13 +231,13 @@ public static partial class Scenes {
 
     /// <summary>A creature: its scripts on the root (a body on the Interactive layer that weapons hit, loot when dead),
     /// and a model child with its animator, the animator's network twin and the animation events' listener.</summary>
-    static T Creature<T>(string name, Spawnable.Type type, ushort hp, ItemData loot, bool spawnable = true) where T : CreatureBase {
+    static T Creature<T>(string name, Spawnable.Type type, ushort hp, ItemData loot, float height = 1, bool spawnable = true) where T : CreatureBase {
         var components = new List<Type> { typeof(NetworkObject), typeof(NavMeshAgent), typeof(Rigidbody), typeof(Interactive), typeof(Vulnerable) };
         if (spawnable) components.Add(typeof(Spawnable));
         components.Add(typeof(T));
         var root = Engine.NewPrefab(name, components.ToArray());
         root.GetComponent<NavMeshAgent>().stoppingDistance = 1.5f;
-        Body(root, Vector3.one);
+        Body(root, new Vector3(1, height, 1));
         root.GetComponent<Interactive>().layer = Interactive.Layer.Vulnerable;
         var vulnerable = root.GetComponent<Vulnerable>();
         vulnerable.hpInit = hp;
@@ -269,7 +269,7 @@ public static partial class Scenes {
 
     /// <summary>A bear: its second attack slams the ground.</summary>
     static Spawnable Bear(string name, Spawnable.Type type, ItemData hide) {
-        var bear = Creature<CreatureBear>(name, type, 150, hide);
+        var bear = Creature<CreatureBear>(name, type, 150, hide, 1.6f);
         Set(bear, "specialAttackParticle", Child<ParticleSystem>(bear.transform, "SlamParticles"));
         Set(bear, "attackAnimationsAmount", (short)2);
         return bear.AsSpawnable();
@@ -726,7 +726,7 @@ public static partial class Scenes {
     /// <summary>The cultist: its special attacks (homing projectiles, spikes, an explosion) and its heal flights come from
     /// its animation events and states; its hp is scaled for the players when it spawns.</summary>
     static BossCultist Boss(ItemData loot) {
-        var boss = Creature<BossCultist>("CultistBoss", Spawnable.Type.None, 300, loot, false);
+        var boss = Creature<BossCultist>("CultistBoss", Spawnable.Type.None, 300, loot, 2.2f, false);
         boss.GetComponent<Vulnerable>().gameEventObjectType = 91;
         boss.GetComponent<NavMeshAgent>().stoppingDistance = 2;
         Set(boss, "detectDist", 15f);

@@ -230,5 +230,51 @@ public class QuestCombatTests : World {
         Engine.RunSeconds(1f);
         Assert.DoesNotContain(All<Spawnable>(), s => s.type == Spawnable.Type.Bear);
     }
+
+    // ---- combat ----
+
+    [Fact]
+    public void AHatchetKillsABoarWhoseLootIsTakenByHoldingUse() {
+        Take(305);
+        Line("scr 1");
+        var events = Events();
+        Line("go Boar");
+        Line("key Mouse0 1.5");
+        Assert.Contains((GameEvent.VulnerableDeath, (uint)Spawnable.Type.Boar), events);
+        Engine.RunSeconds(1f);
+        ulong money = Status.money.Value;
+        Line("key E 3");
+        Assert.True(Status.money.Value > money, "the boar's money is taken");
+        Assert.Equal(1u, Bag.GetItemAmount(133));
+    }
+
+    [Fact]
+    public void TheCrossbowShootsItsClipAndReloadsItFromTheBoltsInTheBag() {
+        Take(130);
+        Take(131);
+        Line("scr 24");
+        Line("go OrcMelee");
+        Line("key S 0.3");
+        var events = Events();
+        for (int i = 0; i < 5; i++) Line("key Mouse0");
+        Assert.Contains((GameEvent.VulnerableDeath, (uint)Spawnable.Type.OrcMelee), events);
+        // The emptied clip takes five of the twenty bolts.
+        Assert.Equal(15u, Bag.GetItemAmount(131));
+        Assert.Equal(5, Bag.items.AsEnumerable().First(i => i.dataId == 130).charge);
+    }
+
+    [Fact]
+    public void AHatchetFellsAStumpOnlyOnceTheBreedersCleaningMakesItVulnerable() {
+        Take(305);
+        var stump = GameObject.Find("Stumps0").GetComponent<Vulnerable>();
+        Line("go Stumps0");
+        Line("key Mouse0 1");
+        Assert.Equal(100, stump.hp.Value);
+        Quests.StartQuest(22);
+        var events = Events();
+        Line("key Mouse0 1");
+        Assert.Contains((GameEvent.VulnerableDeath, 22u), events);
+        Assert.False(stump);
+    }
 }
 
