@@ -229,7 +229,7 @@ public static partial class Scenes {
         return list.ToArray();
     }
 
-    /// <summary>A creature: its scripts on the root (a body on the Interactive layer that weapons hit, loot when dead),
+    /// <summary>A creature: its scripts on the root (a kinematic body on the Interactive layer that weapons hit, loot when dead),
     /// and a model child with its animator, the animator's network twin and the animation events' listener.</summary>
     static T Creature<T>(string name, Spawnable.Type type, ushort hp, ItemData loot, float height = 1, bool spawnable = true) where T : CreatureBase {
         var components = new List<Type> { typeof(NetworkObject), typeof(NavMeshAgent), typeof(Rigidbody), typeof(Interactive), typeof(Vulnerable) };
@@ -237,6 +237,8 @@ public static partial class Scenes {
         components.Add(typeof(T));
         var root = Engine.NewPrefab(name, components.ToArray());
         root.GetComponent<NavMeshAgent>().stoppingDistance = 1.5f;
+        // Its agent moves it: the body is kinematic.
+        root.GetComponent<Rigidbody>().isKinematic = true;
         Body(root, new Vector3(1, height, 1));
         root.GetComponent<Interactive>().layer = Interactive.Layer.Vulnerable;
         var vulnerable = root.GetComponent<Vulnerable>();
@@ -251,6 +253,8 @@ public static partial class Scenes {
         var creature = root.GetComponent<T>();
         Set(creature, "lootItems", new[] { new LootItem(loot, 1, 1f) });
         Set(creature, "lootMoney", new Vector2Int(5, 10));
+        // A hostile one turns to its target while it attacks.
+        if (creature is CreatureHostile) Set(creature, "attackRotationSpeed", 360f);
         return creature;
     }
 
@@ -541,6 +545,13 @@ public static partial class Scenes {
         Set(altar, "_musicEventReference", new FMODUnity.EventReference { Path = "event:/Music/TotemsBattle" });
     }
 
+    /// <summary>A model's renderer with its material.</summary>
+    static MeshRenderer Mesh(Transform parent, string name) {
+        var renderer = Child<MeshRenderer>(parent, name);
+        renderer.sharedMaterial = new Material((Shader)null) { name = name };
+        return renderer;
+    }
+
     /// <summary>A hornet nest: hold E with strong alcohol to ready it, then a torch's hit sets it burning and sends its hornets.</summary>
     static Vulnerable HornetNest(Transform parent, Func<string, ItemData> item, QuestData nestQuest) {
         var vulnerable = Breakable(parent, "HornetNest", 40, 23, Interactive.Layer.Vulnerable | Interactive.Layer.Flammable);
@@ -548,7 +559,7 @@ public static partial class Scenes {
         var go = vulnerable.gameObject;
         Set(go.GetComponent<Interactive>(), "_isHoldAvailable", true);
         var nest = go.AddComponent<HornetNest>();
-        Set(nest, "meshRenderer", Child<MeshRenderer>(go.transform, "Mesh"));
+        Set(nest, "meshRenderer", Mesh(go.transform, "Mesh"));
         Set(nest, "strongAlcoholItemData", item("StrongAlcohol"));
         Set(nest, "torchItemData", item("Torch"));
         Set(nest, "nestQuestData", nestQuest);
@@ -605,8 +616,10 @@ public static partial class Scenes {
             return vine;
         }).ToArray());
         Set(script, "moss", Child<Transform>(nest.transform, "Moss").gameObject);
-        Set(script, "eyesMeshRenderer", Child<MeshRenderer>(nest.transform, "Eyes"));
-        Set(script, "bodyMeshRenderer", Child<MeshRenderer>(nest.transform, "Mesh"));
+        Set(script, "eyesMeshRenderer", Mesh(nest.transform, "Eyes"));
+        Set(script, "bodyMeshRenderer", Mesh(nest.transform, "Mesh"));
+        Set(script, "defaultEyesMaterial", new Material((Shader)null) { name = "Eyes" });
+        Set(script, "redEyesMaterial", new Material((Shader)null) { name = "RedEyes" });
         return nest;
     }
 
@@ -653,7 +666,7 @@ public static partial class Scenes {
     static void Cave(Func<string, ItemData> item, Func<int, QuestData> q) {
         var inside = new GameObject("CaveInside");
         inside.transform.position = new Vector3(0, 0, 85);
-        Child<MeshRenderer>(inside.transform, "Walls");
+        Mesh(inside.transform, "Walls");
         Child<Light>(inside.transform, "Lamp");
 
         var caveTorches = new[] { new Vector3(-5, 0, 76), new Vector3(5, 0, 80), new Vector3(-5, 0, 84) }

@@ -252,12 +252,12 @@ public class QuestCombatTests : World {
     public void TheCrossbowShootsItsClipAndReloadsItFromTheBoltsInTheBag() {
         Take(130);
         Take(131);
-        Line("scr 24");
-        Line("go OrcMelee");
+        Line("scr 29");
+        Line("go Ghoul");
         Line("key S 0.3");
         var events = Events();
         for (int i = 0; i < 5; i++) Line("key Mouse0");
-        Assert.Contains((GameEvent.VulnerableDeath, (uint)Spawnable.Type.OrcMelee), events);
+        Assert.Contains((GameEvent.VulnerableDeath, (uint)Spawnable.Type.Ghoul), events);
         // The emptied clip takes five of the twenty bolts.
         Assert.Equal(15u, Bag.GetItemAmount(131));
         Assert.Equal(5, Bag.items.AsEnumerable().First(i => i.dataId == 130).charge);
@@ -275,6 +275,81 @@ public class QuestCombatTests : World {
         Line("key Mouse0 1");
         Assert.Contains((GameEvent.VulnerableDeath, 22u), events);
         Assert.False(stump);
+    }
+
+    // ---- creatures and spawning ----
+
+    [Fact]
+    public void EverySpawnableKindSpawnsBeforeThePlayer() {
+        foreach (Spawnable.Type type in System.Enum.GetValues(typeof(Spawnable.Type))) {
+            if (type == Spawnable.Type.None) continue;
+            IngameDebugConsole.DebugLogConsole.ExecuteCommand($"scr {(int)type}");
+            Engine.Frame();
+            Assert.Contains(All<Spawnable>(), s => s.type == type && s.networkObject.IsSpawned);
+        }
+    }
+
+    [Fact]
+    public void AHostileCreatureWalksAboutChasesAndHitsThePlayerAndWalksHomeAfter() {
+        Line("scr 1");
+        var boar = All<CreatureHostile>().Single(c => c.name.StartsWith("Boar"));
+        var states = new List<CreatureBase.State>();
+        var walks = new List<float>();
+        Vector3 from = default;
+        boar.onState += (previous, next) => {
+            states.Add(next);
+            if (next == CreatureBase.State.Walk) from = boar.transform.position;
+            if (previous == CreatureBase.State.Walk) walks.Add(Vector3.Distance(from, boar.transform.position));
+        };
+        // Far from the player it idles and walks about, again and again.
+        Line("key S 2");
+        Engine.RunSeconds(40f);
+        Assert.True(walks.Count >= 2 && walks.All(d => d > 1f), "each walk goes somewhere");
+
+        Line("go Boar");
+        Engine.RunSeconds(4f);
+        Assert.True(Player.hp.Value < 100, "the boar's attack hits the player");
+        // The player dead, it walks back to where it spawned and idles there.
+        states.Clear();
+        var there = boar.transform.position;
+        Line("kill");
+        Assert.Equal(new[] { CreatureBase.State.WalkToSpecificPoint, CreatureBase.State.Idle }, states.Take(2));
+        Assert.True(Vector3.Distance(there, boar.transform.position) > 1f);
+    }
+
+    [Fact]
+    public void CreaturesSpawnInTheirAreaAheadOfAWalkingPlayer() {
+        Line("go FoodDeliveryPoint");
+        Line("key W 5");
+        var spawned = All<Spawnable>().Where(s => !s.name.EndsWith("M")).ToList();
+        Assert.NotEmpty(spawned);
+        var area = GameObject.Find("Forest").GetComponent<SpawnArea>();
+        Assert.All(spawned, s => Assert.True(area.IsInArea(s.transform.position)));
+    }
+
+    [Fact]
+    public void TheBanditsCampFillsWithLootAndOrcs() {
+        Engine.RunSeconds(1f);
+        var camp = GameObject.Find("BanditsCamp").transform.position;
+        var near = All<Spawnable>().Where(s => Vector3.Distance(s.transform.position, camp) < 10).ToList();
+        Assert.Equal(4, near.Count(s => s.type == Spawnable.Type.LootCrate || s.type == Spawnable.Type.LootBarrel));
+        Assert.Contains(near, s => s.type == Spawnable.Type.OrcMelee);
+    }
+
+    [Fact]
+    public void AHornetNestReadiedWithAlcoholBurnsAtATorchsTouchAndLetsOutItsHornets() {
+        Take(132);
+        Take(355);
+        Line("key Alpha2");
+        Line("go HornetNests0");
+        Line("key E 2.5");
+        Assert.Equal(4u, Bag.GetItemAmount(132));
+        var events = Events();
+        Line("key Mouse0 1");
+        Assert.Contains(All<Spawnable>(), s => s.type == Spawnable.Type.Hornet || s.type == Spawnable.Type.RangedHornet);
+        Engine.RunSeconds(8f);
+        Assert.Contains((GameEvent.VulnerableDeath, 23u), events);
+        Assert.False(GameObject.Find("HornetNests0"));
     }
 }
 
