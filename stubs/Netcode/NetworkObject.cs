@@ -50,6 +50,9 @@ namespace Unity.Netcode {
                 Debug.LogError($"Client-{ownerClientId} is not connected: cannot spawn its player object");
                 return;
             }
+            // A spawned object keeps a parent only when that is a NetworkObject: instantiated under a plain object (the
+            // players under their spawn points), it stands at the root, where the scripts look for it (transform.root).
+            if (transform.parent != null && transform.parent.GetComponentInParent<NetworkObject>(true) == null) transform.SetParent(null, true);
             nm.SpawnManager.SpawnObject(this, ownerClientId, playerObject, false, destroyWithScene);
         }
 
