@@ -660,20 +660,21 @@ public static partial class Scenes {
         return lever;
     }
 
-    /// <summary>The cave north of the tavern: walking in (past its entrance, z 70) fills it with loot, chests and
-    /// creatures, and the boss once the boss quest runs; walking out clears it. Two levers open the gate to the boss
-    /// room; three wall torches wait to be lit.</summary>
+    /// <summary>The cave south-east of the tavern: walking in past its entrance (southward, as the code reads its world
+    /// z) fills it with loot, chests and creatures, and the boss once the boss quest runs; walking out clears it. Two
+    /// levers open the gate to the boss room; three wall torches wait to be lit.</summary>
     static void Cave(Func<string, ItemData> item, Func<int, QuestData> q) {
+        var e = new Vector3(80, 0, -20);
         var inside = new GameObject("CaveInside");
-        inside.transform.position = new Vector3(0, 0, 85);
+        inside.transform.position = e + new Vector3(0, 0, -15);
         Mesh(inside.transform, "Walls");
         Child<Light>(inside.transform, "Lamp");
 
-        var caveTorches = new[] { new Vector3(-5, 0, 76), new Vector3(5, 0, 80), new Vector3(-5, 0, 84) }
-            .Select(p => WallTorch("WallTorch", p, item("Torch"))).ToList();
-        var levers = new List<Lever> { Lever(new Vector3(-3, 0, 86)), Lever(new Vector3(3, 0, 90)) };
+        var caveTorches = new[] { new Vector3(-5, 0, -6), new Vector3(5, 0, -10), new Vector3(-5, 0, -14) }
+            .Select(p => WallTorch("WallTorch", e + p, item("Torch"))).ToList();
+        var levers = new List<Lever> { Lever(e + new Vector3(-3, 0, -16)), Lever(e + new Vector3(3, 0, -20)) };
         var gate = new GameObject("CaveGate").AddComponent<CaveGate>();
-        gate.transform.position = new Vector3(0, 0, 88);
+        gate.transform.position = e + new Vector3(0, 0, -18);
         var gateObject = Child<BoxCollider>(gate.transform, "Gate");
         gateObject.center = new Vector3(0, 2, 0);
         gateObject.size = new Vector3(6, 4, 0.5f);
@@ -681,57 +682,60 @@ public static partial class Scenes {
         Set(gate, "openedYPosition", 4f);
         Set(gate, "levers", levers);
 
+        var room = e + new Vector3(0, 0, -26);
         var spawner = Obj<CaveSpawnManager>();
-        spawner.transform.position = new Vector3(0, 0, 85);
-        Set(spawner, "chestSpawnPositions", Points("CaveChestSpot", new Vector3(0, 0, 84), new Vector3(-6, 0, 0), new Vector3(6, 0, 0)));
-        Set(spawner, "lootSpawnPositions", Points("CaveLootSpot", new Vector3(0, 0, 81), Ring(12, 6)));
+        spawner.transform.position = inside.transform.position;
+        Set(spawner, "chestSpawnPositions", Points("CaveChestSpot", e + new Vector3(0, 0, -14), new Vector3(-6, 0, 0), new Vector3(6, 0, 0)));
+        Set(spawner, "lootSpawnPositions", Points("CaveLootSpot", e + new Vector3(0, 0, -9), Ring(12, 6)));
         Set(spawner, "levers", levers);
         Set(spawner, "creatureTypes", new List<Spawnable.Type> { Spawnable.Type.Spider, Spawnable.Type.RangedSpider, Spawnable.Type.ZombieHound,
             Spawnable.Type.Ghoul, Spawnable.Type.UnarmedZombie });
-        Set(spawner, "creaturesSpawnPoints", Points("CaveCreatureSpot", new Vector3(0, 0, 82), Ring(6, 4)));
+        Set(spawner, "creaturesSpawnPoints", Points("CaveCreatureSpot", e + new Vector3(0, 0, -11), Ring(6, 4)));
         Set(spawner, "bossSummonTypes", new List<Spawnable.Type> { Spawnable.Type.UnarmedZombie, Spawnable.Type.Spider });
-        var portals = new[] { -4, 4 }.Select(x => Point("BossPortal", new Vector3(x, 0, 99)).gameObject).ToList();
+        var portals = new[] { -4, 4 }.Select(x => Point("BossPortal", room + new Vector3(x, 0, -3)).gameObject).ToList();
         portals.ForEach(p => p.SetActive(false));
         Set(spawner, "portals", portals);
         Set(spawner, "caveTorches", caveTorches);
-        Set(spawner, "bossRoomTorches", new[] { -5, 5 }.Select(x => WallTorch("BossTorch", new Vector3(x, 0, 96), item("Torch"))).ToList());
+        Set(spawner, "bossRoomTorches", new[] { -5, 5 }.Select(x => WallTorch("BossTorch", room + new Vector3(x, 0, 0), item("Torch"))).ToList());
         Set(spawner, "spawnHour", 6);
         Set(spawner, "chestPrefab", Chest("CaveChest"));
         Set(spawner, "spawnCreatures", true);
         Set(spawner, "bossPrefab", Boss(item("Hide")).GetComponent<NetworkObject>());
-        Set(spawner, "bossSpawnPoint", Point("BossSpot", new Vector3(0, 0, 97)));
+        Set(spawner, "bossSpawnPoint", Point("BossSpot", room + new Vector3(0, 0, -1)));
         Set(spawner, "bossLightDeathColor", Color.red);
         var slab = new GameObject("Slab").AddComponent<Animator>();
-        slab.transform.position = new Vector3(0, 0, 101);
+        slab.transform.position = room + new Vector3(0, 0, -5);
         slab.runtimeAnimatorController = Controller("Slab");
         Set(spawner, "slabAnimator", slab);
         var exit = new GameObject("BossRoomExit").AddComponent<BossRoomExit>();
-        exit.transform.SetPositionAndRotation(new Vector3(0, 0, 88.5f), Quaternion.Euler(0, 180, 0));
+        exit.transform.position = e + new Vector3(0, 0, -18.5f);
         Trigger(exit.gameObject, new Vector3(6, 3, 0.5f));
         Set(spawner, "bossRoomExit", exit);
 
+        // The path to the entrance comes from the north.
+        Point("CavePath", e + new Vector3(0, 0, 8));
         var enter = Obj<CaveEnter>();
-        enter.transform.position = new Vector3(0, 0, 70);
+        enter.transform.position = e;
         Trigger(enter.gameObject, new Vector3(8, 4, 1));
         Set(enter, "caveSpawnManager", spawner);
         Set(enter, "caveInside", inside);
 
         var cave = Obj<CaveQuestController>();
-        cave.transform.position = new Vector3(0, 0, 96);
+        cave.transform.position = room;
         Quests(cave, q, ("previousQuestData", 7), ("merchantQuestData", 90), ("bossQuestData", 91));
         Set(cave, "bossRoomLever", levers[1]);
         Set(cave, "playerLayerMask", (LayerMask)LayerMask.GetMask("Player"));
-        var room = Child<SphereCollider>(cave.transform, "BossRoom");
-        room.gameObject.layer = LayerMask.NameToLayer("Ignore Raycast");
-        room.isTrigger = true;
-        room.radius = 7;
-        Set(cave, "playersCheckArea", room);
+        var check = Child<SphereCollider>(cave.transform, "BossRoom");
+        check.gameObject.layer = LayerMask.NameToLayer("Ignore Raycast");
+        check.isTrigger = true;
+        check.radius = 7;
+        Set(cave, "playersCheckArea", check);
         var rubble = Child<BoxCollider>(cave.transform, "CaveRubble");
-        rubble.transform.position = new Vector3(0, 0, 92);
+        rubble.transform.position = e + new Vector3(0, 0, -22);
         rubble.size = new Vector3(4, 2, 1);
         Set(cave, "caveEntrance", rubble.gameObject);
         Set(cave, "bossStatueItemData", item("CultistStatue"));
-        Set(cave, "bossStatueCollSpawnPos", Point("StatueSpot", new Vector3(0, 0, 99)));
+        Set(cave, "bossStatueCollSpawnPos", Point("StatueSpot", room + new Vector3(0, 0, -3)));
         Set(cave, "_musicEventReference", new FMODUnity.EventReference { Path = "event:/Music/BossBattle" });
         Set(cave, "_musicCenter", cave.transform);
     }

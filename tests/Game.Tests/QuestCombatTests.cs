@@ -351,5 +351,89 @@ public class QuestCombatTests : World {
         Assert.Contains((GameEvent.VulnerableDeath, 23u), events);
         Assert.False(GameObject.Find("HornetNests0"));
     }
+
+    // ---- the cave ----
+
+    /// <summary>The player walks into the cave from its path.</summary>
+    static void EnterCave() {
+        Line("go CavePath");
+        Line("go CaveEnter");
+        Line("key W 1");
+    }
+
+    [Fact]
+    public void TheCultistAttacksHealsAtItsStepsAndDiesLeavingItsStatueAndTheSlabRisen() {
+        Line("god");
+        Take(305);
+        Quests.StartQuest(91);
+        EnterCave();
+        var boss = All<BossCultist>().Single();
+        var body = boss.GetComponent<Vulnerable>();
+        Assert.Equal(750, body.hpMax.Value);
+        var states = new HashSet<CreatureBase.State>();
+        boss.onState += (previous, next) => states.Add(next);
+        int heals = 0;
+        body.hp.OnValueChanged += (previous, next) => { if (next > previous && next > 600) heals++; };
+        var events = Events();
+        for (int i = 0; i < 60 && body.hp.Value > 0; i++) {
+            Line("go CultistBoss");
+            Line("key Mouse0 1");
+        }
+        Assert.Contains((GameEvent.VulnerableDeath, 91u), events);
+        Assert.Subset(states, new HashSet<CreatureBase.State> { CreatureBase.State.BossAttack1, CreatureBase.State.BossAttack2,
+            CreatureBase.State.BossAttack3, CreatureBase.State.BossAttack4 });
+        Assert.True(heals > 0, "it heals past its prefab's hp, up to the hp scaled for the players");
+        Assert.Contains((ushort)91, Quests.completedQuests);
+        Engine.RunSeconds(4f);
+        Assert.Contains(All<CollectibleNet>(), c => c.item.Value.dataId == 134);
+        Assert.True(GameObject.Find("Slab").GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("Risen"));
+    }
+
+    [Fact]
+    public void TheCultistsSummonsComeWithAThirdOfTheirHp() {
+        Line("god");
+        Quests.StartQuest(91);
+        EnterCave();
+        var before = All<Spawnable>();
+        Line("go CultistBoss");
+        Engine.RunSeconds(1f);
+        var summons = All<Vulnerable>().Where(v => v.GetComponent<Spawnable>() && !before.Contains(v.GetComponent<Spawnable>())).ToList();
+        Assert.NotEmpty(summons);
+        Assert.All(summons, v => Assert.Equal(v.hpMax.Value / 3, v.hp.Value));
+    }
+
+    [Fact]
+    public void EnteringTheCaveFillsItAndLeavingItClearsIt() {
+        EnterCave();
+        var loot = All<Spawnable>().Where(s => s.type == Spawnable.Type.Scull || s.type == Spawnable.Type.Mask).ToList();
+        var creatures = All<CreatureHostile>().Where(c => c.transform.position.x > 70).ToList();
+        Assert.InRange(loot.Count, 8, 12);
+        Assert.InRange(creatures.Count, 2, 6);
+        Assert.InRange(All<ContainerNet>().Count(c => c.name.StartsWith("CaveChest")), 1, 2);
+        Line("key S 1.5");
+        Assert.All(creatures, c => Assert.Equal(0, c.GetComponent<Vulnerable>().hp.Value));
+        Assert.All(loot, l => Assert.False(l));
+    }
+
+    [Fact]
+    public void ALeverOpensTheGateToTheBossRoom() {
+        var gate = GameObject.Find("Gate").transform;
+        Line("go Lever");
+        Line("key E");
+        Assert.True(GameObject.Find("Lever").GetComponent<Lever>().state.Value);
+        Assert.Equal(4f, gate.localPosition.y, 2);
+    }
+
+    [Fact]
+    public void LightingEveryWallTorchOfTheCaveIsAnAchievement() {
+        Take(355);
+        var events = Events();
+        for (int i = 1; i <= 3; i++) {
+            Line($"go WallTorch#{i}");
+            Line("key E");
+        }
+        Assert.All(All<WallTorch>().Where(t => t.name == "WallTorch"), t => Assert.True(t.isLightUp.Value));
+        Assert.Contains((GameEvent.AllCaveTorchesFired, 0u), events);
+    }
 }
 
