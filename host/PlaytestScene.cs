@@ -54,16 +54,6 @@ public static partial class Scenes {
         return volume;
     }
 
-    /// <summary>A paddock trough with its supply.</summary>
-    static Feeder Trough(Feeder.Type type) {
-        var supply = Obj<SupplySource>();
-        supply.maxValue = 10;
-        var feeder = supply.gameObject.AddComponent<Feeder>();
-        feeder.type = type;
-        feeder.supplySource = supply;
-        return feeder;
-    }
-
     /// <summary>The player prefab: the scripts PlayerNet reaches on the root (a capsule standing on the root's point), the
     /// first-person view at eye height (child 0, holding the camera, with the hands as its child 1) and the third-person
     /// model with its avatar, animation events' listener and name tag. The local-only scripts are off in the prefab:
@@ -121,12 +111,25 @@ public static partial class Scenes {
         return player;
     }
 
-    /// <summary>The customer prefab: its scripts on the root, a skin container per human type (male, female), the popups.</summary>
+    /// <summary>The customer prefab: its scripts on the root (its body on the Interactive layer, a trigger around it that
+    /// senses danger), its patience and meal times, a skin container per human type (male, female) with its network
+    /// animator and the dishes held in hand, the popups with two order lines.</summary>
     static Customer CustomerPrefab() {
         var root = Engine.NewPrefab("Customer", typeof(NetworkObject), typeof(NavMeshAgent), typeof(CapsuleCollider), typeof(Interactive),
             typeof(Customer), typeof(CustomerNavigation), typeof(CustomerNameManager), typeof(CustomerSkins), typeof(CustomerView), typeof(CustomerAnimations));
         var customer = root.GetComponent<Customer>();
         customer.humanTypeIndex.Value = -1;
+        root.layer = LayerMask.NameToLayer("Interactive");
+        var body = root.GetComponent<CapsuleCollider>();
+        body.center = new Vector3(0, 1, 0);
+        body.height = 1.8f;
+        body.radius = 0.3f;
+        var sense = root.AddComponent<SphereCollider>();
+        sense.isTrigger = true;
+        sense.radius = 2f;
+        customer.timeUntilBadServiceExit = 30;
+        Set(customer, "eatingTime", 10f);
+        Set(customer, "maxRestAnimationDelay", 12);
         var names = root.GetComponent<CustomerNameManager>();
         Set(customer, "customerNameManager", names);
         Set(names, "customer", customer);
@@ -142,10 +145,12 @@ public static partial class Scenes {
         foreach (var type in new[] { "Male", "Female" }) {
             var skin = Child<CustomerSkinContainer>(root.transform, type);
             skin.gameObject.AddComponent<Animator>();
+            skin.gameObject.AddComponent<NetworkAnimator>();
             skin.gameObject.AddComponent<NHAvatar>();
             skin.headRig = skin.gameObject.AddComponent<Rig>();
             skin.lookAtTarget = Child<Transform>(skin.transform, "LookAt");
             skin.inHandItemsContainer = Child<Transform>(skin.transform, "InHand");
+            foreach (var held in new[] { "Mug", "Fork", "Spoon" }) Child<Transform>(skin.inHandItemsContainer, held).gameObject.SetActive(false);
             skins.humanTypes.Add(skin);
         }
         // One avatar item (no art) stands for every skin, hair, brows and eyes choice.
@@ -159,6 +164,13 @@ public static partial class Scenes {
             Set(view, popup, t);
             Set(view, bar, Child<SlicedFilledImage>(t, "BadServiceBar"));
         }
+        var orderList = root.transform.Find("orderItemsListPopup");
+        Set(view, "orderPopupItems", Enumerable.Range(0, 2).Select(i => {
+            var line = Child<OrderPopupItem>(orderList, "Order" + i);
+            Set(line, "orderItemIcon", Child<UnityEngine.UI.Image>(line.transform, "Icon"));
+            Set(line, "orderItemName", Child<TMPro.TextMeshProUGUI>(line.transform, "Name"));
+            return line;
+        }).ToList());
         return customer;
     }
 
@@ -175,30 +187,15 @@ public static partial class Scenes {
         return controller;
     }
 
-    /// <summary>A table (a piece of furniture) with one seat and its dish spot, where a customer is fed.</summary>
-    static void Table(ItemData itemData, Vector3 position) {
-        var table = Obj<Furniture>();
-        table.transform.position = position;
-        table.itemData = itemData;
-        Set(table, "interactive", table.gameObject.AddComponent<Interactive>());
-        var customerTable = table.gameObject.AddComponent<CustomerTable>();
-        Set(customerTable, "furniture", table);
-        var seat = Child<TableFeedPlace>(table.transform, "Seat");
-        seat.sittingPosition = seat.transform;
-        Set(seat, "dishSpawnPoints", new List<DishSpawnPoint> { Child<DishSpawnPoint>(table.transform, "DishSpot") });
-        Set(seat, "<Table>k__BackingField", customerTable);
-        Set(seat, "<LookAtTarget>k__BackingField", table.transform);
-        customerTable.FeedPlaces.Add(seat);
-    }
-
     static void PlaytestScene() {
         // The data assets, with the references between them that the inspector holds.
         var items = Assets<ItemData>("Items");
         ItemData Item(string name) => items.First(i => i.name == name);
         var recipes = Assets<RecipeData>("Recipes");
-        recipes[0].itemData = Item("Stew");
-        recipes[0].containerItemData = Item("Bowl");
-        recipes[0].ingredients.Add(Item("Carrot"), 2);
+        var stew = recipes.First(r => r.name == "Stew");
+        stew.itemData = Item("Stew");
+        stew.containerItemData = Item("Bowl");
+        stew.ingredients.Add(Item("Carrot"), 2);
         Tool(Item("Axe"), Interactive.Layer.Vulnerable);
         Tool(Item("Broom"), Interactive.Layer.Useable | Interactive.Layer.Mess);
         Tool(Item("Hammer"), Interactive.Layer.Breakage);
@@ -208,8 +205,6 @@ public static partial class Scenes {
         recipeHub.recipeData = recipes;
         var questHub = ScriptableObject.CreateInstance<QuestDataHub>();
         questHub.questData = Assets<QuestData>("Quests");
-        var soundHub = ScriptableObject.CreateInstance<SoundEventHub>();
-        soundHub.soundEventLists = Assets<SoundEventList>("SoundEvents");
 
         var game = Obj<Game>();
         game.gameEventText = Asset<GameEventText>("GameEventText.json");
@@ -233,8 +228,8 @@ public static partial class Scenes {
         itemManager.itemDataHub = itemHub;
         itemManager.reviveItemData = Item("ReviveKit");
         Obj<RecipeManager>().recipeDataHub = recipeHub;
-        Set(Obj<SoundManager>(), "_hub", soundHub);
-        Set(Obj<JukeboxManager>(), "_jukeboxData", ScriptableObject.CreateInstance<JukeboxData>());
+        Set(Obj<SoundManager>(), "_hub", SoundHub());
+        Set(Obj<JukeboxManager>(), "_jukeboxData", Asset<JukeboxData>("Jukebox.json"));
         Set(Obj<FurnitureManager>(), "furniturePlacesRoot", new GameObject("FurniturePlaces").transform);
         Obj<GameCommands>();
 
@@ -273,23 +268,7 @@ public static partial class Scenes {
         Set(customers, "tavernEnter", Point("TavernEnter", new Vector3(0, 0, 10)));
         Set(customers, "customerPrefab", CustomerPrefab());
         Obj<FeedPlacesManager>();
-        Table(Item("Table"), new Vector3(0, 0, 5));
 
-        // The paddock (Game registers its animal count), its troughs and the animals' raid.
-        var paddock = Obj<Paddock>();
-        paddock.transform.position = new Vector3(-15, 0, -10);
-        var pen = paddock.gameObject.AddComponent<BoxCollider>();
-        pen.isTrigger = true;
-        pen.center = new Vector3(0, 1, 0);
-        pen.size = new Vector3(8, 2, 8);
-        Set(paddock, "castCollider", pen);
-        Set(paddock, "minIncreasePopulationTime", 300f);
-        Set(paddock, "maxIncreasePopulationTime", 600f);
-        paddock.feederBarley = Trough(Feeder.Type.Food);
-        paddock.feederWater = Trough(Feeder.Type.Water);
-        paddock.tavernAnimalsRaidEvent = Obj<TavernAnimalsRaidEvent>();
-        Set(paddock.tavernAnimalsRaidEvent, "paddock", paddock);
-        Set(paddock.tavernAnimalsRaidEvent, "walkToTarget", Point("RaidTarget", new Vector3(0, 0, 5)));
         // The enemies' raid on the tavern.
         var enemyRaid = Obj<TavernEnemyRaidEvent>();
         Set(enemyRaid, "walkToTarget", Point("EnemyRaidTarget", new Vector3(0, 0, 5)));
@@ -297,6 +276,11 @@ public static partial class Scenes {
         Set(enemyRaid, "enemyTypes", new List<Spawnable.Type> { Spawnable.Type.Boar });
 
         HudScene(game, Item, questHub.questData.First(q => q.id == 2));
+        WorldScene(Item, stew);
+        DevicesScene(items, recipes);
+        MenusInGame();
+        MiscScene(Item);
+        EconomyScene(items, Item, stew);
         QuestsScene(Item, questHub.questData, quests, spawns);
 
         // The players: a prefab (both bodies) and spawn points. PlayerManager's Start spawns the local player, so it

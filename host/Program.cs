@@ -29,6 +29,8 @@ public static class Program {
         Scenes.CopyStreamingAssets();
         Engine.sceneBuilder = Scenes.Build;
         Engine.Build(Scenes.Boot);
+        int net = Array.IndexOf(args, "--net"); // the transport Master's inspector holds: Steam, Steam480...
+        if (net >= 0 && net + 1 < args.Length) Master.Instance.netTransportType = Enum.Parse<Master.NetTransportType>(args[net + 1], true);
         UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
             Debug.Log($"[host] scene \"{scene.name}\" loaded; Master.state={Master.Instance?.state}");
 
@@ -62,6 +64,7 @@ public static class Program {
         if (line.Length == 0) return;
         bool console = false;
         Engine.RunUntil(() => Ready(line, out console), Mathf.CeilToInt(Patience / Engine.frameStep));
+        Engine.Frame(); // the frame that shows it: a new scene's Starts run before the player acts
         try {
             if (console || !Hands.Do(line)) {
                 console = true;

@@ -24,8 +24,10 @@ public static partial class Scenes {
         volume.profile.Add<LensDistortion>();
         volume.gameObject.AddComponent<GlobalVolumeSettings>();
         var music = Obj<GameMusic>();
-        foreach (var track in new[] { "_dayMusic", "_nightMusic", "_battleMusic", "_caveMusic" })
+        foreach (var (track, seconds) in new[] { ("_dayMusic", 150f), ("_nightMusic", 150f), ("_battleMusic", 90f), ("_caveMusic", 120f) }) {
             Set(music, track, new FMODUnity.EventReference { Path = "event:/Music/" + track.Substring(1) });
+            FMODUnity.RuntimeManager.eventLengths["event:/Music/" + track.Substring(1)] = seconds;
+        }
 
         // Eating from the bag: a dish restores health and speeds its eater up. The second level opens a quest.
         Obj<InventoryItemUseManager>().food.Add(new UsableInventoryItem {
@@ -35,13 +37,13 @@ public static partial class Scenes {
         });
         Set(game, "_levelUpQuestDatas", new[] { null, levelUpQuest });
 
-        // The tavern's hall opens at level 1: its wall sinks. The mess manager learns of the area.
+        // The tavern's hall opens at level 1: its wall sinks. The mess manager, there before the areas open, learns of the area.
+        var mess = Obj<MessManager>();
         var areas = Obj<TavernAreaManager>();
         var wall = new GameObject("HallWall").AddComponent<BoxCollider>();
         wall.transform.position = new Vector3(0, 1, 14);
         wall.size = new Vector3(6, 2, 0.2f);
         areas.unlockableAreas.Add(new TavernAreaManager.UnlockableArea { name = "Hall", messArea = 1, unlockLevel = 1, areaWalls = { wall.transform } });
-        var mess = Obj<MessManager>();
         mess.tavernAreaManager = areas;
         mess.activeWebs = new List<ushort>();
         mess.activeJunk = new List<MessManager.SavedGO>();
@@ -247,6 +249,10 @@ public static partial class Scenes {
     /// <summary>An inventory cell: the item's icon, its amount and its wear bar.</summary>
     public static ContainerItemUI CellPrefab() {
         var cell = Engine.NewPrefab("Cell", typeof(RectTransform), typeof(Image), typeof(ContainerItemUI)).GetComponent<ContainerItemUI>();
+        // Anchored at its grid's top left corner, from where ContainerUI lays out its cells, 88 apart.
+        var rt = (RectTransform)cell.transform;
+        rt.anchorMin = rt.anchorMax = rt.pivot = new Vector2(0, 1);
+        rt.sizeDelta = new Vector2(80, 80);
         Set(cell, "_image", cell.GetComponent<Image>());
         Child<TextMeshProUGUI>(cell.transform, "Amount");
         Set(cell, "_durabilityRT", Child<RectTransform>(Child<RectTransform>(cell.transform, "Durability"), "Bar"));
@@ -258,6 +264,8 @@ public static partial class Scenes {
     public static ContainerUI Grid(Transform parent, string name, ContainerItemUI cell) {
         var grid = Child<RectTransform>(parent, name).gameObject.AddComponent<ContainerUI>();
         Set(grid, "invItemImg", cell);
+        // Its cells go under it even when it is bound before its panel first opens (before its Awake).
+        Set(grid, "itemSpawnRoot", grid.transform);
         return grid;
     }
 

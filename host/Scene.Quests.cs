@@ -391,19 +391,6 @@ public static partial class Scenes {
         return vulnerable;
     }
 
-    /// <summary>A networked mess (fire, dirt) a tool clears piece by piece.</summary>
-    static Mess MessPrefab(string name, Mess.Type type, ItemData tool) {
-        var go = Engine.NewPrefab(name, typeof(NetworkObject), typeof(InteractiveObject), typeof(Interactive), typeof(Mess));
-        Body(go, new Vector3(1, 0.2f, 1));
-        go.GetComponent<Interactive>().layer = Interactive.Layer.Mess;
-        var mess = go.GetComponent<Mess>();
-        mess.type = type;
-        Set(mess, "interactive", go.GetComponent<Interactive>());
-        Set(mess, "pieces", new List<GameObject> { Child<Transform>(go.transform, "Piece").gameObject });
-        Set(mess, "_toolData", tool);
-        return mess;
-    }
-
     /// <summary>Children of a new object marking where a chain spawns things.</summary>
     static Transform Spots(string name, Vector3 center, int count) {
         var root = Point(name, center);
@@ -480,13 +467,14 @@ public static partial class Scenes {
             ("_cleanQuestData", 63), ("_furnitureQuestData", 69), ("_finishQuestData", 69), ("_talkQuestData", 69));
         Set(hermit, "_smokePS", Child<ParticleSystem>(hermit.transform, "Smoke"));
         var hut = new Vector3(60, 0, -60);
-        Set(hermit, "_firePrefab", MessPrefab("HutFire", Mess.Type.Fire, item("Broom")).GetComponent<NetworkObject>());
+        Set(hermit, "_firePrefab", MessPrefab(Mess.Type.Fire, item("Broom")).GetComponent<NetworkObject>());
         Set(hermit, "_fireSpawnRoot", Spots("HutFireSpot", hut, 2));
-        Set(hermit, "_dirtPrefab", MessPrefab("HutDirt", Mess.Type.DirtDecal, item("Broom")).GetComponent<NetworkObject>());
+        Set(hermit, "_dirtPrefab", MessPrefab(Mess.Type.DirtDecal, item("Broom")).GetComponent<NetworkObject>());
         Set(hermit, "_dirtSpawnRoot", Spots("HutDirtSpot", hut + new Vector3(0, 0, 8), 2));
         Set(hermit, "_cratePrefab", Prop("HutCrate", 20).GetComponent<NetworkObject>());
         Set(hermit, "_crateSpawnRoot", Spots("HutCrateSpot", hut + new Vector3(8, 0, 0), 2));
         Set(hermit, "_table", item("Table"));
+        Set(hermit, "_stove", item("Stove"));
 
         // Coachman (level 5): his carriage appears with his launch, muddy; then its wheels lie about.
         var coachman = Obj<CoachmanQuestController>();
@@ -506,7 +494,7 @@ public static partial class Scenes {
         Set(coachman, "_wheelPrefab", wheel.GetComponent<CollectibleNet>());
         Set(coachman, "_wheelSpawnPoints", Points("WheelSpot", new Vector3(40, 0, -55), Ring(2, 6)).ToArray());
         Set(coachman, "_wheelPlaceIOs", new List<InteractiveObject>());
-        Set(coachman, "_dirtPrefab", MessPrefab("CarriageDirt", Mess.Type.DirtDecal, item("Broom")).GetComponent<InteractiveObject>());
+        Set(coachman, "_dirtPrefab", MessPrefab(Mess.Type.DirtDecal, item("Broom")).GetComponent<InteractiveObject>());
         Set(coachman, "_dirtIOs", new List<InteractiveObject>());
         Set(coachman, "_dirtPositions", new[] { new Vector3(28, 0, -42), new Vector3(32, 0, -42) });
         Set(coachman, "_dirtRotations", new[] { Quaternion.identity, Quaternion.identity });

@@ -51,7 +51,10 @@ namespace UnityEngine.AI {
         public bool pathPending => false;
         public bool isOnNavMesh => isActiveAndEnabled;
         public bool isStopped { get => _isStopped; set => _isStopped = value; }
-        public float remainingDistance => _hasPath ? Vector3.Distance(transform.position, _destination) : 0f;
+        /// <summary>Within this much of its stopping distance an agent has arrived (a float's error is no step).</summary>
+        const float Tolerance = 1E-4f;
+
+        public float remainingDistance => _hasPath ? Mathf.Max(0f, Vector3.Distance(transform.position, _destination) - Tolerance) : 0f;
         public Vector3 velocity { get => _velocity; set => _velocity = value; }
 
         public bool SetDestination(Vector3 target) {
@@ -93,7 +96,7 @@ namespace UnityEngine.AI {
                 var t = a.transform;
                 var to = a._destination - t.position;
                 float dist = to.magnitude, step = a.speed * Time.deltaTime;
-                if (dist <= a.stoppingDistance || dist < 1E-4f) { a._velocity = Vector3.zero; continue; }
+                if (dist <= a.stoppingDistance + Tolerance || dist < Tolerance) { a._velocity = Vector3.zero; continue; }
                 var dir = to / dist;
                 float move = Mathf.Min(step, dist - a.stoppingDistance);
                 a._velocity = Time.deltaTime > 0f ? dir * a.speed : Vector3.zero;

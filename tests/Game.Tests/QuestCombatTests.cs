@@ -207,8 +207,8 @@ public class QuestCombatTests : World {
         Assert.Equal(2, All<Spawnable>().Count(s => s.type == Spawnable.Type.Turtle));
         Assert.Equal(3, All<Vulnerable>().Count(v => v.name.StartsWith("Bear") && v.gameEventObjectType == (ushort)Spawnable.Type.Bear));
         Assert.Equal(2, All<Vulnerable>().Count(v => v.name.StartsWith("Bear") && v.gameEventObjectType == 51));
-        Assert.Equal(new[] { 2, 2, 2 }, new[] { Count("HutFire"), Count("HutDirt"), Count("HutCrate") });
-        Assert.Equal(new[] { 2, 2 }, new[] { Count("CarriageDirt"), Count("Wheel") });
+        // The hermit's fires, dirt and crates; the carriage's dirt and wheels.
+        Assert.Equal(new[] { 2, 4, 2, 2 }, new[] { Count("Fire"), Count("DirtDecal"), Count("HutCrate"), Count("Wheel") });
         Assert.True(GameObject.Find("Carriage"));
         Assert.False(GameObject.Find("CaveRubble"), "the boss's quest opens the cave");
         Line("go TotemAltar");
