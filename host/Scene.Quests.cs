@@ -14,8 +14,6 @@ using UnityEngine.AI;
 using UnityEngine.UI;
 
 public static partial class Scenes {
-    static int InteractiveLayer => LayerMask.NameToLayer("Interactive");
-
     static void QuestsScene(Func<string, ItemData> item, QuestData[] quests, QuestManager manager, SpawnManager spawns) {
         QuestData Q(int id) => quests.First(q => q.id == id);
         // The quests' chains: the first level's quest leads to the tutorial's last (7); each area's merchant quest to
@@ -94,18 +92,13 @@ public static partial class Scenes {
         Set(board, "spiderElements", new List<GameObject> { Panel(t, "Spider").gameObject });
     }
 
-    /// <summary>A collider the player's look finds, on the Interactive layer.</summary>
-    static BoxCollider Body(GameObject go, Vector3 size) {
-        go.layer = InteractiveLayer;
-        var box = go.AddComponent<BoxCollider>();
-        box.center = new Vector3(0, size.y / 2, 0);
-        box.size = size;
-        return box;
-    }
+    /// <summary>A body standing on the object's point, on the Interactive layer the player's look finds.</summary>
+    static BoxCollider Body(GameObject go, Vector3 size) => InteractiveBox(go, new Vector3(0, size.y / 2, 0), size);
 
     /// <summary>An interactive the player presses E on.</summary>
     static Interactive Pressable(GameObject go, Interactive.Layer layer = Interactive.Layer.Useable) {
-        var interactive = go.GetComponent<Interactive>() ?? go.AddComponent<Interactive>();
+        var interactive = go.GetComponent<Interactive>();
+        if (interactive == null) interactive = go.AddComponent<Interactive>();
         interactive.layer = layer;
         Set(interactive, "_isPressAvailable", true);
         return interactive;
