@@ -113,8 +113,8 @@ public static class Hands {
         return found;
     }
 
-    /// <summary>An object's name; a clone answers to its prefab's name too.</summary>
-    static bool Named(GameObject go, string name) => go.name == name || go.name == name + "(Clone)";
+    /// <summary>An object's name; a clone answers to its prefab's name too, also when renamed "prefab(id)" as spawned creatures are.</summary>
+    static bool Named(GameObject go, string name) => go.name == name || go.name == name + "(Clone)" || go.name.StartsWith(name + "(");
 
     /// <summary>Whether the object bears the name, shows it as its label, or shows the sprite of that name (a bag's cell shows its item's icon).</summary>
     static bool Shows(GameObject go, string name) => Named(go, name) || Label(go) == name || Sprite(go) == name;

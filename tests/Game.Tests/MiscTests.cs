@@ -38,6 +38,8 @@ public class MiscTests : World {
     [Fact]
     public void TheJukeboxPlaysTheCheckedTracksInTurnAndARecordFoundOpensATrack() {
         var jukebox = Object.FindObjectOfType<Jukebox>();
+        // The enemies' raid at two o'clock would kill the player waiting by the jukebox.
+        Program.Line("god");
         Program.Line("go Jukebox");
         Program.Line("key E");
         Assert.Equal(PlayerInventory.State.Jukebox, Inventory.state);

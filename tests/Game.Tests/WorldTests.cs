@@ -158,7 +158,8 @@ public class WorldTests : World {
 
         // The chickens have wandered and stood still; the raid sends them all to the tavern.
         var chickens = Object.FindObjectsOfType<PaddockAnimal>();
-        Assert.Equal(3, chickens.Length);
+        // One hatches every 30 to 60 s: a second may have within the minute.
+        Assert.InRange(chickens.Length, 3, 4);
         Program.Line("tra");
         Program.Line("wait 5");
         Assert.All(chickens, c => Assert.InRange(Vector3.Distance(c.transform.position, new Vector3(0, 0, 5)), 0f, 4f));
