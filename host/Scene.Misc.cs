@@ -15,7 +15,7 @@ using SurfaceType = SoundManager.SurfaceType;
 
 public static partial class Scenes {
     /// <summary>The layers of the tavern's floor and of the terrain: the ground under the footsteps.</summary>
-    const int FloorLayer = 9, TerrainLayer = 10;
+    const int FloorLayer = 10, TerrainLayer = 11;
 
     /// <summary>The sound hub: the cue lists of Assets/SoundEvents/, one per kind of cue.</summary>
     public static SoundEventHub SoundHub() {
