@@ -17,7 +17,10 @@ namespace UnityEngine {
         [SerializeField] bool m_IsTrigger;
         public PhysicMaterial sharedMaterial;
 
-        public Collider() => Physics.Hook();
+        public Collider() {
+            Physics.Hook();
+            Physics.Track(this);
+        }
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
@@ -144,7 +147,10 @@ namespace UnityEngine {
         public bool useGravity = true;
         public Vector3 velocity, angularVelocity;
 
-        public Rigidbody() => Physics.Hook();
+        public Rigidbody() {
+            Physics.Hook();
+            Physics.Track(this);
+        }
 
         internal void Simulate(float dt) {
             if (isKinematic || destroyed || !go.activeInHierarchy) return;

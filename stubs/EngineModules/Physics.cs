@@ -78,13 +78,16 @@ namespace UnityEngine {
 
         // ---- the tests ----
 
+        static readonly List<Collider> colliders = new List<Collider>();
+        static readonly List<Rigidbody> bodies = new List<Rigidbody>();
+
+        internal static void Track(Collider c) => colliders.Add(c);
+        internal static void Track(Rigidbody b) => bodies.Add(b);
+
         /// <summary>Every live collider (enabled, on an active object of a scene).</summary>
-        internal static IEnumerable<Collider> Colliders() {
-            foreach (var go in GameObject.all.ToList()) {
-                if (!go.activeInHierarchy) continue;
-                foreach (var c in go.components)
-                    if (c is Collider col && col.live) yield return col;
-            }
+        internal static List<Collider> Colliders() {
+            colliders.RemoveAll(c => c.destroyed);
+            return colliders.Where(c => c.live).ToList();
         }
 
         static IEnumerable<Collider> Query(int layerMask, QueryTriggerInteraction qti) {
@@ -158,10 +161,8 @@ namespace UnityEngine {
         }
 
         static void Step() {
-            foreach (var go in GameObject.all.ToList())
-                if (go.activeInHierarchy)
-                    foreach (var c in go.components.ToList())
-                        if (c is Rigidbody body) body.Simulate(Time.deltaTime);
+            bodies.RemoveAll(b => b.destroyed);
+            foreach (var body in bodies.ToList()) body.Simulate(Time.deltaTime);
             var cols = Colliders().Select(c => (c, b: c.bounds)).OrderBy(x => x.b.min.x).ToList();
             var now = new Dictionary<(Collider, Collider), bool>();
             for (int i = 0; i < cols.Count; i++) {

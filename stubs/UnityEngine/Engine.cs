@@ -112,7 +112,7 @@ namespace UnityEngine {
         public static void Reset() {
             foreach (var go in GameObject.all.ToList()) if (go._transform.parent == null) go.DestroyNow();
             GameObject.all.Clear();
-            behaviours.Clear(); creation.Clear(); destroyQueue.Clear(); invokes.Clear(); coroutines.Clear();
+            behaviours.Clear(); creation.Clear(); sorted = null; destroyQueue.Clear(); invokes.Clear(); coroutines.Clear();
             pendingAwake.Clear(); ScriptableObject.loaded.Clear();
             onFixedUpdate = onUpdate = onLateUpdate = null;
             quitRequested = hasQuit = false;
@@ -133,12 +133,12 @@ namespace UnityEngine {
         // ---- components and messages ----
 
         internal static void Register(Component c) {
-            if (c is Behaviour b) { behaviours.Add(b); creation[b] = _order++; }
+            if (c is Behaviour b) { behaviours.Add(b); creation[b] = _order++; sorted = null; }
             if (deferAwake) pendingAwake.Add(c);
         }
 
         internal static void Unregister(Component c) {
-            if (c is Behaviour b) { behaviours.Remove(b); creation.Remove(b); }
+            if (c is Behaviour b) { behaviours.Remove(b); creation.Remove(b); sorted = null; }
             invokes.RemoveAll(i => i.target == c);
         }
 
@@ -164,7 +164,7 @@ namespace UnityEngine {
         internal static void Enable(Behaviour b) {
             if (b.enabledState) return;
             b.enabledState = true;
-            if (creation.ContainsKey(b)) creation[b] = _order++;
+            if (creation.ContainsKey(b)) { creation[b] = _order++; sorted = null; }
             Send(b, "OnEnable");
         }
 
@@ -174,8 +174,13 @@ namespace UnityEngine {
             Send(b, "OnDisable");
         }
 
-        static IEnumerable<Behaviour> Alive() =>
-            behaviours.Where(b => !b.destroyed).OrderBy(ExecutionOrder).ThenBy(b => creation.TryGetValue(b, out var o) ? o : 0);
+        /// <summary>The behaviours in update order, sorted anew after one is added, removed or enabled.</summary>
+        static List<Behaviour> sorted;
+
+        static IEnumerable<Behaviour> Alive() {
+            sorted ??= behaviours.OrderBy(ExecutionOrder).ThenBy(b => creation.TryGetValue(b, out var o) ? o : 0).ToList();
+            return sorted.Where(b => !b.destroyed);
+        }
 
         static void RunStarts() {
             for (int guard = 0; guard < 100; guard++) {
