@@ -168,15 +168,7 @@ public static partial class Scenes {
     /// <summary>The settings menu on its state screen: five tabs of controls wired to their handlers.</summary>
     static AppSettingsMenu SettingsMenu(Transform t) {
         var m = t.gameObject.AddComponent<AppSettingsMenu>();
-        var tabs = Enum.GetNames(typeof(AppSettingsMenu.State));
-        var panels = tabs.Select(n => Panel(t, n + "Panel")).ToArray();
-        var buttons = tabs.Select((n, i) => Btn(t, n, () => m.SetState(i))).ToArray();
-        Set(m, "statePanels", panels);
-        Set(m, "stateButtons", buttons);
-        Set(m, "stateButtonTexts", buttons.Select(Label).ToArray());
-        Set(m, "buttonFontColor", Color.white);
-        Set(m, "buttonSelFontColor", Color.yellow);
-        Set(m, "selUnderline", Panel(t, "Underline", true));
+        var panels = Tabs(m, t, typeof(AppSettingsMenu.State), i => m.SetState(i));
         Set(m, "applyButton", Btn(t, "Apply", m.ApplySettings));
         Set(m, "resetButton", Btn(t, "Reset", m.Reset));
         Btn(t, "Back", m.Close);
@@ -279,6 +271,22 @@ public static partial class Scenes {
     }
 
     // ---- UI objects: a child of the parent with its component, wired as the inspector wires it ----
+
+    /// <summary>A script's tabs, one per member of its states' enum: a panel each (inactive), a button each (clicking it
+    /// calls onTab with the tab's index, where the script doesn't wire its buttons itself), their labels' colours and the
+    /// underline under the selected one.</summary>
+    static RectTransform[] Tabs(Component script, Transform parent, Type states, Action<int> onTab = null) {
+        var tabs = Enum.GetNames(states);
+        var panels = tabs.Select(n => Panel(parent, n + "Panel")).ToArray();
+        var buttons = tabs.Select((n, i) => Btn(parent, n, onTab == null ? null : () => onTab(i))).ToArray();
+        Set(script, "statePanels", panels);
+        Set(script, "stateButtons", buttons);
+        Set(script, "stateButtonTexts", buttons.Select(Label).ToArray());
+        Set(script, "buttonFontColor", Color.white);
+        Set(script, "buttonSelFontColor", Color.yellow);
+        Set(script, "selUnderline", Panel(parent, "Underline", true));
+        return panels;
+    }
 
     /// <summary>A screen or panel (inactive unless said otherwise).</summary>
     static RectTransform Panel(Transform parent, string name, bool active = false) {

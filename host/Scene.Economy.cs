@@ -103,15 +103,7 @@ public static partial class Scenes {
     static void Shop() {
         var panel = StatePanel(PlayerInventory.State.Shop, "Shop");
         var shop = panel.gameObject.AddComponent<ShopUI>();
-        var tabs = Enum.GetNames(typeof(ShopUI.State));
-        var panels = tabs.Select(n => Panel(panel, n + "Panel")).ToArray();
-        var buttons = tabs.Select(n => Btn(panel, n)).ToArray();
-        Set(shop, "statePanels", panels);
-        Set(shop, "stateButtons", buttons);
-        Set(shop, "stateButtonTexts", buttons.Select(Label).ToArray());
-        Set(shop, "buttonFontColor", Color.white);
-        Set(shop, "buttonSelFontColor", Color.yellow);
-        Set(shop, "selUnderline", Child<RectTransform>(panel, "Underline"));
+        var panels = Tabs(shop, panel, typeof(ShopUI.State));
         Set(shop, "groceryCont", panels[0]);
         Set(shop, "consumablesCont", panels[1]);
         Set(shop, "furnitureCont", panels[2]);
