@@ -157,15 +157,10 @@ public static partial class Scenes {
 
     /// <summary>A melee weapon: WeaponTool strikes the creature looked at on its swing's "Hit" event (the tool's animator).</summary>
     static WeaponTool Weapon(ItemData weapon, ushort damage) {
-        var fp = Engine.NewPrefab(weapon.name + "Fp", typeof(WeaponTool)).GetComponent<WeaponTool>();
+        var fp = HandPrefabs<WeaponTool>(weapon);
         fp.toolData = weapon;
         fp.damage = damage;
         fp.solidLM = LayerMask.GetMask("Default", "Interactive");
-        var model = Child<Animator>(fp.transform, "Model");
-        model.runtimeAnimatorController = Controller("Tool");
-        model.gameObject.AddComponent<AnimListener>();
-        weapon.fpPrefab = fp.gameObject;
-        weapon.tpPrefab = Engine.NewPrefab(weapon.name + "Tp");
         return fp;
     }
 
