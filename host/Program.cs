@@ -64,6 +64,7 @@ public static class Program {
         if (line.Length == 0) return;
         bool console = false;
         Engine.RunUntil(() => Ready(line, out console), Mathf.CeilToInt(Patience / Engine.frameStep));
+        if (Engine.hasQuit) return; // the game has ended: no hands left
         Engine.Frame(); // the frame that shows it: a new scene's Starts run before the player acts
         try {
             if (console || !Hands.Do(line)) {

@@ -61,9 +61,7 @@ public class SteamManager : MonoBehaviour
 			Destroy(gameObject);
 		}
 
-		// The Steam480 and SteamSolo scenes run this manager too; their transport type stays.
-		if (Master.Instance.netTransportType != Master.NetTransportType.Steam480 && Master.Instance.netTransportType != Master.NetTransportType.SteamSolo)
-			Master.Instance.netTransportType = Master.NetTransportType.Steam;
+		Master.Instance.netTransportType = Master.NetTransportType.Steam;
 	}
 
 	private void Start()

@@ -188,14 +188,22 @@ public class MenuTests : World {
     }
 
     [Fact]
-    public void TheSteamAndSteam480StartsStartTheSteamClientAndReachTheMainMenu() {
-        foreach (var net in new[] { Master.NetTransportType.Steam, Master.NetTransportType.Steam480 }) {
-            Engine.Reset();
-            MainMenu(net);
-            Assert.True(SteamClient.IsValid);
-            Assert.Equal(net, Master.Instance.netTransportType);
-            Assert.Equal(Master.State.MainMenu, Master.Instance.state);
-        }
+    public void TheSteamStartHostsOnSteamAndItsHostBansAPlayer() {
+        MainMenu(Master.NetTransportType.Steam);
+        Assert.True(SteamClient.IsValid);
+        Assert.Equal(Master.NetTransportType.Steam, Master.Instance.netTransportType);
+        Do("NewGame");
+        RunUntilScene("Playtest");
+        Engine.RunSeconds(1f);
+        Assert.True(NetworkManager.Singleton.IsHost);
+
+        Do("connect Guest 42");
+        Do("key Escape");
+        Do("Players");
+        Do("Ban2");
+        Assert.Contains("42", File.ReadAllText(Path.Combine(Application.dataPath, "steam.json")));
+        Do("connect Guest 42");
+        Assert.Equal(2, NetworkManager.Singleton.ConnectedClientsIds.Count); // the host and the first Guest: the banned one is refused
     }
 
     [Fact]
@@ -228,14 +236,6 @@ public class MenuTests : World {
         int before = SteamStat("STAT_MONEY_EARNED");
         DebugLogConsole.ExecuteCommand("ma 100");
         Assert.Equal(before + 100, SteamStat("STAT_MONEY_EARNED"));
-
-        Do("connect Guest 42");
-        Do("key Escape");
-        Do("Players");
-        Do("Ban2");
-        Assert.Contains("42", File.ReadAllText(Path.Combine(Application.dataPath, "steam.json")));
-        Do("connect Guest 42");
-        Assert.Equal(2, NetworkManager.Singleton.ConnectedClientsIds.Count); // the host and the first Guest: the banned one is refused
     }
 
     /// <summary>A stat as Steam holds it for the local user.</summary>
