@@ -145,7 +145,7 @@ public class SupplySource : NetworkBehaviour {
                 if (itemData.maxCharge > 0) {
                     //item of charge can be eaten one by one without necessary to reach a whole unit value
                     if (item.charge <= value2MaxRemainUnit) {
-                        value.Value += (ushort) (item.charge * unitValue);
+                        value.Value = (ushort) Mathf.Min(maxValue, value.Value + item.charge * unitValue);
                         playerContainer.RemoveItemById(item.id);
                         
                         if (itemData.containerDirty == null) break;
@@ -165,7 +165,7 @@ public class SupplySource : NetworkBehaviour {
 
                 //item of amount can only be eaten if the max value reaching a whole unit value
                 if (item.amount <= value2MaxRemainUnit) {
-                    value.Value += (ushort) (item.amount * unitValue);
+                    value.Value = (ushort) Mathf.Min(maxValue, value.Value + item.amount * unitValue);
                     playerContainer.RemoveItemById(item.id);
                 }
                 else {

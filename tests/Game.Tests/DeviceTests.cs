@@ -199,11 +199,15 @@ public class DeviceTests : World {
     }
 
     [Fact]
-    public void PouringAllTheWaterInCountsEachBottlesUnits() {
+    public void PouringAllTheWaterInCountsEachBottlesUnitsAndOneAtATimeStopsAtTheMaximum() {
         Give("Water");
         Give("Water");
         Lines("go SinkWater", "key E 2.5");
         Assert.Equal(6, Device<SupplySource>("SinkWater").value.Value);
+        Give("Water");
+        Give("Water");
+        Lines("key E", "key Alpha2", "key E");
+        Assert.Equal(10, Device<SupplySource>("SinkWater").value.Value);
     }
 
     [Fact]
