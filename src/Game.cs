@@ -154,13 +154,16 @@ public partial class Game : NetworkBehaviour
                 gameEventCounter[key] += cValue;
             InvokeGameEvent(gameEvt.outGameEvent, obj, gameEventCounter[key]);
 
-            // For each obj counter
+            // For each obj counter; obj 0 is this key itself, counted above
             V2ByteUint keyAll = new V2ByteUint((byte)gameEvt.outGameEvent, 0);
-            if (!gameEventCounter.ContainsKey(keyAll))
-                gameEventCounter.Add(keyAll, cValue);
-            else
-                gameEventCounter[keyAll] += cValue;
-            InvokeGameEvent(gameEvt.outGameEvent, 0, gameEventCounter[keyAll]);
+            if (obj != 0)
+            {
+                if (!gameEventCounter.ContainsKey(keyAll))
+                    gameEventCounter.Add(keyAll, cValue);
+                else
+                    gameEventCounter[keyAll] += cValue;
+                InvokeGameEvent(gameEvt.outGameEvent, 0, gameEventCounter[keyAll]);
+            }
 
             if (_debugLog)
                 Debug.Log($"- counter event={gameEvt.outGameEvent}, c={gameEventCounter[key]}, c0={gameEventCounter[keyAll]}");

@@ -110,6 +110,7 @@ public class MiscTests : World {
         Program.Line("go Bell");
         Program.Line("key E");
         Assert.Contains((GameEvent.BellRing, 0u, 1), events);
+        Assert.Equal(new[] { 1 }, events.Where(e => e.e == GameEvent.BellRingCounter).Select(e => e.value));
 
         Program.Line("go Candle");
         for (int i = 0; i < 3; i++) Program.Line("key E");
