@@ -413,7 +413,7 @@ public class AppSettingsManager : MonoBehaviour
         // existing name is never overwritten.
         if(name == "" || appSettings.avatar.name != "") return;
 
-        appSettings.avatar.name = name;
+        appSettings.avatar.name = newAppSettings.avatar.name = name;
         SaveToFile();
     }
     

@@ -281,9 +281,8 @@ public class SaveManager : MonoBehaviour
         // backups cleanup
         if (AppSettingsManager.Instance.appSettings.game.autoSaveBackupCount > 0)
         {
-            // "name_*" also matches the backups of any save whose name starts with "name_", so
-            // those can be pruned here as well.
-            string searchPattern = fileName + "_*" + (_useBinSerialization ? _bkBinSaveExt : _bkJsonSaveExt);
+            // The backups' own shape, "name_yyyy-MM-dd_HH-mm", so another save's are not pruned.
+            string searchPattern = fileName + "_????-??-??_??-??" + (_useBinSerialization ? _bkBinSaveExt : _bkJsonSaveExt);
             var dir = new DirectoryInfo(Application.dataPath + _saveDir);
             // Backups are sorted newest first. Those at index autoSaveBackupCount and above are
             // deleted; with a count of 3 and 5 backups, the two oldest go. A count of 0 or less
@@ -630,8 +629,7 @@ public class SaveManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The main save is deleted only if it exists. The "name_*" backup pattern can also match
-    /// backups of other saves whose names begin with "name_".
+    /// The main save is deleted only if it exists.
     /// </summary>
     public void Delete(string fileName, bool deleteBackups = true)
     {
@@ -649,7 +647,7 @@ public class SaveManager : MonoBehaviour
 
         if (deleteBackups)
         {
-            string searchPattern = fileName + "_*" + (_useBinSerialization ? _bkBinSaveExt : _bkJsonSaveExt);
+            string searchPattern = fileName + "_????-??-??_??-??" + (_useBinSerialization ? _bkBinSaveExt : _bkJsonSaveExt);
             var dir = new DirectoryInfo(Application.dataPath + _saveDir);
             var files = dir.GetFiles(searchPattern);
             foreach (FileInfo file in files)
@@ -668,7 +666,7 @@ public class SaveManager : MonoBehaviour
         }
 
         string bkExtension = _useBinSerialization ? _bkBinSaveExt : _bkJsonSaveExt;
-        string searchPattern = fileName + "_*" + bkExtension;
+        string searchPattern = fileName + "_????-??-??_??-??" + bkExtension;
         var dir = new DirectoryInfo(Application.dataPath + _saveDir);
         // Dates are returned newest first, by file creation time.
         FileInfo[] files = dir.GetFiles(searchPattern).OrderByDescending(p => p.CreationTimeUtc).ToArray();

@@ -88,6 +88,19 @@ public class MenuTests : World {
     }
 
     [Fact]
+    public void AFirstSettingsApplyKeepsTheHostedPlayersPlatformName() {
+        MainMenu();
+        Do("Settings");
+        Do("Sound");
+        Do("set MusicVolume 0.2");
+        Do("Apply");
+        Do("NewGame");
+        RunUntilScene("Playtest");
+        Engine.RunSeconds(1f);
+        Assert.Equal("Player", Master.Instance.clientNames[0]);
+    }
+
+    [Fact]
     public void ANewGameTakesATypedFreeNameAndItsHostOptionReachesTheGame() {
         MainMenu();
         File.WriteAllText(Path.Combine(Application.dataPath, "saves", "mytav.sav"), "");
@@ -115,6 +128,8 @@ public class MenuTests : World {
         File.WriteAllText(settings, SettingsFile.Replace("\"autoSaveBackupCount\": 10", "\"autoSaveBackupCount\": 1"));
         var oldBackup = Path.Combine(Saves, "tavern0_2020-01-01_00-00.bk");
         File.WriteAllText(oldBackup, "");
+        var othersBackup = Path.Combine(Saves, "tavern0_2_2020-01-01_00-00.bk");
+        File.WriteAllText(othersBackup, "");
         Restart();
 
         Do("NewGame");
@@ -124,9 +139,10 @@ public class MenuTests : World {
         Assert.True(File.Exists(Path.Combine(Saves, "tavern0.sav")), "the autosave saved after a minute");
         DebugLogConsole.ExecuteCommand("ma 50");
         Engine.RunSeconds(60f);
-        var backups = Directory.GetFiles(Saves, "tavern0_*.bk");
+        var backups = Directory.GetFiles(Saves, "tavern0_????-??-??_??-??.bk");
         Assert.Single(backups);
         Assert.DoesNotContain(oldBackup, backups);
+        Assert.True(File.Exists(othersBackup), "another save's backup is not pruned");
 
         Restart();
         Do("LoadGame");
@@ -147,6 +163,24 @@ public class MenuTests : World {
         Assert.False(File.Exists(Path.Combine(Saves, "inn.sav")));
         Assert.False(Hands.Ready("Load"), "Load is off with nothing selected");
         Assert.False(Hands.Ready("Backups"));
+    }
+
+    [Fact]
+    public void ASavesBackupsAreItsOwnNotThoseOfASaveNamedLikeIt() {
+        MainMenu();
+        File.WriteAllText(Path.Combine(Saves, "inn.sav"), "");
+        File.WriteAllText(Path.Combine(Saves, "inn_2.sav"), "");
+        var othersBackup = Path.Combine(Saves, "inn_2_2024-05-01_18-30.bk");
+        File.WriteAllText(othersBackup, "");
+        Do("LoadGame");
+        Do("inn");
+        Do("Backups");
+        Assert.False(Hands.Ready("2_2024-05-01_18-30"), "inn_2's backup is not listed as inn's");
+        Do("LoadBackup/Back");
+        Do("inn");
+        Do("Delete");
+        Do("Confirm");
+        Assert.True(File.Exists(othersBackup), "inn_2's backup is kept");
     }
 
     [Fact]
