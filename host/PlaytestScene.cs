@@ -260,6 +260,8 @@ public static partial class Scenes {
         collectible.layer = LayerMask.NameToLayer("Interactive");
         collectible.GetComponent<CollectibleNet>().interactive = collectible.GetComponent<Interactive>();
         Obj<CollectibleManager>().defaultCollPrefab = collectible.GetComponent<CollectibleNet>();
+        // A pickup of gold in the tavern: E adds its money.
+        Prop<CollectibleMoney>("CollectibleMoney", new Vector3(-6, 0, 4), new Vector3(0.4f, 0.2f, 0.4f), 0.1f);
 
         // Customers walk from their spawn points to the tavern's entrance, then to a free seat.
         var customers = Obj<CustomersManager>();

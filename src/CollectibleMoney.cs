@@ -42,7 +42,7 @@ public class CollectibleMoney : NetworkBehaviour
 	[ServerRpc(RequireOwnership = false)]
     private void PickupServerRpc()
     {
-        // This only despawns; no gold amount is passed on here.
+        GameStatus.Instance.AddMoney(moneyCount);
         Despawn();
 	}
 

@@ -401,8 +401,8 @@ public partial class ContainerNet : NetworkBehaviour
         leftAmount = item.amount;
         if(leftAmount != prevAmount)
         {
-            Game.Instance.InvokeGameEvent(GameEvent.ItemAdded, item.dataId, prevAmount);
-            NewItemsPanel.Instance.ShowItemPopupClientRpc(item.dataId, prevAmount, this.id.Value);
+            Game.Instance.InvokeGameEvent(GameEvent.ItemAdded, item.dataId, prevAmount - leftAmount);
+            NewItemsPanel.Instance.ShowItemPopupClientRpc(item.dataId, prevAmount - leftAmount, this.id.Value);
         }
         return leftAmount != prevAmount;
     }

@@ -55,6 +55,9 @@ public class InfoUI : MonoBehaviour
         }
         byte ind = (byte)s;
         statePanels[ind].gameObject.SetActive(true);
+        // The bag's grid is bound while its tab is active, so its cells find their labels.
+        if (s == State.Inventory)
+            invBP.SetContainer(PlayerInventory.Instance.inventory, false);
         stateButtons[ind].interactable = false;
         stateButtonTexts[ind].color = buttonSelFontColor;
 
@@ -106,7 +109,6 @@ public class InfoUI : MonoBehaviour
         Vector3 p = selUnderline.position;
         p.x = stateButtons[0].transform.position.x;
         selUnderline.position = p;
-        invBP.SetContainer(PlayerInventory.Instance.inventory, false);
     }
 
     private void OnDestroy()

@@ -56,6 +56,42 @@ public class EconomyTests : World {
     }
 
     [Fact]
+    public void APickupIntoANearlyFullBagTellsTheAmountTaken() {
+        Give("Carrot", 7);
+        for (int i = 0; i < 9; i++) Give("Axe", 1);
+        int added = 0;
+        Game.Instance.onGameEvent += (e, obj, value) => { if (e == GameEvent.ItemAdded) added = value; };
+        Program.Line("is 2");
+        Program.Line("go Collectible");
+        Input.Press(KeyCode.E);
+        Engine.Frame();
+        Input.Release(KeyCode.E);
+        Assert.Equal("Carrot x10", At(Bag, 0));
+        Assert.Equal(3, added);
+        Assert.Equal("3 Carrot", NewItemsPanel.Instance.GetComponentInChildren<TextMeshProUGUI>().text);
+    }
+
+    [Fact]
+    public void AMoneyPickupAddsItsGoldAndIsGone() {
+        Program.Line("go CollectibleMoney");
+        Program.Line("key E");
+        Assert.Equal(100UL, Status.money.Value);
+        Assert.Null(GameObject.Find("CollectibleMoney"));
+    }
+
+    [Fact]
+    public void TheBagTabShowsTheBagAfterTheScreenFirstOpenedOnAnotherTab() {
+        Program.Line("key F1");
+        Program.Line("key F1");
+        Program.Line("is 2");
+        Program.Line("go Collectible");
+        Program.Line("key E");
+        Assert.Empty(CollectibleManager.Instance.collectibles);
+        Program.Line("key Tab");
+        Assert.Equal("10", GameObject.Find("Bag").GetComponentInChildren<TextMeshProUGUI>().text);
+    }
+
+    [Fact]
     public void TheBagTabShowsTheCellsThatADragMovesStacksAndSwapsAndSortPacks() {
         Give("Carrot", 4);
         Give("Carrot", 3);
