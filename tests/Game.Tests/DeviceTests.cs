@@ -133,7 +133,8 @@ public class DeviceTests : World {
         Assert.Equal(0u, Has("Log"));
         Lines("key X 2.5");
         Assert.Equal(10u, Has("Log"));
-        Lines("go ChoppingBlock", "key E", "go CarrotCrate", "key E");
+        Lines("key Alpha3", "go ChoppingBlock", "key E", "go CarrotCrate", "key E");
+        Assert.Equal(9u, Has("Log"));
         Assert.Equal(1u, Has("Firewood"));
         Assert.Equal(1u, Has("Carrot"));
         Lines("go ServingSlot", "key E 2.5");
@@ -161,14 +162,6 @@ public class DeviceTests : World {
         Assert.Equal(1u, Has("Juice"));
         Assert.Equal(1u, Has("Water"));
         Assert.Equal(0u, Has("Bottle"));
-    }
-
-    [Fact]
-    public void TheChoppingBlockSplitsOneLogOfTheHeldStackIntoOneFirewood() {
-        Give("Log", 2);
-        Lines("go ChoppingBlock", "key E");
-        Assert.Equal(1u, Has("Log"));
-        Assert.Equal(1u, Has("Firewood"));
     }
 
     [Fact]

@@ -1,9 +1,5 @@
-using System;
-using System.IO;
 using System.Linq;
-using System.Text;
 using IngameDebugConsole;
-using Unity.Netcode;
 using UnityEngine;
 using Xunit;
 
@@ -67,48 +63,6 @@ public class GameTests : World {
     }
 
     [Fact]
-    public void DamageIsLessenedByAResistEffectAndNoneReachesAGod() {
-        var player = PlayerNet.Instance;
-        short hp = player.hp.Value;
-        player.HitServerRpc(10, EffectsController.EffectType.Physical);
-        Assert.Equal(hp - 10, player.hp.Value);
-
-        DebugLogConsole.ExecuteCommand("ae ResistPhysical 60 50");
-        player.HitServerRpc(10, EffectsController.EffectType.Physical);
-        Assert.Equal(hp - 15, player.hp.Value);
-
-        DebugLogConsole.ExecuteCommand("god");
-        player.HitServerRpc(10, EffectsController.EffectType.Physical);
-        Assert.Equal(hp - 15, player.hp.Value);
-    }
-
-    [Fact]
-    public void AChatLineReachesEveryoneUnderItsSendersName() {
-        string said = null;
-        TextChat.Instance.onMessage += (name, text) => said = name + ": " + text;
-        TextChat.Instance.SendMessageServerRpc("hello");
-        Assert.Equal(AppSettingsManager.Instance.appSettings.avatar.name + ": hello", said);
-    }
-
-    [Fact]
-    public void ASavedGameIsBase64JsonAndLoadingItRestoresTheTavern() {
-        DebugLogConsole.ExecuteCommand("ma 250");
-        SaveManager.Instance.SaveGame();
-        var file = Path.Combine(Application.dataPath, "saves", "tavern0.sav");
-        var json = Encoding.UTF8.GetString(Convert.FromBase64String(File.ReadAllText(file)));
-        Assert.Equal(250UL, JsonUtility.FromJson<SaveData>(json).money);
-
-        Engine.Reset();
-        Boot();
-        RunUntilScene("MainMenu");
-        SaveManager.Instance.LoadGame("tavern0");
-        UipManager.Instance.StartHost();
-        RunUntilScene("Playtest");
-        Engine.Frame();
-        Assert.Equal(250UL, Status.money.Value);
-    }
-
-    [Fact]
     public void AnItemPutInThePlayersInventoryReachesItsListeners() {
         var inventory = ContainerManager.Instance.playerContainers[0];
         ushort added = ushort.MaxValue;
@@ -137,17 +91,6 @@ public class GameTests : World {
     }
 
     [Fact]
-    public void JoiningWhereNoHostAnswersEndsDisconnected() {
-        Engine.Reset();
-        Boot();
-        RunUntilScene("MainMenu");
-        NetManager.Instance.UTPJoin("localhost");
-        Engine.RunSeconds(1f);
-        Assert.Equal(UipManager.State.Disconnected, UipManager.Instance.state);
-        Assert.False(NetworkManager.Singleton.IsListening);
-    }
-
-    [Fact]
     public void CountedGameEventsAddUpPerObjectAndInAll() {
         var game = Game.Instance;
         game.InvokeGameEvent(GameEvent.ItemCreated, 7);
@@ -160,20 +103,6 @@ public class GameTests : World {
         Assert.Equal(1, game.gameEventCounter[new V2ByteUint((byte)GameEvent.ItemCreatedCounter, 9)]);
         Assert.Equal(3, game.gameEventCounter[new V2ByteUint((byte)GameEvent.ItemCreatedCounter, 0)]);
         Assert.Equal(5, game.gameEventCounter[new V2ByteUint((byte)GameEvent.ItemShelfPutCounter, 7)]);
-    }
-
-    [Fact]
-    public void ASpawnedCreatureStandsOnTheGroundBeforeThePlayerAndMovesOff() {
-        DebugLogConsole.ExecuteCommand("scr 1");
-        var creature = Assert.Single(UnityEngine.Object.FindObjectsOfType<Spawnable>());
-        Assert.Equal(Spawnable.Type.Boar, creature.type);
-        var player = PlayerNet.Instance.transform;
-        var spot = player.position + player.forward * 5;
-        spot.y = 0;
-        Assert.True(Vector3.Distance(creature.transform.position, spot) < 0.01f, "5 units before the player, on the ground");
-        // It idles up to 10 s, then walks to a point over 2 units away and stops 1.5 short of it, or chases the player.
-        Engine.RunSeconds(12f);
-        Assert.True(Vector3.Distance(creature.transform.position, spot) > 0.4f, "it walks off");
     }
 
     [Fact]

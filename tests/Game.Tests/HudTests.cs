@@ -78,6 +78,13 @@ public class HudTests : World {
         Assert.Equal("-10", Shown("Value"));
         Player.HitClientRpc(5, Player.transform.position + Vector3.right);
         Assert.Contains(Object.FindObjectsOfType<GetHitDirElement>(), e => e.gameObject.activeSelf);
+        // A resist of 50 takes half the damage away; a god takes none.
+        DebugLogConsole.ExecuteCommand("ae ResistPhysical 60 50");
+        DebugLogConsole.ExecuteCommand("hit 0 10");
+        Assert.Equal(80, Player.hp.Value);
+        DebugLogConsole.ExecuteCommand("god");
+        DebugLogConsole.ExecuteCommand("hit 0 10");
+        Assert.Equal(80, Player.hp.Value);
     }
 
     [Fact]

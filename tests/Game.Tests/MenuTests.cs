@@ -94,6 +94,8 @@ public class MenuTests : World {
         SaveManager.Instance.UpdSaveGames();
         Do("type GameName MyTav");
         Assert.False(Hands.Ready("NewGame"), "a taken name is refused");
+        Do("type GameName ");
+        Assert.False(Hands.Ready("NewGame"), "an empty name is refused");
         Do("type GameName Inn");
         Do("HostOptions");
         Do("ForbidClientsRemoveFurniture");
@@ -157,6 +159,7 @@ public class MenuTests : World {
         Do("Join");
         // The error screen shows (only what is active is found).
         Assert.Equal("Connection failed", Object.FindObjectsOfType<TextMeshProUGUI>().FirstOrDefault(t => t.name == "Error")?.text);
+        Assert.False(NetworkManager.Singleton.IsListening);
         Do("Back");
         Do("JoinGame");
         Do("type HostIP ");
@@ -294,6 +297,8 @@ public class MenuTests : World {
         DebugLogConsole.ExecuteCommand("ma 250");
         Do("key Escape");
         Do("Save");
+        var json = System.Text.Encoding.UTF8.GetString(System.Convert.FromBase64String(File.ReadAllText(Path.Combine(Saves, "tavern0.sav"))));
+        Assert.Equal(250UL, JsonUtility.FromJson<SaveData>(json).money);
         Do("Exit");
         Do("ConfirmExit");
         RunUntilScene("MainMenu");

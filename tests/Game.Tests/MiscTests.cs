@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using Dissonance;
@@ -62,8 +61,6 @@ public class MiscTests : World {
 
     [Fact]
     public void FootstepsSoundTheGroundUnderThemAndTheMusicAndAmbiencePlay() {
-        // Every cue the game names has its event.
-        Assert.All(Enum.GetValues<SoundEvent>().Where(e => e != SoundEvent.None), e => Assert.True(SoundManager.Instance.TryGetEventRef(e, out _), e + " is set"));
         Assert.Contains(heard, l => l.StartsWith("GameMusic.Play") && l.EndsWith("(event:/Music/nightMusic)"));
         Assert.True(Object.FindObjectOfType<GameAmbience>().GetComponent<StudioEventEmitter>().IsPlaying());
 

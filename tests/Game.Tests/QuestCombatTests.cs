@@ -293,6 +293,8 @@ public class QuestCombatTests : World {
     public void AHostileCreatureWalksAboutChasesAndHitsThePlayerAndWalksHomeAfter() {
         Line("scr 1");
         var boar = All<CreatureHostile>().Single(c => c.name.StartsWith("Boar"));
+        var spot = Player.transform.position + Player.transform.forward * 5;
+        Assert.True(Vector3.Distance(boar.transform.position, new Vector3(spot.x, 0, spot.z)) < 0.01f, "5 units before the player, on the ground");
         var states = new List<CreatureBase.State>();
         var walks = new List<float>();
         Vector3 from = default;

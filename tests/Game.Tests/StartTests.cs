@@ -42,21 +42,6 @@ public class StartTests : World {
     }
 
     [Fact]
-    public void ATakenSaveNameDisablesNewGameAndTheNextFreeOneIsSuggested() {
-        Boot();
-        RunUntilScene("MainMenu");
-        File.WriteAllText(Path.Combine(Application.dataPath, "saves", "tavern0.sav"), "");
-        SaveManager.Instance.UpdSaveGames();
-
-        MainMenu.Instance.OnValidateSaveName("Tavern0");
-        Assert.False(Program.FindButton("NewGame"), "New Game is off for a taken name");
-        MainMenu.Instance.OnValidateSaveName("Tavern1");
-        Assert.True(Program.FindButton("NewGame"));
-        MainMenu.Instance.OnValidateSaveName("");
-        Assert.False(Program.FindButton("NewGame"), "New Game is off for an empty name");
-    }
-
-    [Fact]
     public void SettingsAreWrittenOnTheFirstLaunchAndReadOnTheNext() {
         Boot();
         RunUntilScene("MainMenu");
