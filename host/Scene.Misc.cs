@@ -1,6 +1,7 @@
 // The game scene's jukebox, sound and music, text and voice chat, and the tavern's props (bell, candles, teleport
 // door, well), wired as the inspector would wire them. The sound lists (Assets/SoundEvents/) hold every cue the
-// game names; the jukebox's tracks (Assets/Jukebox.json) carry the lengths the banks would know, given to FMOD.
+// game names (of the voice cues, those the dialogs name); the jukebox's tracks (Assets/Jukebox.json) carry the
+// lengths the banks would know, given to FMOD.
 using System;
 using System.Collections.Generic;
 using System.IO;
