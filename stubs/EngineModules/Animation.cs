@@ -28,7 +28,7 @@ namespace UnityEngine {
             public string name = "";
             public int layer;
             /// <summary>What enters it: a trigger, or an int or bool parameter taking value (a bool's true is 1);
-            /// neither: only Play, CrossFade or another state's next.</summary>
+            /// neither: only Play or another state's next.</summary>
             public string trigger = "", parameter = "";
             public int value;
             /// <summary>Seconds the clip lasts.</summary>
@@ -126,8 +126,6 @@ namespace UnityEngine {
         /// <summary>A trigger stays set until a state it enters uses it up, or until reset.</summary>
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
         public void SetTrigger(int id) => parameters[id] = true;
-        public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
-        public void ResetTrigger(int id) => parameters[id] = false;
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) =>
             Play(StringToHash(stateName), layer, normalizedTime);
@@ -140,9 +138,6 @@ namespace UnityEngine {
             if (float.IsNegativeInfinity(normalizedTime) && layers.TryGetValue(l, out var p) && p.hash == stateNameHash) return;
             Enter(l, stateNameHash, s, float.IsInfinity(normalizedTime) ? 0f : normalizedTime * (s?.length ?? 1f));
         }
-
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) =>
-            Play(stateName, layer, normalizedTimeOffset);
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) {
             Bind();

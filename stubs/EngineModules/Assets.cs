@@ -55,11 +55,8 @@ namespace UnityEngine {
         public Color GetColor(int nameID) => properties.TryGetValue(nameID, out var v) && v is Color c ? c : Color.white;
 
         public void SetTexture(string name, Texture value) => properties[Shader.PropertyToID(name)] = value;
-        public Texture GetTexture(string name) => properties.TryGetValue(Shader.PropertyToID(name), out var v) ? v as Texture : null;
 
         public void EnableKeyword(string keyword) => keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => keywords.Contains(keyword);
 
         /// <summary>Blends the float and colour properties of two materials into this one.</summary>
         public void Lerp(Material start, Material end, float t) {

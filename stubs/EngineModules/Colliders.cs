@@ -29,8 +29,6 @@ namespace UnityEngine {
         /// <summary>The world axis-aligned box around the collider.</summary>
         public Bounds bounds => WorldBox(LocalBox());
 
-        public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-
         /// <summary>The collider's box in its transform's local space.</summary>
         internal virtual Bounds LocalBox() => new Bounds(Vector3.zero, Vector3.one);
 

@@ -1,5 +1,5 @@
-// Stand-in for the engine's input (UnityEngine.Input, KeyCode): answers from the keys, buttons and axes that
-// the host or a test presses through Press / Release / PressButton / ReleaseButton / SetAxis / mousePosition.
+// Stand-in for the engine's input (UnityEngine.Input, KeyCode): answers from the keys and axes that the host
+// or a test presses through Press / Release / SetAxis / mousePosition (no gamepad button is pressed).
 // A press is "down" for the frame after it (GetKeyDown / GetButtonDown), a release "up" likewise.
 using System.Collections.Generic;
 using System.Linq;
@@ -65,14 +65,6 @@ namespace UnityEngine {
 
         public static void Release(KeyCode key) {
             if (keys.Remove(key)) Mark(up, key);
-        }
-
-        public static void PressButton(string buttonName) {
-            if (buttons.Add(buttonName)) Mark(down, buttonName);
-        }
-
-        public static void ReleaseButton(string buttonName) {
-            if (buttons.Remove(buttonName)) Mark(up, buttonName);
         }
 
         /// <summary>Holds an axis (a stick, a trigger, the mouse's motion) at a value until set again.</summary>

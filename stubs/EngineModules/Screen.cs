@@ -71,7 +71,6 @@ namespace UnityEngine {
         public static int vSyncCount { get; set; }
         static int level;
 
-        public static int GetQualityLevel() => level;
         public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => level = index;
     }
 }

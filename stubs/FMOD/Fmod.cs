@@ -17,8 +17,6 @@ namespace FMOD {
     public struct GUID {
         public int Data1, Data2, Data3, Data4;
 
-        public bool IsNull => Data1 == 0 && Data2 == 0 && Data3 == 0 && Data4 == 0;
-
         public override string ToString() => $"{{{Data1:x8}-{Data2:x8}-{Data3:x8}-{Data4:x8}}}";
     }
 }

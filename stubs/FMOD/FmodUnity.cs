@@ -14,8 +14,6 @@ namespace FMODUnity {
         public GUID Guid;
         public string Path;
 
-        public bool IsNull => Guid.IsNull;
-
         public override string ToString() => $"{Guid} ({Path})";
     }
 

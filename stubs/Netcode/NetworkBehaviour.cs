@@ -30,9 +30,7 @@ namespace Unity.Netcode {
             }
         }
 
-        public bool HasNetworkObject => NetworkObject != null;
         public bool IsSpawned { get; internal set; }
-        public ulong NetworkObjectId => NetworkObject != null ? NetworkObject.NetworkObjectId : 0;
         public ulong OwnerClientId => NetworkObject != null ? NetworkObject.OwnerClientId : NetworkManager.ServerClientId;
         public bool IsOwner => NetworkObject != null && NetworkObject.IsOwner;
         public bool IsOwnedByServer => OwnerClientId == NetworkManager.ServerClientId;

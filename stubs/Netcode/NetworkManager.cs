@@ -83,9 +83,6 @@ namespace Unity.Netcode {
         public IReadOnlyList<ulong> ConnectedClientsIds =>
             IsServer ? connectedClientIds : throw new NotServerException($"{nameof(ConnectedClientsIds)} should only be accessed on server.");
 
-        public IReadOnlyList<NetworkClient> ConnectedClientsList =>
-            IsServer ? connectedClientIds.Select(id => connectedClients[id]).ToList() : throw new NotServerException($"{nameof(ConnectedClientsList)} should only be accessed on server.");
-
         void Awake() {
             Engine.onUpdate += NetworkUpdate;
             Engine.onLateUpdate += NetworkPostLateUpdate;
@@ -249,9 +246,6 @@ namespace Unity.Netcode {
         public readonly Dictionary<ulong, NetworkObject> SpawnedObjects = new Dictionary<ulong, NetworkObject>();
 
         internal NetworkSpawnManager(NetworkManager manager) { this.manager = manager; }
-
-        public NetworkObject GetPlayerNetworkObject(ulong clientId) =>
-            manager.ConnectedClients.TryGetValue(clientId, out var client) ? client.PlayerObject : null;
 
         internal void SpawnObject(NetworkObject obj, ulong ownerClientId, bool playerObject, bool sceneObject, bool destroyWithScene) {
             if (obj.IsSpawned) throw new SpawnStateException("Object is already spawned");

@@ -29,8 +29,6 @@ namespace Unity.Netcode {
 
         public void Spawn(bool destroyWithScene = false) => SpawnInternal(destroyWithScene, NetworkManager.ServerClientId, false);
 
-        public void SpawnWithOwnership(ulong clientId, bool destroyWithScene = false) => SpawnInternal(destroyWithScene, clientId, false);
-
         public void SpawnAsPlayerObject(ulong clientId, bool destroyWithScene = false) => SpawnInternal(destroyWithScene, clientId, true);
 
         public void Despawn(bool destroy = true) {

@@ -47,7 +47,6 @@ namespace Unity.Netcode {
         public BufferSerializer(TReaderWriter impl) { this.impl = impl; }
 
         public bool IsReader => impl.IsReader;
-        public bool IsWriter => impl.IsWriter;
         public FastBufferReader GetFastBufferReader() => impl.GetFastBufferReader();
         public FastBufferWriter GetFastBufferWriter() => impl.GetFastBufferWriter();
 

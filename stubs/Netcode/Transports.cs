@@ -33,7 +33,6 @@ namespace Unity.Netcode.Transports.UTP {
         public struct ConnectionAddressData {
             public string Address;
             public ushort Port;
-            public string ServerListenAddress;
         }
 
         public ConnectionAddressData ConnectionData = new ConnectionAddressData { Address = "127.0.0.1", Port = 7777 };
@@ -45,9 +44,6 @@ namespace Unity.Netcode.Transports.UTP {
 
         // No address is no endpoint: the client does not start, as the library refuses an invalid endpoint.
         public override bool StartClient() => !string.IsNullOrEmpty(ConnectionData.Address);
-
-        public void SetConnectionData(string ipv4Address, ushort port, string listenAddress = null) =>
-            ConnectionData = new ConnectionAddressData { Address = ipv4Address, Port = port, ServerListenAddress = listenAddress };
     }
 }
 

@@ -56,7 +56,6 @@ namespace UnityEngine.Localization.Tables {
     [Serializable]
     public partial struct TableReference {
         [SerializeField] string m_TableCollectionName;
-        public string TableCollectionName => m_TableCollectionName;
         public static implicit operator TableReference(string tableCollectionName) =>
             new TableReference { m_TableCollectionName = tableCollectionName };
         public override string ToString() => $"TableReference({m_TableCollectionName})";
@@ -128,9 +127,6 @@ namespace UnityEngine.Localization.Settings {
 }
 
 namespace UnityEngine.Localization.Components {
-    /// <summary>The component that shows a LocalizedString in a text field; here it only holds the string.</summary>
-    public partial class LocalizeStringEvent : MonoBehaviour {
-        [SerializeField] LocalizedString m_StringReference = new LocalizedString();
-        public LocalizedString StringReference { get => m_StringReference; set => m_StringReference = value; }
-    }
+    /// <summary>The component that shows a LocalizedString in a text field; nothing of it is called here.</summary>
+    public partial class LocalizeStringEvent : MonoBehaviour { }
 }

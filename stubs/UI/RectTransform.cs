@@ -18,15 +18,6 @@ namespace UnityEngine {
             set { var r = AnchorReference(); localPosition = new Vector3(value.x + r.x, value.y + r.y, localPosition.z); }
         }
 
-        public Vector2 offsetMin {
-            get => anchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot);
-            set {
-                var offset = value - offsetMin;
-                m_SizeDelta -= offset;
-                anchoredPosition += Vector2.Scale(offset, Vector2.one - m_Pivot);
-            }
-        }
-
         public Vector2 offsetMax {
             get => anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot);
             set {

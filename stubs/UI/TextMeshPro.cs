@@ -51,11 +51,8 @@ namespace TMPro {
             }
         }
 
-        public int characterLimit { get => m_CharacterLimit; set { m_CharacterLimit = Math.Max(0, value); text = m_Text; } }
         public bool isFocused => m_AllowInput;
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
-        public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
 
         public void ActivateInputField() {
             if (!IsActive() || !IsInteractable()) return;
@@ -106,7 +103,6 @@ namespace TMPro {
         [SerializeField] int m_Value;
         [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
 
-        public TMP_Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
         public List<OptionData> options { get => m_Options; set { m_Options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
 
@@ -124,11 +120,6 @@ namespace TMPro {
         public void RefreshShownValue() {
             if (m_CaptionText != null)
                 m_CaptionText.text = m_Options.Count > 0 && m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value].text ?? "" : "";
-        }
-
-        public void AddOptions(List<string> options) {
-            foreach (var o in options) m_Options.Add(new OptionData(o));
-            RefreshShownValue();
         }
 
         public void ClearOptions() {

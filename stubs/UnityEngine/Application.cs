@@ -11,17 +11,13 @@ namespace UnityEngine {
 
         /// <summary>Writable folder for settings, saves and StreamingAssets; set by the host or a test.</summary>
         public static string dataPath { get => _dataPath; set { _dataPath = value; Directory.CreateDirectory(value); } }
-        public static string persistentDataPath => dataPath;
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static string version { get; set; } = "0.0.0";
-        public static string productName { get; set; } = "Game";
         public static bool isEditor => false;
         public static bool isPlaying => !Engine.hasQuit;
         public static bool isFocused => true;
-        public static bool runInBackground { get; set; }
         public static int targetFrameRate { get; set; } = -1;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static SystemLanguage systemLanguage => SystemLanguage.English;
 
         public static event Action quitting;
 
@@ -34,6 +30,4 @@ namespace UnityEngine {
 
         public static void OpenURL(string url) => Debug.Log("Application.OpenURL " + url);
     }
-
-    public enum SystemLanguage { English, Russian, German, French, Spanish, Chinese, Japanese, Unknown }
 }

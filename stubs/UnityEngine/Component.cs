@@ -70,10 +70,6 @@ namespace UnityEngine {
         internal bool started;
         internal readonly List<Coroutine> coroutines = new List<Coroutine>();
 
-        public bool useGUILayout { get; set; } = true;
-
-        public static void print(object message) => Debug.Log(message);
-
         public Coroutine StartCoroutine(IEnumerator routine) {
             if (routine == null) throw new NullReferenceException("routine is null");
             if (!go.activeInHierarchy) {
@@ -108,13 +104,5 @@ namespace UnityEngine {
 
         public void InvokeRepeating(string methodName, float time, float repeatRate) =>
             Engine.AddInvoke(this, methodName, time, repeatRate);
-
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
-
-        public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
-
-        public bool IsInvoking() => Engine.IsInvoking(this, null);
     }
 }

@@ -116,7 +116,6 @@ namespace UnityEngine {
     public partial class AsyncOperation : YieldInstruction {
         public bool isDone { get; internal set; }
         public float progress => isDone ? 1f : 0f;
-        public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed;
         internal void Complete() { isDone = true; completed?.Invoke(this); }
     }

@@ -254,12 +254,6 @@ namespace UnityEngine {
         internal static void AddInvoke(MonoBehaviour target, string method, float time, float repeat) =>
             invokes.Add(new Invocation { target = target, method = method, due = Time.time + Mathf.Max(0f, time), repeat = repeat });
 
-        internal static void CancelInvoke(MonoBehaviour target, string method) =>
-            invokes.RemoveAll(i => i.target == target && (method == null || i.method == method));
-
-        internal static bool IsInvoking(MonoBehaviour target, string method) =>
-            invokes.Any(i => i.target == target && (method == null || i.method == method));
-
         static void RunInvokes() {
             foreach (var inv in invokes.Where(i => i.due <= Time.time).ToList()) {
                 if (!invokes.Contains(inv)) continue;

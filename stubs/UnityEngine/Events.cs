@@ -13,16 +13,13 @@ namespace UnityEngine.Events {
     public abstract partial class UnityEventBase {
         public void RemoveAllListeners() => Clear();
         internal abstract void Clear();
-        public abstract int GetPersistentEventCount();
     }
 
     [Serializable]
     public partial class UnityEvent : UnityEventBase {
         readonly List<UnityAction> calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => calls.Add(call);
-        public void RemoveListener(UnityAction call) => calls.Remove(call);
         internal override void Clear() => calls.Clear();
-        public override int GetPersistentEventCount() => calls.Count;
         public void Invoke() { foreach (var c in calls.ToList()) c(); }
     }
 
@@ -30,9 +27,7 @@ namespace UnityEngine.Events {
     public partial class UnityEvent<T0> : UnityEventBase {
         readonly List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => calls.Remove(call);
         internal override void Clear() => calls.Clear();
-        public override int GetPersistentEventCount() => calls.Count;
         public void Invoke(T0 arg0) { foreach (var c in calls.ToList()) c(arg0); }
     }
 
@@ -40,9 +35,7 @@ namespace UnityEngine.Events {
     public partial class UnityEvent<T0, T1> : UnityEventBase {
         readonly List<UnityAction<T0, T1>> calls = new List<UnityAction<T0, T1>>();
         public void AddListener(UnityAction<T0, T1> call) => calls.Add(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => calls.Remove(call);
         internal override void Clear() => calls.Clear();
-        public override int GetPersistentEventCount() => calls.Count;
         public void Invoke(T0 arg0, T1 arg1) { foreach (var c in calls.ToList()) c(arg0, arg1); }
     }
 }

@@ -177,10 +177,6 @@ namespace UnityEngine {
             return all.FirstOrDefault(g => g.activeInHierarchy && g.name == name);
         }
 
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-        public static GameObject FindGameObjectWithTag(string tag) => all.FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => all.Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
-
         // ---- engine internals ----
 
         /// <summary>Runs Awake and OnEnable, as the engine does, on every active component of this hierarchy.</summary>

@@ -5,8 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine {
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 52, HideAndDontSave = 61 }
-
     public enum FindObjectsSortMode { None, InstanceID }
     public enum FindObjectsInactive { Exclude, Include }
 
@@ -15,8 +13,6 @@ namespace UnityEngine {
         readonly int _id = ++_nextId;
         internal bool destroyed;
         string _name;
-
-        public HideFlags hideFlags;
 
         public virtual string name { get => _name ?? ""; set => _name = value; }
 
@@ -71,8 +67,6 @@ namespace UnityEngine {
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType<T>(false);
         public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object =>
             FindAll(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static T FindAnyObjectByType<T>() where T : Object => FindObjectOfType<T>();
-        public static T FindFirstObjectByType<T>() where T : Object => FindObjectOfType<T>();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode mode) where T : Object => FindObjectsOfType<T>();
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode mode) where T : Object =>
             FindObjectsOfType<T>(inactive == FindObjectsInactive.Include);

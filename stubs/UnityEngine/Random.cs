@@ -19,6 +19,5 @@ namespace UnityEngine {
             }
         }
         public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
-        public static Color ColorHSV() => new Color(value, value, value, 1f);
     }
 }

@@ -14,8 +14,6 @@ namespace UnityEngine.SceneManagement {
         internal int handle;
         internal string _name;
         public string name => _name;
-        public int buildIndex => -1;
-        public bool isLoaded { get { int h = handle; return h != 0 && SceneManager.loaded.Any(s => s.handle == h); } }
         public string path => _name;
         public bool IsValid() => handle != 0;
         public GameObject[] GetRootGameObjects() {
@@ -41,8 +39,6 @@ namespace UnityEngine.SceneManagement {
         public static event UnityAction<Scene> sceneUnloaded;
         public static event UnityAction<Scene, Scene> activeSceneChanged;
 
-        public static int sceneCount => loaded.Count;
-
         public static Scene GetActiveScene() {
             if (_building.HasValue) return _building.Value;
             if (_active.handle == 0) {
@@ -52,27 +48,9 @@ namespace UnityEngine.SceneManagement {
             return _active;
         }
 
-        public static Scene GetSceneByName(string name) => loaded.FirstOrDefault(s => s.name == name);
-        public static Scene GetSceneAt(int index) => loaded[index];
-        public static bool SetActiveScene(Scene scene) { _active = scene; return true; }
-
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
 
         public static void LoadScene(string sceneName, LoadSceneMode mode) => pending.Add((sceneName, mode, new AsyncOperation()));
-
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) {
-            var op = new AsyncOperation();
-            pending.Add((sceneName, mode, op));
-            return op;
-        }
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName) {
-            var op = new AsyncOperation();
-            var scene = GetSceneByName(sceneName);
-            if (scene.IsValid()) Unload(scene);
-            op.Complete();
-            return op;
-        }
 
         static void Unload(Scene scene) {
             foreach (var go in scene.GetRootGameObjects()) go.DestroyNow();
@@ -99,7 +77,6 @@ namespace UnityEngine.SceneManagement {
                 } finally {
                     _building = null;
                 }
-                Time.levelLoadTime = Time.time;
                 if (mode == LoadSceneMode.Single) activeSceneChanged?.Invoke(previous, scene);
                 sceneLoaded?.Invoke(scene, mode);
                 op.Complete();

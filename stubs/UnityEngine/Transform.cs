@@ -61,18 +61,9 @@ namespace UnityEngine {
         }
 
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
         public Vector3 TransformVector(Vector3 v) => rotation * Vector3.Scale(lossyScale, v);
-        public Vector3 InverseTransformVector(Vector3 v) {
-            var d = Quaternion.Inverse(rotation) * v;
-            var s = lossyScale;
-            return new Vector3(Div(d.x, s.x), Div(d.y, s.y), Div(d.z, s.z));
-        }
 
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
-
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-        public void SetLocalPositionAndRotation(Vector3 p, Quaternion r) { localPosition = p; localRotation = r; }
 
         public void Translate(Vector3 translation, Space relativeTo = Space.Self) =>
             position += relativeTo == Space.World ? translation : TransformDirection(translation);
@@ -160,10 +151,6 @@ namespace UnityEngine {
 
         public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-
-        public void DetachChildren() {
-            foreach (var c in children.ToList()) c.SetParent(null, true);
-        }
 
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
