@@ -183,7 +183,8 @@ public static partial class Scenes {
         p.type = type;
         p.damage = damage;
         p.speed = typeof(T) == typeof(HomingHostileProjectile) ? 8 : 60;
-        Set(p, "interactiveLM", (LayerMask)LayerMask.GetMask("Interactive"));
+        // The player's bolt hits the creatures; a creature's shot the players too.
+        Set(p, "interactiveLM", (LayerMask)LayerMask.GetMask("Interactive", typeof(T) == typeof(PlayerProjectile) ? "" : "Player"));
         return p;
     }
 
@@ -274,12 +275,14 @@ public static partial class Scenes {
         return hornet.AsSpawnable();
     }
 
-    /// <summary>A creature that keeps its distance and shoots (its "SpecialAttack" event) from its muzzle.</summary>
+    /// <summary>A creature that keeps its distance and shoots (its "SpecialAttack" event) from its muzzle, before its body.</summary>
     static Spawnable Ranged(string name, Spawnable.Type type, ProjectileBase.Type projectile) {
         var ranged = Creature<CreatureRangedHornet>(name, type, 30, null);
         Set(ranged, "lootItems", new LootItem[0]);
         Set(ranged, "model", ranged.transform.Find("Model"));
-        Set(ranged, "projectileSpawnPos", Child<Transform>(ranged.transform, "Muzzle"));
+        var muzzle = Child<Transform>(ranged.transform, "Muzzle");
+        muzzle.localPosition = new Vector3(0, 0.5f, 0.8f);
+        Set(ranged, "projectileSpawnPos", muzzle);
         Set(ranged, "projectile", projectile);
         return ranged.AsSpawnable();
     }

@@ -318,6 +318,16 @@ public class QuestCombatTests : World {
     }
 
     [Fact]
+    public void RangedCreaturesShootThePlayerAndNotThemselves() {
+        var events = Events();
+        Line("scr 14");
+        Line("scr 27");
+        Line("wait 10");
+        Assert.DoesNotContain(events, e => e.e == GameEvent.VulnerableDeath);
+        Assert.True(Player.hp.Value < 100, "the stingers and the web spits hit the player");
+    }
+
+    [Fact]
     public void CreaturesSpawnInTheirAreaAheadOfAWalkingPlayer() {
         Line("go FoodDeliveryPoint");
         Line("key W 5");
