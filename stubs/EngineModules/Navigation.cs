@@ -1,5 +1,6 @@
 // Stand-in for the engine's navigation (UnityEngine.AI: NavMesh, NavMeshAgent, NavMeshPath, NavMeshHit):
-// the whole world is walkable; an agent walks a straight line to its destination at its speed, each frame.
+// the mesh lies on the ground (the colliders that no body moves: floors, terrains' boxes...); an agent walks a straight line to
+// its destination at its speed, each frame.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -20,10 +21,12 @@ namespace UnityEngine.AI {
     public static partial class NavMesh {
         public static int pathfindingIterationsPerFrame { get; set; } = 100;
 
-        /// <summary>Every point is on the mesh: the answer is the point itself.</summary>
+        /// <summary>The ground's point below the point (a collider that no body moves), within maxDistance; none beyond it.</summary>
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask) {
-            hit = new NavMeshHit { position = sourcePosition, hit = true };
-            return true;
+            var ground = Physics.Sweep(new Bounds(sourcePosition, Vector3.zero), Vector3.down, maxDistance, Physics.AllLayers,
+                QueryTriggerInteraction.Ignore, false, c => c.attachedRigidbody != null).OrderBy(h => h.distance).FirstOrDefault();
+            hit = new NavMeshHit { position = ground.collider != null ? ground.point : sourcePosition, hit = ground.collider != null };
+            return hit.hit;
         }
 
     }

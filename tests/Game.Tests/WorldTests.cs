@@ -166,6 +166,16 @@ public class WorldTests : World {
     }
 
     [Fact]
+    public void ALooseChickenWandersOnTheGround() {
+        Program.Line("is 61");
+        var chicken = Object.FindObjectOfType<CreaturePaddockAnimal>().transform;
+        var from = chicken.position;
+        Program.Line("wait 40");
+        Assert.NotEqual(from, chicken.position);
+        Assert.Equal(0f, chicken.position.y, 3);
+    }
+
+    [Fact]
     public void TheRodCastAtTheSpotCatchesAFishHeldOnItAndLosesOneSteeredOffAndWearsOut() {
         Give("FishingRod");
         Program.Line("go FishingSpot");
