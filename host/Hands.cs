@@ -9,6 +9,9 @@ using System.Reflection;
 using System.Text;
 using TMPro;
 using Unity.Netcode;
+using Unity.Services.Lobbies;
+using Unity.Services.Lobbies.Models;
+using Unity.Services.Relay;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -58,6 +61,9 @@ public static class Hands {
             case "disconnect":
                 NetworkManager.Singleton.DisconnectTestClient(ulong.Parse(words[1]));
                 return true;
+            case "lobby":
+                OtherLobby(rest);
+                return true;
         }
         var clickable = Find(line, Clickables(), false);
         if (clickable == null) return false;
@@ -71,6 +77,7 @@ public static class Hands {
         string rest = words.Length > 1 ? line.Substring(line.IndexOf(' ') + 1).Trim() : "";
         switch (words[0]) {
             case "key": case "axis": case "wait": case "connect": case "disconnect": return true;
+            case "lobby": return SteamManager.Instance != null || UrelayManager.Instance != null;
             case "go": return Find(rest, AllObjects(), false) != null;
             case "rclick": case "dclick": return Find(rest, Clickables(), false) != null;
             case "drag": return Find(words[1], Draggables(), false) != null;
@@ -231,6 +238,23 @@ public static class Hands {
         Debug.Log($"[host] connect {name}: client {id} {(net.ConnectedClientsIds.Contains(id) ? "joined" : "refused")}");
         if (net.ConnectedClientsIds.Contains(id))
             PlayerManager.Instance.AddPlayerServerRPC(name, new ServerRpcParams { Receive = new ServerRpcReceiveParams { SenderClientId = id } });
+    }
+
+    /// <summary>Another player's lobby, in the running net scene's service: Steam's (named and coded as the game's host does), else
+    /// Relay's (with its relay allocation's join code for the members).</summary>
+    static void OtherLobby(string name) {
+        string code;
+        if (SteamManager.Instance != null) {
+            var lobby = Steamworks.SteamMatchmaking.CreateOtherUsersLobby(4);
+            lobby.SetPublic();
+            lobby.SetData("name", name);
+            lobby.SetData("code", code = SteamManager.EncodeBase36(lobby.Id.Value));
+        } else {
+            var relayCode = RelayService.Instance.GetJoinCodeAsync(RelayService.Instance.CreateAllocationAsync(3).Result.AllocationId).Result;
+            code = LobbyService.Instance.CreateLobbyAsync(name, 4, new CreateLobbyOptions { Player = new Player(name),
+                Data = new() { { "relayJoinCode", new DataObject(DataObject.VisibilityOptions.Member, relayCode) } } }).Result.LobbyCode;
+        }
+        Debug.Log($"[host] lobby {name}: code {code}");
     }
 
     // ---- what the player sees ----

@@ -33,13 +33,22 @@ namespace Steamworks {
 
         // Created invisible with the local user in it, as the library does; then the callbacks.
         public static Task<Lobby?> CreateLobbyAsync(int maxMembers = 100) {
-            var state = new LobbyState { owner = SteamClient.SteamId, maxMembers = maxMembers };
-            state.members.Add(SteamClient.SteamId);
-            var lobby = new Lobby(++_nextLobby);
-            lobbies.Add(lobby.Id, state);
+            var lobby = NewLobby(SteamClient.SteamId, maxMembers);
             Raise(() => OnLobbyCreated?.Invoke(Result.OK, lobby));
             Raise(() => OnLobbyEntered?.Invoke(lobby));
             return Task.FromResult<Lobby?>(lobby);
+        }
+
+        // Another user's lobby (the host's `lobby` line): created invisible with that user alone in it; the local user hears nothing.
+        public static Lobby CreateOtherUsersLobby(int maxMembers) => NewLobby(++_otherUser, maxMembers);
+        static ulong _otherUser = SteamClient.SteamId;
+
+        static Lobby NewLobby(SteamId owner, int maxMembers) {
+            var state = new LobbyState { owner = owner, maxMembers = maxMembers };
+            state.members.Add(owner);
+            var lobby = new Lobby(++_nextLobby);
+            lobbies.Add(lobby.Id, state);
+            return lobby;
         }
 
         // A handler's exception is logged, not passed on to the caller, as the library's dispatch does.

@@ -1,6 +1,7 @@
 // Stand-in for Unity Gaming Services' Lobby (Unity.Services.Lobbies): lobbies live in memory in this
 // process, so a lobby created here is found and joined here. The caller is the signed-in player; each
-// call answers a fresh copy showing the data that player may see, as the service does.
+// call answers a fresh copy showing the data that player may see, as the service does. A lobby's host is the
+// player it is created with (another player's, for the host's `lobby` line), else the caller.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -65,14 +66,14 @@ namespace Unity.Services.Lobbies {
                 Name = lobbyName,
                 MaxPlayers = maxPlayers,
                 IsPrivate = options?.IsPrivate ?? false,
-                HostId = Caller,
+                HostId = options?.Player?.Id ?? Caller,
                 Players = new List<Player> { new Player(options?.Player?.Id ?? Caller) },
                 Data = new Dictionary<string, DataObject>(options?.Data ?? new Dictionary<string, DataObject>()),
                 Created = now,
                 LastUpdated = now
             };
             lobbies.Add(lobby);
-            return Task.FromResult(lobby.CopyFor(Caller));
+            return Task.FromResult(lobby.CopyFor(lobby.HostId));
         }
 
         // Private lobbies are not listed; results show public data only.

@@ -1,8 +1,5 @@
 using Dissonance;
 using UnityEngine.SceneManagement;
-using Unity.Services.Lobbies;
-using Unity.Services.Lobbies.Models;
-using Unity.Services.Relay;
 using System.Collections.Generic;
 using System.Reflection;
 using Netcode.Transports.Facepunch;
@@ -200,22 +197,17 @@ public class MenuTests : World {
 
     [Fact]
     public void ASteamLobbyIsListedAndAJoinThatFindsNoHostGoesBackToTheMenu() {
-        // Another player's lobby on Steam.
-        var lobby = SteamMatchmaking.CreateLobbyAsync(4).Result.Value;
-        lobby.SetPublic();
-        lobby.SetData("name", "Guest: inn");
-        try {
-            MainMenu(Master.NetTransportType.Steam);
-            Do("JoinGame");
-            Do("Guest: inn");
-            Do("JoinLobby");
-            Assert.Equal(lobby.Owner.Id.Value, Object.FindObjectOfType<FacepunchTransport>().targetSteamId);
-            Engine.RunSeconds(2f);
-            Assert.Equal(Master.State.MainMenu, Master.Instance.state);
-            Assert.True(Hands.Ready("NewGame"), "the menu is back home");
-        } finally {
-            lobby.Leave();
-        }
+        MainMenu(Master.NetTransportType.Steam);
+        Do("lobby Guest: inn"); // another player's lobby on Steam
+        Do("JoinGame");
+        Do("Guest: inn");
+        Do("JoinLobby");
+        var lobby = SteamMatchmaking.LobbyList.RequestAsync().Result.Single(l => l.GetData("name") == "Guest: inn");
+        Assert.NotEqual(SteamClient.SteamId, lobby.Owner.Id);
+        Assert.Equal(lobby.Owner.Id.Value, Object.FindObjectOfType<FacepunchTransport>().targetSteamId);
+        Engine.RunSeconds(2f);
+        Assert.Equal(Master.State.MainMenu, Master.Instance.state);
+        Assert.True(Hands.Ready("NewGame"), "the menu is back home");
     }
 
     [Fact]
@@ -244,32 +236,22 @@ public class MenuTests : World {
         return stats.TryGetValue(name, out int v) ? v : 0;
     }
 
-    /// <summary>Another player's Relay game: its relay allocation and its public lobby holding the join code.</summary>
-    static Lobby GuestLobby(string name) {
-        var allocation = RelayService.Instance.CreateAllocationAsync(3).Result;
-        var code = RelayService.Instance.GetJoinCodeAsync(allocation.AllocationId).Result;
-        return LobbyService.Instance.CreateLobbyAsync(name, 4, new CreateLobbyOptions {
-            Player = new Player(id: name),
-            Data = new() { { "relayJoinCode", new DataObject(DataObject.VisibilityOptions.Member, code) } }
-        }).Result;
-    }
-
     [Fact]
     public void ARelayLobbyIsJoinedBySelectionOrByCodeAndAFriendsOnlyHostedOneIsPrivate() {
-        var lobby = GuestLobby("GuestA");
-        GuestLobby("GuestB"); // the newer one: listed first
         MainMenu(Master.NetTransportType.Urelay);
+        Do("lobby GuestA"); // other players' Relay games
+        Do("lobby GuestB"); // the newer one: listed first
         Do("JoinGame");
         Do("List");
         Do("Refresh");
         Do("GuestA");
         Do("JoinSelected");
-        Assert.Equal(lobby.Id, UrelayManager.Instance.lobby.Id);
-        string code = UrelayManager.Instance.lobby.LobbyCode; // a member sees it
+        var lobby = UrelayManager.Instance.lobby;
+        Assert.Equal("GuestA", lobby.Name);
         Do("Back"); // no host answers: the error screen
 
         Do("JoinGame");
-        Do("type LobbyCode " + code.ToLower());
+        Do("type LobbyCode " + lobby.LobbyCode.ToLower()); // a member sees the code
         Do("JoinByCode");
         Assert.Equal(lobby.Id, UrelayManager.Instance.lobby.Id);
         Do("Back");
