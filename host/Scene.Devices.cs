@@ -111,8 +111,8 @@ public static partial class Scenes {
     }
 
     /// <summary>A fire fed with an item: the source of energy and the flames that show while it burns.</summary>
-    static EnergySource Fire(string name, Vector3 at, ItemData fuel) {
-        var fire = Part<EnergySource>(null, name, at, 0.8f);
+    static EnergySource Fire(Transform parent, string name, Vector3 at, ItemData fuel, float size = 0.8f) {
+        var fire = Part<EnergySource>(parent, name, at, size);
         fire.interactive = fire.GetComponent<Interactive>();
         fire.supplyItemData = fuel;
         var flames = fire.gameObject.AddComponent<EnergySourceFire>();
@@ -137,18 +137,26 @@ public static partial class Scenes {
 
     // ---- 1. cooking ----
 
-    /// <summary>The stove (a piece of furniture with its cooking device, view and sound) over its firebox, and the cook
-    /// panel: the recipe list, then the pot with the recipe's stages, the amount, Cook and Clear, beside the bag.</summary>
+    /// <summary>The stove's prefab (a piece of furniture with its cooking device, view and sound, over its firebox; a new
+    /// game puts it on its slot), and the cook panel: the recipe list, then the pot with the recipe's stages, the amount,
+    /// Cook and Clear, beside the bag.</summary>
     static void Cooking(RecipeData stew, ItemData stoveItem, ItemData fuel) {
-        var stove = Part<CookingDevice>(null, "Stove", new Vector3(3, 0, -6));
-        stove.interactive = stove.GetComponent<Interactive>();
+        var root = Engine.NewPrefab("Stove", typeof(NetworkObject), typeof(Interactive), typeof(InteractiveObject), typeof(Furniture), typeof(CookingDevice));
+        InteractiveBox(root, new Vector3(0, 0.8f, 0), new Vector3(1, 1.6f, 1));
+        var stove = root.GetComponent<CookingDevice>();
+        stove.interactive = root.GetComponent<Interactive>();
+        Set(stove.interactive, "_objectTitle", "Stove");
+        stove.interactive.layer = Interactive.Layer.Furniture;
+        root.GetComponent<InteractiveObject>().type = InteractiveObject.Type.Stove;
         stove.recipes = new[] { stew };
-        stove.energySource = Fire("Firebox", new Vector3(3, 0, -8.5f), fuel);
-        var furniture = stove.gameObject.AddComponent<Furniture>();
+        // The firebox stands low at its front.
+        stove.energySource = Fire(root.transform, "Firebox", new Vector3(0, 0, 0.8f), fuel, 0.6f);
+        var furniture = root.GetComponent<Furniture>();
         furniture.itemData = stoveItem;
         Set(furniture, "interactive", stove.interactive);
         furniture.cookingDevices = new[] { stove };
         stove.furniture = furniture;
+        stoveItem.netPrefab = root;
         var view = stove.gameObject.AddComponent<CookingDeviceView>();
         view.cookingDevice = stove;
         view.itemCraftPreview = Preview(stove.transform, out view.canvasGO);
@@ -190,7 +198,7 @@ public static partial class Scenes {
         var bench = Part<CraftingDevice>(null, "Workbench", new Vector3(6, 0, -6));
         bench.interactive = bench.GetComponent<Interactive>();
         bench.recipes = new[] { plank };
-        bench.energySource = Fire("Forge", new Vector3(6, 0, -8.5f), fuel);
+        bench.energySource = Fire(null, "Forge", new Vector3(6, 0, -8.5f), fuel);
         var pot = bench.gameObject.AddComponent<PotCD>();
         pot.itemCraftPreview = Preview(bench.transform, out pot.canvasGO);
         pot.fireGO = Child<Transform>(bench.transform, "Fire").gameObject;

@@ -39,7 +39,7 @@ public static partial class Scenes {
     static void MiscScene(Func<string, ItemData> item) {
         var lengths = JsonUtility.FromJson<TrackLengths>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "Jukebox.json")));
         foreach (var track in lengths.tracks) RuntimeManager.eventLengths[track.eventRef.Path] = track.length;
-        Jukebox(item("Jukebox"), new Vector3(4, 0, 7));
+        Jukebox(item("Jukebox"));
         Set(Prop<CollectibleMusic>("MusicDisc", new Vector3(-4, 0, 8), new Vector3(0.4f, 0.1f, 0.4f), 0.9f), "_id", (byte)4);
         JukeboxPanel();
 
@@ -76,11 +76,17 @@ public static partial class Scenes {
         return go.AddComponent<T>();
     }
 
-    /// <summary>The jukebox, a piece of furniture (Furniture before Jukebox, which reads its id), and its view: the
-    /// turning record's animator and renderer, a record shown per open track.</summary>
-    static void Jukebox(ItemData itemData, Vector3 at) {
-        var furniture = Prop<Furniture>("Jukebox", at, new Vector3(1, 1.5f, 0.6f), 0.75f);
+    /// <summary>The jukebox's prefab, a piece of furniture (Furniture before Jukebox, which reads its id; a new game puts it
+    /// on its slot), and its view: the turning record's animator and renderer, a record shown per open track.</summary>
+    static void Jukebox(ItemData itemData) {
+        var root = Engine.NewPrefab("Jukebox", typeof(NetworkObject), typeof(Interactive), typeof(InteractiveObject), typeof(Furniture));
+        InteractiveBox(root, new Vector3(0, 0.75f, 0), new Vector3(1, 1.5f, 0.6f));
+        Set(root.GetComponent<Interactive>(), "_isPressAvailable", true);
+        root.GetComponent<Interactive>().layer = Interactive.Layer.Furniture;
+        root.GetComponent<InteractiveObject>().type = InteractiveObject.Type.Jukebox;
+        var furniture = root.GetComponent<Furniture>();
         furniture.itemData = itemData;
+        itemData.netPrefab = root;
         Set(furniture, "interactive", furniture.GetComponent<Interactive>());
         var jukebox = furniture.jukebox = furniture.gameObject.AddComponent<Jukebox>();
         var view = jukebox.jukeboxView = furniture.gameObject.AddComponent<JukeboxView>();

@@ -32,8 +32,9 @@ public static partial class Scenes {
 
     // ---- furniture ----
 
-    /// <summary>The furniture's slots (a new game puts the table on the first and the grill on the third), the
-    /// table's and the grill's prefabs, the preview material the placing tools tint.</summary>
+    /// <summary>The furniture's slots (a new game puts the table on the first, the grill on the third, the stove and the
+    /// jukebox on theirs), the table's and the grill's prefabs (the stove's: DevicesScene, the jukebox's: MiscScene), the
+    /// placing tools, the preview material the placing tools tint.</summary>
     static void Furniture(Func<string, ItemData> item, RecipeData stew) {
         var manager = UnityEngine.Object.FindObjectOfType<FurnitureManager>();
         manager.previewMaterial = new Material((Shader)null);
@@ -43,6 +44,8 @@ public static partial class Scenes {
         FurnitureSlot(places, "TableSlot1", new Vector3(-2, 0, 5), FurniturePlaceType.RectangleTable);
         FurnitureSlot(places, "TableSlot2", new Vector3(4, 0, 5), FurniturePlaceType.RectangleTable);
         FurnitureSlot(places, "GrillSlot", new Vector3(-5, 0, 5), FurniturePlaceType.None);
+        FurnitureSlot(places, "StoveSlot", new Vector3(3, 0, -6), FurniturePlaceType.None);
+        FurnitureSlot(places, "JukeboxSlot", new Vector3(4, 0, 7), FurniturePlaceType.None);
 
         var table = item("Table");
         table.netPrefab = TablePrefab(table).gameObject;
@@ -54,15 +57,20 @@ public static partial class Scenes {
 
         var grill = item("Grill");
         grill.netPrefab = GrillPrefab(grill, stew).gameObject;
-        var grillTool = Engine.NewPrefab("GrillFp", typeof(SurfaceSnapFurnitureTool)).GetComponent<SurfaceSnapFurnitureTool>();
-        Set(grillTool, "_surfaceLM", (LayerMask)LayerMask.GetMask("Default"));
-        Set(grillTool, "_canRotate", true);
-        Set(grillTool, "_surfaceCheckPoints", new Transform[0]);
-        Child<MeshRenderer>(grillTool.transform, "GrillPreview");
-        grill.fpPrefab = grillTool.gameObject;
-        grill.tpPrefab = Engine.NewPrefab("GrillTp");
+        foreach (var piece in new[] { grill, item("Stove"), item("Jukebox") }) FreePlacing(piece);
 
-        Set(manager, "_newGameFurniture", new FurnitureManager.ByteItemData { { 1, table }, { 3, grill } });
+        Set(manager, "_newGameFurniture", new FurnitureManager.ByteItemData { { 1, table }, { 3, grill }, { 4, item("Stove") }, { 5, item("Jukebox") } });
+    }
+
+    /// <summary>A piece placed freely on the ground, turned with R: its placing tool in hand, its model in the third person's hand.</summary>
+    static void FreePlacing(ItemData piece) {
+        var tool = Engine.NewPrefab(piece.name + "Fp", typeof(SurfaceSnapFurnitureTool)).GetComponent<SurfaceSnapFurnitureTool>();
+        Set(tool, "_surfaceLM", (LayerMask)LayerMask.GetMask("Default"));
+        Set(tool, "_canRotate", true);
+        Set(tool, "_surfaceCheckPoints", new Transform[0]);
+        Child<MeshRenderer>(tool.transform, piece.name + "Preview");
+        piece.fpPrefab = tool.gameObject;
+        piece.tpPrefab = Engine.NewPrefab(piece.name + "Tp");
     }
 
     /// <summary>A furniture slot: its placeholder (hidden, on the FurniturePlace layer) for the kind of piece it takes.</summary>

@@ -43,7 +43,7 @@ public class DeviceTests : World {
         Give("Onion", 1);
         Give("Bowl", 1);
         Lines("go Stove", "key E", "Stew", "Less", "dclick CookBag/Carrot", "Cook");
-        var stove = Device<CookingDevice>("Stove");
+        var stove = Device<CookingDevice>("Stove(Clone)");
         Assert.Equal((byte)CookingDevice.State.NoEnergy, stove.state.Value);
         Lines("go Firebox", "key E", "wait 4");
         Assert.Equal((byte)CookingDevice.State.Loading, stove.state.Value);

@@ -209,6 +209,23 @@ public class WorldTests : World {
     }
 
     [Fact]
+    public void EveryPieceComesBackOnLoadAndAJukeboxPickedUpLeavesTheWorldForTheBag() {
+        Give("Table");
+        Program.Line("go TableSlot2");
+        Program.Line("key E");
+        foreach (var line in new[] { "key Escape", "Save", "Exit", "ConfirmExit", "LoadGame", "Load" }) Program.Line(line);
+        RunUntilScene("Playtest");
+        Engine.RunSeconds(1f);
+        Assert.Equal(new[] { "Grill", "Jukebox", "Stove", "Table", "Table" }, FurnitureManager.Instance.furniture.Values.Select(f => f.itemData.name).Order());
+        Assert.True(FurnitureManager.Instance.IsPlaceOccupied(2));
+
+        Program.Line("go Jukebox");
+        Program.Line("key X 2.5");
+        Assert.Equal(1u, Bag.GetItemAmount(Data("Jukebox").id));
+        Assert.Null(Object.FindObjectOfType<Jukebox>());
+    }
+
+    [Fact]
     public void APlacedPieceKeepsItsWearAndRepairsOnASlotAndFreely() {
         Assert.True(Bag.AddNewItem(new Item(Data("Table")) { durability = 70, repairCount = 2 }, out _));
         Program.Line("go TableSlot2");
