@@ -47,9 +47,10 @@ public static partial class Scenes {
         Shop();
         Board("ShopBoard", new Vector3(6, 1, 2), PlayerInventory.State.Shop);
 
-        // The open/close sign: E flips it, and the tavern opens or closes.
+        // The open/close sign: E flips it, and the tavern opens or closes; a quest's task marks it by its type.
         var sign = Prop<TavernStateTablet>("TavernStateTablet", new Vector3(-3, 1, 3), "OpenCloseSign", "InteractiveFlip");
         Set(sign.GetComponent<Interactive>(), "_isPressAvailable", true);
+        sign.gameObject.AddComponent<InteractiveObject>().type = InteractiveObject.Type.OpenCloseBoard;
         var model = Child<Animator>(sign.transform, "Model");
         Set(sign, "animator", model);
         Set(sign, "animListener", model.gameObject.AddComponent<AnimListener>());

@@ -151,6 +151,13 @@ public class QuestCombatTests : World {
     }
 
     [Fact]
+    public void TheFirstQuestsMarkShowsOverTheOpenCloseSign() {
+        Line("go TavernStateTablet");
+        Line("key S 0.6");
+        Assert.True(Shows("!"));
+    }
+
+    [Fact]
     public void ASavedDeliveryQuestGetsItsCustomerBackOnLoad() {
         Line("gq 1");
         SaveManager.Instance.SaveGame();
