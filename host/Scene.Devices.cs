@@ -24,10 +24,10 @@ public static partial class Scenes {
             if (item.netPrefab == null && item.type is ItemData.Type.FoodSpoon or ItemData.Type.FoodFork or ItemData.Type.Drink)
                 item.netPrefab = Engine.NewPrefab(item.name + "Dish", typeof(NetworkObject));
         }
-        foreach (var (item, container) in new[] { ("Stew", "Bowl"), ("Juice", "Bottle"), ("Water", "Bottle"), ("Wine", "Bottle"), ("DirtyMug", "Mug"), ("DirtyPlate", "Plate") })
+        foreach (var (item, container) in new[] { ("Stew", "Bowl"), ("Soup", "Bowl"), ("Juice", "Bottle"), ("Water", "Bottle"), ("Wine", "Bottle"), ("DirtyMug", "Mug"), ("DirtyPlate", "Plate") })
             Item(item).containerClean = Item(container);
         foreach (var name in new[] { "Log", "Carrot", "Onion" }) Item(name).tpPrefab ??= Engine.NewPrefab(name + "Tp");
-        // The recipes make the item of their name. The stew cooks in two stages: the carrots, then the onion.
+        // The recipes make the item of their name. The stew cooks in two stages: the carrots, then the onion; the soup in one.
         RecipeData Recipe(string name, params (string item, byte amount)[] ingredients) {
             var recipe = recipes.First(r => r.name == name);
             recipe.itemData ??= Item(name);
@@ -43,8 +43,9 @@ public static partial class Scenes {
         var salad = Recipe("Salad", ("Carrot", 1), ("Onion", 1));
         Recipe("Elixir", ("Herb", 1), ("Root", 1));
         var soup = Recipe("Soup", ("Carrot", 1), ("Stew", 1));
+        soup.ingredientsByStages = new[] { soup.ingredients };
 
-        Cooking(stew, Item("Stove"), Item("Firewood"));
+        Cooking(new[] { stew, soup }, Item("Stove"), Item("Firewood"));
         Crafting(plank, Item("Firewood"));
         ItemDevices(Item, juice, salad);
         Washing(Item);
@@ -140,7 +141,7 @@ public static partial class Scenes {
     /// <summary>The stove's prefab (a piece of furniture with its cooking device, view and sound, over its firebox; a new
     /// game puts it on its slot), and the cook panel: the recipe list, then the pot with the recipe's stages, the amount,
     /// Cook and Clear, beside the bag.</summary>
-    static void Cooking(RecipeData stew, ItemData stoveItem, ItemData fuel) {
+    static void Cooking(RecipeData[] recipes, ItemData stoveItem, ItemData fuel) {
         var root = Engine.NewPrefab("Stove", typeof(NetworkObject), typeof(Interactive), typeof(InteractiveObject), typeof(Furniture), typeof(CookingDevice));
         InteractiveBox(root, new Vector3(0, 0.8f, 0), new Vector3(1, 1.6f, 1));
         var stove = root.GetComponent<CookingDevice>();
@@ -148,7 +149,7 @@ public static partial class Scenes {
         Set(stove.interactive, "_objectTitle", "Stove");
         stove.interactive.layer = Interactive.Layer.Furniture;
         root.GetComponent<InteractiveObject>().type = InteractiveObject.Type.Stove;
-        stove.recipes = new[] { stew };
+        stove.recipes = recipes;
         // The firebox stands low at its front.
         stove.energySource = Fire(root.transform, "Firebox", new Vector3(0, 0, 0.8f), fuel, 0.6f);
         var furniture = root.GetComponent<Furniture>();

@@ -57,6 +57,18 @@ public class DeviceTests : World {
     }
 
     [Fact]
+    public void TheScrollsSoupCooksOnTheStoveFromACarrotAndAStewAndComesInABowl() {
+        Give("Firewood", 4);
+        Give("Carrot");
+        Give("Stew");
+        Give("Bowl");
+        Lines("go RecipeScroll", "key E", "go Firebox", "key E", "go Stove", "key E", "Soup", "dclick CookBag/Carrot", "dclick CookBag/Stew",
+            "Cook", "wait 10", "go Stove", "key E");
+        Assert.Equal(1u, Has("Soup"));
+        Assert.Equal(0u, Has("Bowl") + Has("Carrot") + Has("Stew"));
+    }
+
+    [Fact]
     public void ADishReadyWhenTheFireDiesCanStillBeTaken() {
         Give("Firewood", 4);
         Give("Carrot", 2);

@@ -181,6 +181,15 @@ public class EconomyTests : World {
     }
 
     [Fact]
+    public void AGuestOrdersTheSoupWhenTheMenuHoldsItOnceItsScrollIsFound() {
+        foreach (var line in new[] { "go RecipeScroll", "key E", "go FoodMenuBoard", "key E", "Soup/Toggle", "key Escape" }) Program.Line(line);
+        var guest = SeatedGuest();
+        GoTo(guest);
+        Program.Line("key E");
+        Assert.Equal(new ushort[] { 46 }, guest.OrderItemsIds.AsEnumerable());
+    }
+
+    [Fact]
     public void TheTavernStartsAsCleanAsItsMessIs() {
         Assert.Equal(MessManager.Instance.GetCleanlinessPercent(), Status.cleanliness.Value);
     }
