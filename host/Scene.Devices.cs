@@ -24,7 +24,8 @@ public static partial class Scenes {
             if (item.netPrefab == null && item.type is ItemData.Type.FoodSpoon or ItemData.Type.FoodFork or ItemData.Type.Drink)
                 item.netPrefab = Engine.NewPrefab(item.name + "Dish", typeof(NetworkObject));
         }
-        foreach (var (item, container) in new[] { ("Stew", "Bowl"), ("Soup", "Bowl"), ("Juice", "Bottle"), ("Water", "Bottle"), ("Wine", "Bottle"), ("DirtyMug", "Mug"), ("DirtyPlate", "Plate") })
+        foreach (var (item, container) in new[] { ("Stew", "Bowl"), ("Soup", "Bowl"), ("Juice", "Bottle"), ("Water", "Bottle"), ("Wine", "Bottle"),
+            ("DirtyMug", "Mug"), ("DirtyPlate", "Plate"), ("DirtyBowl", "Bowl") })
             Item(item).containerClean = Item(container);
         foreach (var name in new[] { "Log", "Carrot", "Onion" }) Item(name).tpPrefab ??= Engine.NewPrefab(name + "Tp");
         // The recipes make the item of their name. The stew cooks in two stages: the carrots, then the onion; the soup in one.

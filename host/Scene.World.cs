@@ -59,7 +59,8 @@ public static partial class Scenes {
         grill.netPrefab = GrillPrefab(grill, stew).gameObject;
         foreach (var piece in new[] { grill, item("Stove"), item("Jukebox") }) FreePlacing(piece);
 
-        Set(manager, "_newGameFurniture", new FurnitureManager.ByteItemData { { 1, table }, { 3, grill }, { 4, item("Stove") }, { 5, item("Jukebox") } });
+        Set(manager, "_newGameFurniture",
+            new FurnitureManager.ByteItemData { { 1, table }, { 3, grill }, { 4, item("Stove") }, { 5, item("Jukebox") } });
     }
 
     /// <summary>A piece placed freely on the ground, turned with R: its placing tool in hand, its model in the third person's hand.</summary>

@@ -245,10 +245,14 @@ public class DeviceTests : World {
     }
 
     [Fact]
-    public void TheLabBrewsAnElixirAndTheBookShowsTheScrollsRecipeWithItsIngredients() {
+    public void TheLabBrewsStuffFromAWrongPairAndAnElixirAndTheBookShowsTheScrollsRecipeWithItsIngredients() {
         Give("Herb");
         Give("Root");
-        Lines("go AlchemyLab", "key E", "dclick LabBag/Herb", "dclick LabBag/Root", "Brew");
+        Give("MushroomAmanita");
+        Lines("go AlchemyLab", "key E", "dclick LabBag/Herb", "dclick LabBag/MushroomAmanita", "Brew");
+        Assert.Equal(1u, Has("Stuff"));
+        Give("Herb");
+        Lines("dclick LabBag/Herb", "dclick LabBag/Root", "Brew");
         Assert.Equal(1u, Has("Elixir"));
         var soup = RecipeManager.Instance.recipeDataHub.recipeData.First(r => r.name == "Soup");
         Lines("key Tab", "key F1");

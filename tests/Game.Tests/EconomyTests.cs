@@ -120,6 +120,11 @@ public class EconomyTests : World {
         Program.Line("rclick Shop/Bag/Carrot");
         Assert.Equal(20UL, Status.money.Value);
         Assert.Equal("", At(Bag, 0));
+
+        // The grocery and furniture tabs sell theirs.
+        Program.Line("ma 23");
+        foreach (var line in new[] { "Grocery", "Bread/Buy", "Furniture", "Table/Buy" }) Program.Line(line);
+        Assert.Equal(new[] { "Bread x10", "Table x1" }, new[] { At(Bag, 0), At(Bag, 1) });
     }
 
     [Fact]
@@ -140,6 +145,8 @@ public class EconomyTests : World {
         Assert.Equal(CustomerState.Eating, guest.CurrentState.Value);
         Assert.True(Engine.RunUntil(() => !guest, 3000), "the guest leaves");
         Assert.Equal(money + 14, Status.money.Value);
+        // The dirty bowl stays on the table.
+        Assert.Contains(CollectibleManager.Instance.collectibles.Values, c => c.item.Value.dataId == 107);
     }
 
     [Fact]
