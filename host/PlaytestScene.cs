@@ -113,10 +113,12 @@ public static partial class Scenes {
 
     /// <summary>The customer prefab: its scripts on the root (its body on the Interactive layer, a trigger around it that
     /// senses danger), its patience and meal times, a skin container per human type (male, female) with its network
-    /// animator and the dishes held in hand, the popups with two order lines.</summary>
+    /// animator, the animation events' listener, the mouth its voice comes from and the dishes held in hand, the voice's
+    /// loops, the popups with two order lines.</summary>
     static Customer CustomerPrefab() {
         var root = Engine.NewPrefab("Customer", typeof(NetworkObject), typeof(NavMeshAgent), typeof(CapsuleCollider), typeof(Interactive),
-            typeof(Customer), typeof(CustomerNavigation), typeof(CustomerNameManager), typeof(CustomerSkins), typeof(CustomerView), typeof(CustomerAnimations));
+            typeof(Customer), typeof(CustomerNavigation), typeof(CustomerNameManager), typeof(CustomerSkins), typeof(CustomerView), typeof(CustomerAnimations),
+            typeof(CustomerSound));
         var customer = root.GetComponent<Customer>();
         customer.humanTypeIndex.Value = -1;
         root.layer = LayerMask.NameToLayer("Interactive");
@@ -142,10 +144,15 @@ public static partial class Scenes {
         Set(animations, "drunkLookPosition", Child<Transform>(root.transform, "DrunkLook"));
         var skins = root.GetComponent<CustomerSkins>();
         Set(skins, "customer", customer);
+        var sound = root.GetComponent<CustomerSound>();
         foreach (var type in new[] { "Male", "Female" }) {
             var skin = Child<CustomerSkinContainer>(root.transform, type);
             skin.gameObject.AddComponent<Animator>();
             skin.gameObject.AddComponent<NetworkAnimator>();
+            Set(sound, $"_{type.ToLower()}AnimListener", skin.gameObject.AddComponent<AnimListener>());
+            Set(sound, $"_{type.ToLower()}MouthTransform", Child<Transform>(skin.transform, "Mouth"));
+            foreach (var (loop, cue) in new[] { ("Waiting", "Waiting"), ("Eating", "Eating"), ("Drunk", "Mumbling") })
+                Set(sound, $"_{char.ToLower(type[0])}{loop}LoopEventReference", new FMODUnity.EventReference { Path = $"event:/Customers/{type}/{cue}" });
             skin.gameObject.AddComponent<NHAvatar>();
             skin.headRig = skin.gameObject.AddComponent<Rig>();
             skin.lookAtTarget = Child<Transform>(skin.transform, "LookAt");

@@ -1,6 +1,7 @@
-// The game scene's economy: the items' icons, the bag's and an opened chest's grids, a chest and a shared chest,
-// the shop with its board, the open/close sign, the customers' pacing, orders with their desk of stickers, the dish
-// served on the table, and the food menu with its board. Wired as the inspector would wire them; built after the HUD.
+// The game scene's economy: the items' icons, the bag's and an opened chest's grids, a chest, a shared chest, the
+// players' kept bags' chests, the shop with its board, the open/close sign, the customers' pacing, orders with their
+// desk of stickers, the dish served on the table, and the food menu with its board. Wired as the inspector would wire
+// them; built after the HUD.
 using System;
 using System.Linq;
 using TMPro;
@@ -39,10 +40,17 @@ public static partial class Scenes {
         store.initSize = new Vector2Int(5, 2);
         store.initItems = new[] { new Item(item("Carrot")) { amount = 4 }, new Item(item("Carrot")) { amount = 3 } };
         Set(store, "_manualRegister", true);
-        UnityEngine.Object.FindObjectOfType<ContainerManager>().chestContainers = new[] { store };
+        var containers = UnityEngine.Object.FindObjectOfType<ContainerManager>();
+        containers.chestContainers = new[] { store };
         var shelf = Prop<ContainerRef>("SharedChest", new Vector3(-4, 0.5f, -3), "SharedChest", "InteractiveOpen");
         Set(shelf, "_interactive", shelf.GetComponent<Interactive>());
         shelf.containerId.Value = 5;
+        // A chest per player index: the bag kept for a player who is away opens at its chest.
+        for (byte i = 0; i < containers.playerContainers.Length; i++) {
+            var kept = Prop<PlayerContainerRef>("PlayerChest" + i, new Vector3(-6 - 1.5f * i, 0.5f, -3), "PlayerChest", "InteractiveOpen");
+            Set(kept, "_interactive", kept.GetComponent<Interactive>());
+            Set(kept, "playerIndex", i);
+        }
 
         Shop();
         Board("ShopBoard", new Vector3(6, 1, 2), PlayerInventory.State.Shop);

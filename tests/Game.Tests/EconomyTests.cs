@@ -1,5 +1,6 @@
 using System.Linq;
 using TMPro;
+using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -95,6 +96,23 @@ public class EconomyTests : World {
         Program.Line("drag Carrot Hotbar");
         Assert.Equal("Carrot x7", At(Bag, 5));
         Assert.True(store.IsEmpty());
+    }
+
+    [Fact]
+    public void ABagKeptForAPlayerWhoIsAwayOpensAtItsChest() {
+        Program.Line("connect Guest");
+        Program.Line("is 2");
+        // The guest picks the carrots up (what its client asks the host).
+        CollectibleManager.Instance.collectibles.Values.Single().PickupServerRpc(new ServerRpcParams { Receive = { SenderClientId = 1 } });
+        var kept = ContainerManager.Instance.playerContainers[1];
+        Program.Line("go PlayerChest1");
+        Program.Line("key E");
+        Assert.Null(PlayerInventory.Instance.extContainer);
+        Program.Line("disconnect 1");
+        Program.Line("go PlayerChest1");
+        Program.Line("key E");
+        Assert.Same(kept, PlayerInventory.Instance.extContainer);
+        Assert.Equal("Carrot x10", At(kept, 0));
     }
 
     [Fact]

@@ -76,6 +76,17 @@ public class MiscTests : World {
     }
 
     [Fact]
+    public void AGuestSaysHelloAsItsOrderIsTaken() {
+        Program.Line("go TavernStateTablet");
+        Program.Line("key E");
+        Assert.True(Engine.RunUntil(() => CustomersManager.Instance.CustomersList.Values.Any(c => c.CurrentState.Value == CustomerState.WaitingForOrderTake), 3000));
+        Engine.RunSeconds(2f);
+        Program.Line("go Customer");
+        Program.Line("key E");
+        Assert.Contains(heard, l => l.StartsWith("SoundManager.Play MaleCustomerHi") || l.StartsWith("SoundManager.Play FemaleCustomerHi"));
+    }
+
+    [Fact]
     public void AChatLineIsShownToEveryoneAndPushToTalkOpensTheMicWhileHeld() {
         Program.Line("key Return");
         Assert.Equal(PlayerInventory.State.TextChat, Inventory.state);
