@@ -139,8 +139,8 @@ public static partial class Scenes {
 
     // ---- 1. cooking ----
 
-    /// <summary>The stove's prefab (a piece of furniture with its cooking device, view and sound, over its firebox; a new
-    /// game puts it on its slot), and the cook panel: the recipe list, then the pot with the recipe's stages, the amount,
+    /// <summary>The stove's prefab (a piece of furniture with its cooking device, view and sound, its firebox at its foot;
+    /// a new game puts it on its slot), and the cook panel: the recipe list, then the pot with the recipe's stages, the amount,
     /// Cook and Clear, beside the bag.</summary>
     static void Cooking(RecipeData[] recipes, ItemData stoveItem, ItemData fuel) {
         var root = Engine.NewPrefab("Stove", typeof(NetworkObject), typeof(Interactive), typeof(InteractiveObject), typeof(Furniture), typeof(CookingDevice));
@@ -151,7 +151,6 @@ public static partial class Scenes {
         stove.interactive.layer = Interactive.Layer.Furniture;
         root.GetComponent<InteractiveObject>().type = InteractiveObject.Type.Stove;
         stove.recipes = recipes;
-        // The firebox stands low at its front.
         stove.energySource = Fire(root.transform, "Firebox", new Vector3(0, 0, 0.8f), fuel, 0.6f);
         var furniture = root.GetComponent<Furniture>();
         furniture.itemData = stoveItem;
