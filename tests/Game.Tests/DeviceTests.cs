@@ -43,7 +43,7 @@ public class DeviceTests : World {
         Give("Onion", 1);
         Give("Bowl", 1);
         Lines("go Stove", "key E", "Stew", "Less", "dclick CookBag/Carrot", "Cook");
-        var stove = Device<CookingDevice>("Stove");
+        var stove = Device<CookingDevice>("Stove(Clone)");
         Assert.Equal((byte)CookingDevice.State.NoEnergy, stove.state.Value);
         Lines("go Firebox", "key E", "wait 4");
         Assert.Equal((byte)CookingDevice.State.Loading, stove.state.Value);
@@ -54,6 +54,18 @@ public class DeviceTests : World {
         Lines("key E");
         Assert.Equal(1u, Has("Stew"));
         Assert.Equal(0u, Has("Bowl") + Has("Carrot") + Has("Onion"));
+    }
+
+    [Fact]
+    public void TheScrollsSoupCooksOnTheStoveFromACarrotAndAStewAndComesInABowl() {
+        Give("Firewood", 4);
+        Give("Carrot");
+        Give("Stew");
+        Give("Bowl");
+        Lines("go RecipeScroll", "key E", "go Firebox", "key E", "go Stove", "key E", "Soup", "dclick CookBag/Carrot", "dclick CookBag/Stew",
+            "Cook", "wait 10", "go Stove", "key E");
+        Assert.Equal(1u, Has("Soup"));
+        Assert.Equal(0u, Has("Bowl") + Has("Carrot") + Has("Stew"));
     }
 
     [Fact]
@@ -230,10 +242,14 @@ public class DeviceTests : World {
     }
 
     [Fact]
-    public void TheLabBrewsAnElixirAndTheBookShowsTheScrollsRecipeWithItsIngredients() {
+    public void TheLabBrewsStuffFromAWrongPairAndAnElixirAndTheBookShowsTheScrollsRecipeWithItsIngredients() {
         Give("Herb");
         Give("Root");
-        Lines("go AlchemyLab", "key E", "dclick LabBag/Herb", "dclick LabBag/Root", "Brew");
+        Give("MushroomAmanita");
+        Lines("go AlchemyLab", "key E", "dclick LabBag/Herb", "dclick LabBag/MushroomAmanita", "Brew");
+        Assert.Equal(1u, Has("Stuff"));
+        Give("Herb");
+        Lines("dclick LabBag/Herb", "dclick LabBag/Root", "Brew");
         Assert.Equal(1u, Has("Elixir"));
         var soup = RecipeManager.Instance.recipeDataHub.recipeData.First(r => r.name == "Soup");
         Lines("key Tab", "key F1");

@@ -1,5 +1,6 @@
 using System.Linq;
 using TMPro;
+using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -134,6 +135,23 @@ public class EconomyTests : World {
     }
 
     [Fact]
+    public void ABagKeptForAPlayerWhoIsAwayOpensAtItsChest() {
+        Program.Line("connect Guest");
+        Program.Line("is 2");
+        // The guest picks the carrots up (what its client asks the host).
+        CollectibleManager.Instance.collectibles.Values.Single().PickupServerRpc(new ServerRpcParams { Receive = { SenderClientId = 1 } });
+        var kept = ContainerManager.Instance.playerContainers[1];
+        Program.Line("go PlayerChest1");
+        Program.Line("key E");
+        Assert.Null(PlayerInventory.Instance.extContainer);
+        Program.Line("disconnect 1");
+        Program.Line("go PlayerChest1");
+        Program.Line("key E");
+        Assert.Same(kept, PlayerInventory.Instance.extContainer);
+        Assert.Equal("Carrot x10", At(kept, 0));
+    }
+
+    [Fact]
     public void AChestsStartItemsAreItsOwnAndAKeptChestIsFoundByItsId() {
         var chest = GameObject.Find("Chest").GetComponent<ContainerNet>();
         var store = ContainerManager.Instance.chestContainers[0];
@@ -156,6 +174,11 @@ public class EconomyTests : World {
         Program.Line("rclick Shop/Bag/Carrot");
         Assert.Equal(20UL, Status.money.Value);
         Assert.Equal("", At(Bag, 0));
+
+        // The grocery and furniture tabs sell theirs.
+        Program.Line("ma 23");
+        foreach (var line in new[] { "Grocery", "Bread/Buy", "Furniture", "Table/Buy" }) Program.Line(line);
+        Assert.Equal(new[] { "Bread x10", "Table x1" }, new[] { At(Bag, 0), At(Bag, 1) });
     }
 
     [Fact]
@@ -176,6 +199,8 @@ public class EconomyTests : World {
         Assert.Equal(CustomerState.Eating, guest.CurrentState.Value);
         Assert.True(Engine.RunUntil(() => !guest, 3000), "the guest leaves");
         Assert.Equal(money + 14, Status.money.Value);
+        // The dirty bowl stays on the table.
+        Assert.Contains(CollectibleManager.Instance.collectibles.Values, c => c.item.Value.dataId == 107);
     }
 
     [Fact]
@@ -214,6 +239,15 @@ public class EconomyTests : World {
         Assert.Equal(new ushort[] { 1 }, RecipeManager.Instance.menuRecipes.AsEnumerable());
         Program.Line("Stew/Toggle");
         Assert.Empty(RecipeManager.Instance.menuRecipes.AsEnumerable());
+    }
+
+    [Fact]
+    public void AGuestOrdersTheSoupWhenTheMenuHoldsItOnceItsScrollIsFound() {
+        foreach (var line in new[] { "go RecipeScroll", "key E", "go FoodMenuBoard", "key E", "Soup/Toggle", "key Escape" }) Program.Line(line);
+        var guest = SeatedGuest();
+        GoTo(guest);
+        Program.Line("key E");
+        Assert.Equal(new ushort[] { 46 }, guest.OrderItemsIds.AsEnumerable());
     }
 
     [Fact]
