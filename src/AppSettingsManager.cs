@@ -470,9 +470,9 @@ public class AppSettingsManager : MonoBehaviour
     public void ResetKeybinds()
     {
         if (_debugLog) Debug.Log($"AppSettingsManager.ResetKeybinds");
-        // This resets appSettings, not the newAppSettings that the UI edits and that GetKeyCode
+        // This resets newAppSettings, the working copy that the UI edits and that GetKeyCode
         // reads.
-        appSettings.keybinds = new AppSettings.Keybinds();
+        newAppSettings.keybinds = new AppSettings.Keybinds();
     }
     
     public KeyCode GetKeyCode(AppSettings.Key key)
