@@ -68,7 +68,7 @@ public class BanditsCamp : NetworkBehaviour
             }
             catch (Exception e)
             {
-                Debug.Log($"BanditsCamp.CheckOutOfBounds {enemy == null}, {enemy.transform == null}, {transform == null}");
+                Debug.Log($"BanditsCamp.CheckOutOfBounds {enemy == null}, {enemy == null || enemy.transform == null}, {transform == null}");
                 Debug.LogError(e.Message);
             }
             // Removal is deferred to the second loop so the list is not changed while it is being
