@@ -16,7 +16,7 @@ public class CaveEnter : NetworkBehaviour
     /// </summary>
     private List<ulong> entrancedPlayersIds = new List<ulong>();
     /// <summary>
-    /// Count before the latest trigger exit; teleport and disconnect reuse it as the previous
+    /// Count before the latest change to the tracked ids, passed to the manager as the previous
     /// count.
     /// </summary>
     private int prevEntrancesCount;
@@ -154,6 +154,7 @@ public class CaveEnter : NetworkBehaviour
 
         if (IsServer)
         {
+            prevEntrancesCount = entrancedPlayersIds.Count;
             entrancedPlayersIds.Remove(playerNet.OwnerClientId);
             caveSpawnManager.CheckOnEntrance(prevEntrancesCount, entrancedPlayersIds.Count);
         }
@@ -163,6 +164,7 @@ public class CaveEnter : NetworkBehaviour
     {
         // Removing a handler that was never added does nothing.
         playerNet.onTeleport -= OnPlayerTeleport;
+        prevEntrancesCount = entrancedPlayersIds.Count;
         // Remove returns false for untracked players, so the manager is only called on a real
         // change.
         if (entrancedPlayersIds.Remove(playerNet.OwnerClientId))
