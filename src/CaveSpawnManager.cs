@@ -250,8 +250,8 @@ public class CaveSpawnManager : NetworkBehaviour
         {
             var randIndexCreature = Random.Range(0, creatureTypes.Count);
             Spawnable.Type type = creatureTypes[randIndexCreature];
-            SpawnManager.Instance.ManualSpawn(type, shuffledSpawnPoints[i].position, Quaternion.identity, out var spawnable);
-            if (spawnable.TryGetComponent(out Vulnerable vulnerable))
+            if (SpawnManager.Instance.ManualSpawn(type, shuffledSpawnPoints[i].position, Quaternion.identity, out var spawnable)
+                && spawnable.TryGetComponent(out Vulnerable vulnerable))
             {
                 spawnedCreatures.Add(vulnerable);
                 vulnerable.onDeath += OnCreatureDeath;
