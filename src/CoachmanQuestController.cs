@@ -317,7 +317,7 @@ public class CoachmanQuestController : NetworkBehaviour
         // chained pair; a completed horse quest counts as 2.
         boarCount = 0;
         if (QuestManager.Instance.activeQuests.Contains(_horseQuestData.id) &&
-            QuestManager.Instance.GetQuestTaskOrder(_fixAndCleanQuestData.id) == 0)
+            QuestManager.Instance.GetQuestTaskOrder(_horseQuestData.id) == 0)
         {
             boarCount = QuestManager.Instance.GetQuestTaskValue(_horseQuestData.id, 0);
         }
