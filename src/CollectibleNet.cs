@@ -105,6 +105,12 @@ public class CollectibleNet : NetworkBehaviour
                 Debug.Log($"CollectibleNet.OnNetworkSpawn id={id.Value}, cur={item.Value}");
             }
 
+            if (itemData == null
+                && ItemManager.Instance.GetItemData(item.Value.dataId, out ItemData spawnItemData))
+            {
+                itemData = spawnItemData;
+            }
+
             // Only non-quest items beyond 70 units from the tavern centre start the timer;
             // distance is checked once at spawn, so moving the item later has no effect.
             if (!itemData.quest
