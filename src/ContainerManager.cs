@@ -430,7 +430,7 @@ public class ContainerManager : NetworkBehaviour
                     if (_debugLog) Debug.Log("To empty");
                     
                     // Check if player has enough money to buy
-                    if (fromCont.isShop && itemPrice * fromCont.priceSellMultipler > GameStatus.Instance.money.Value)
+                    if (fromCont.isShop && itemPrice * fromCont.priceBuyMultipler > GameStatus.Instance.money.Value)
                     {
                         return;
                     }
@@ -442,7 +442,7 @@ public class ContainerManager : NetworkBehaviour
                     ItemManager.Instance.AddItem(changedItem.id, toCont.id.Value);
 
                     if (fromCont.isShop) GameStatus.Instance.RemoveMoneyServerRpc((ulong)(itemPrice * fromCont.priceBuyMultipler));
-                    if (toCont.isShop) GameStatus.Instance.AddMoneyServerRpc((ulong)(itemPrice * fromCont.priceSellMultipler));
+                    if (toCont.isShop) GameStatus.Instance.AddMoneyServerRpc((ulong)(itemPrice * toCont.priceSellMultipler));
                 }
                 else // Swap
                 {
@@ -453,11 +453,12 @@ public class ContainerManager : NetworkBehaviour
                         if (_debugLog) Debug.Log("To same");
                         
                         // Check if player has enough money to buy
-                        if (fromCont.isShop && itemPrice * fromCont.priceSellMultipler > GameStatus.Instance.money.Value)
+                        if (fromCont.isShop && itemPrice * fromCont.priceBuyMultipler > GameStatus.Instance.money.Value)
                         {
                             return;
                         }
 
+                        var movedAmount = fromItem.amount;
                         toItem.amount += fromItem.amount;
                         fromItem.amount = 0;
                         if (toItem.amount > fromItemData.maxStack)
@@ -476,15 +477,17 @@ public class ContainerManager : NetworkBehaviour
                             fromCont.RemoveItemById(fromItem.id);
                         }
                         
+                        movedAmount -= fromItem.amount;
+                        itemPrice = fromItemData.price * movedAmount;
                         if (fromCont.isShop) GameStatus.Instance.RemoveMoneyServerRpc((ulong)(itemPrice * fromCont.priceBuyMultipler));
-                        if (toCont.isShop) GameStatus.Instance.AddMoneyServerRpc((ulong)(itemPrice * fromCont.priceSellMultipler));
+                        if (toCont.isShop) GameStatus.Instance.AddMoneyServerRpc((ulong)(itemPrice * toCont.priceSellMultipler));
                     }
                     else
                     {
                         if (_debugLog) Debug.Log("Swap");
                         
                         // Check if player has enough money to buy
-                        if (fromCont.isShop && itemPrice * fromCont.priceSellMultipler > GameStatus.Instance.money.Value)
+                        if (fromCont.isShop && itemPrice * fromCont.priceBuyMultipler > GameStatus.Instance.money.Value)
                         {
                             return;
                         }
@@ -545,7 +548,7 @@ public class ContainerManager : NetworkBehaviour
                         }
                         
                         if (fromCont.isShop) GameStatus.Instance.RemoveMoneyServerRpc((ulong)(itemPrice * fromCont.priceBuyMultipler));
-                        if (toCont.isShop) GameStatus.Instance.AddMoneyServerRpc((ulong)(itemPrice * fromCont.priceSellMultipler));
+                        if (toCont.isShop) GameStatus.Instance.AddMoneyServerRpc((ulong)(itemPrice * toCont.priceSellMultipler));
                     }
                 }
             }
