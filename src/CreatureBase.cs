@@ -282,6 +282,8 @@ public abstract class CreatureBase : NetworkBehaviour
     [ServerRpc(RequireOwnership = false)]
     protected void LootServerRpc(ServerRpcParams serverRpcParams = default)
     {
+        if (!isLootAvailable.Value) return;
+
         ulong clientId = serverRpcParams.Receive.SenderClientId;
         // An RPC from a client without a container is ignored, and the loot stays available.
         if (!ContainerManager.Instance.GetPlayerContainer(clientId, out ContainerNet pContainer))
