@@ -124,14 +124,14 @@ public class CreatureBoar : CreatureHostile
         destPoint = SpawnManager.Instance.GetTerrainPoint(newDestPoint);
         _agent.SetDestination(destPoint);
 
-        // This loop has no alive or timeout check. It ends only when the agent comes within
-        // attackDist of destPoint while a player is chased.
-        while (!reached)
+        // This loop ends when the agent comes within attackDist of destPoint, when the point
+        // cannot be fully reached, or when the boar loses the chased player.
+        while (!reached && _hasChasedPlayer)
         {
             if (!_agent.pathPending && _hasChasedPlayer)
             {
                 SetAnimatorMoveSpeed(_agent.velocity.magnitude / chaseSpeed);
-                if(Vector3.Distance(destPoint, transform.position) < attackDist)
+                if(Vector3.Distance(destPoint, transform.position) < attackDist || _agent.pathStatus != NavMeshPathStatus.PathComplete)
                 {
                     reached = true;
                 }

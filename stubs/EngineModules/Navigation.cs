@@ -52,6 +52,8 @@ namespace UnityEngine.AI {
         public Vector3 destination => _hasPath ? _destination : transform.position;
         public bool hasPath => _hasPath;
         public bool pathPending => false;
+        /// <summary>A straight path always reaches its end.</summary>
+        public NavMeshPathStatus pathStatus => NavMeshPathStatus.PathComplete;
         public bool isOnNavMesh => isActiveAndEnabled;
         public bool isStopped { get => _isStopped; set => _isStopped = value; }
         /// <summary>Within this much of its stopping distance an agent has arrived (a float's error is no step).</summary>
