@@ -151,6 +151,10 @@ public class CreatureRangedHornet : CreatureHostile
                         canAttack = true;
                     }
                 }
+                else
+                {
+                    canAttack = true;
+                }
             }
 
             yield return null;
