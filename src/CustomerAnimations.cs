@@ -213,6 +213,7 @@ public class CustomerAnimations : NetworkBehaviour
 		if (customerAnimator.GetCurrentAnimatorStateInfo(1).normalizedTime >= 1f)
         {
             customerAnimator.SetInteger("RestingAnimation", 0);
+            restAnimationIndex = 0;
         }
     }
 
