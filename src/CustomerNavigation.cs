@@ -169,9 +169,9 @@ public class CustomerNavigation : NetworkBehaviour
     {
         int reputationCheck = Random.Range(0, 101);
         // A roll of 0 to 100 scaled by reputation percent, e.g. roll 80 at reputation 50 gives 40,
-        // which enters when tavernEnteringChance is 40 or more. Higher reputation makes a pass
-        // less likely here.
-        return reputationCheck * (GameStatus.Instance.reputation.Value / 100f) <= tavernEnteringChance;
+        // which enters when tavernEnteringChance is 40 or more. Higher reputation shrinks the roll,
+        // so a pass becomes more likely.
+        return reputationCheck * ((100 - GameStatus.Instance.reputation.Value) / 100f) <= tavernEnteringChance;
     }
 
     public bool IsReachFeedPlace()
