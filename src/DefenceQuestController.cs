@@ -455,9 +455,13 @@ public class DefenceQuestController : NetworkBehaviour
                 break;
             }
 
+            int spawnedBefore = enemiesSpawned.Count;
             SpawnEnemy();
-            lastTotemSpawnedEnemiesCount++;
-            waveSpawnedEnemyCount++;
+            if (enemiesSpawned.Count > spawnedBefore)
+            {
+                lastTotemSpawnedEnemiesCount++;
+                waveSpawnedEnemyCount++;
+            }
 
             yield return new WaitForSeconds(delayBetweenSpawn);
         }
