@@ -248,9 +248,9 @@ public class DishwasherMG : MonoBehaviour
         }
         else
         {
-            if (sponge.transform.forward != transform.forward)
+            if (sponge.transform.forward != -transform.forward)
             {
-                DOTween.To(() => sponge.transform.forward, x => sponge.transform.forward = x, -transform.forward, 0.3f);
+                DOTween.To(() => sponge.transform.forward, x => sponge.transform.forward = x, -transform.forward, 0.3f).SetLink(sponge.gameObject);
             }
 
             sponge.transform.position = dishWasherCamera.ScreenToWorldPoint(mousePos);
