@@ -157,9 +157,9 @@ public class FarmQuestController : MonoBehaviour
         // resend it.
         questGiver.isActive.Value = QuestManager.Instance.activeQuests.Contains(launchQuestData.id) || QuestManager.Instance.completedQuests.Contains(launchQuestData.id);
 
-        // The active branch wins over the task-order test below, so while the cleanup quest is
-        // active the garden stays non-interactive regardless of task.
-        if (QuestManager.Instance.activeQuests.Contains(cleanGardenQuestData.id))
+        // While the cleanup quest is on its first task the garden stays non-interactive; once
+        // the task order moves past it, the garden becomes interactive.
+        if (QuestManager.Instance.activeQuests.Contains(cleanGardenQuestData.id) && QuestManager.Instance.GetQuestTaskOrder(cleanGardenQuestData.id) == 0)
         {
             vulnerableGroup.SetInvinsible(false);
             GardenManager.Instance.SetInteractive(false);
