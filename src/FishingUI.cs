@@ -152,9 +152,10 @@ public class FishingUI : MonoBehaviour
             _input = new Vector3(Input.GetAxis("MouseX"), Input.GetAxis("MouseY"));
         }
 
-        if (PlayerInput.Instance.isGamepadActive) playerPieceSensitivity /= 2;
+        var sensitivity = playerPieceSensitivity;
+        if (PlayerInput.Instance.isGamepadActive) sensitivity /= 2;
 
-        var direction = new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0) * playerPieceSensitivity + _input;
+        var direction = new Vector3(Mathf.Cos(angle), Mathf.Sin(angle), 0) * sensitivity + _input;
         angle = Mathf.Atan2(direction.y, direction.x);
         playerPiece.transform.localRotation = Quaternion.AngleAxis(angle * Mathf.Rad2Deg, -Vector3.forward);
     }
