@@ -104,7 +104,12 @@ public class FoodDeliveryController : NetworkBehaviour, IGenericQuestController
         var menuRecipesIds = new List<ushort>(RecipeManager.Instance.GetOpenRecipes());
         menuRecipesIds = menuRecipesIds
             .FindAll(x => RecipeManager.Instance.GetRecipeDataById(x).showInMenu);
-        dishCount = Mathf.Min(dishCount, menuRecipesIds.Count);
+        var menuDishItemDataIds = new HashSet<ushort>();
+        foreach (var menuRecipeId in menuRecipesIds)
+        {
+            menuDishItemDataIds.Add(RecipeManager.Instance.GetRecipeDataById(menuRecipeId).itemData.id);
+        }
+        dishCount = Mathf.Min(dishCount, menuDishItemDataIds.Count);
 
         List<ushort> dishItemDataIds = new List<ushort>();
         for (int i = 0; i < dishCount; i++)
