@@ -458,7 +458,9 @@ public class Furniture : NetworkBehaviour {
         // The host may always remove. Clients are also blocked while the manager forbids removal,
         // which is why the forbid flag change handler re-runs this.
         var isAvailable = newValue && (IsServer || !FurnitureManager.Instance.forbidClientsRemoveFurniture.Value);
-        interactive.SetInteractParams(Interactive.Event.RemoveHold, isAvailable);
+        if (_hasInteractive) {
+            interactive.SetInteractParams(Interactive.Event.RemoveHold, isAvailable);
+        }
     }
     
     private void CheckRemoveAvailability () {
@@ -552,7 +554,9 @@ public class Furniture : NetworkBehaviour {
     }
 
     private void OnForbidClientsRemoveFurnitureChanged (bool previousvalue, bool newvalue) {
-        CheckRemoveAvailability();
+        if (IsServer) {
+            CheckRemoveAvailability();
+        }
         OnRemoveAvailableChange(false, isRemoveAvailable.Value);
     }
 
