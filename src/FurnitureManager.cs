@@ -100,7 +100,7 @@ public class FurnitureManager : NetworkBehaviour
             return;
         }
 
-        if (_newGameFurniture.Count > 0)
+        if (IsServer && _newGameFurniture.Count > 0)
         {
             foreach (var placeFurniturePair in _newGameFurniture)
             {
