@@ -138,6 +138,10 @@ public class GardenBed : NetworkBehaviour
                 {
                     OnFertilize(false, isFertilized.Value);
                 }
+                if (isInactive.Value)
+                {
+                    OnSetInactive(false, isInactive.Value);
+                }
             }
         }
         
