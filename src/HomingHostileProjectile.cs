@@ -68,7 +68,7 @@ public class HomingHostileProjectile : ProjectileBase
 
     protected override void FixedUpdate()
     {
-        if (IsServer == false || target == null) return;
+        if (IsServer == false || target == null || _active == false) return;
 
         _flyTime += Time.fixedDeltaTime;
 
