@@ -127,6 +127,12 @@ public class HornetNest : NetworkBehaviour
         else if (newvalue == (byte)(State.ReadyForFire))
         {
             fireParticle.SetActive(false);
+
+            if (_isLoopEventStarted && previousvalue == (byte)(State.Firing))
+            {
+                _loopEventInstance.stop(STOP_MODE.IMMEDIATE);
+                _isLoopEventStarted = false;
+            }
         }
         else if (newvalue == (byte)(State.Firing))
         {
