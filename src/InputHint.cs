@@ -56,6 +56,7 @@ public class InputHint : MonoBehaviour
         else
         {
             _isLocalPlayerSpawned = true;
+            PlayerInput.Instance.onGamepadActive += OnGamepadActive;
             OnGamepadActive(Master.Instance.isGamepadActive);
         }
     }
