@@ -133,8 +133,8 @@ public class InteractiveObject : NetworkBehaviour
 				}
 			}
 
-			// This tests bits of the layer index, not a layer mask.
-			if ((current.layer & intLayer) == intLayer)
+			// This compares the layer index directly.
+			if (current.layer == intLayer)
             {
 				_interactiveLayerGOs.Add(current);
 			}
