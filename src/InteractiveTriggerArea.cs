@@ -10,16 +10,16 @@ public class InteractiveTriggerArea : MonoBehaviour
 
 	private void Awake()
 	{
-		// This stores a layer index into a LayerMask field and overwrites the inspector value, so
-		// the test below compares index bits.
-		_interactiveLM = LayerMask.NameToLayer("Interactive");
+		// This stores the Interactive layer's bit mask and overwrites the inspector value, so
+		// the test below checks the object's layer bit against it.
+		_interactiveLM = LayerMask.GetMask("Interactive");
 
 	}
 
 	private void OnTriggerEnter(Collider other)
 	{
 		InteractiveObject io;
-		if ((other.gameObject.layer & _interactiveLM) > 0 && other.TryGetComponent<InteractiveObject>(out io))
+		if (((1 << other.gameObject.layer) & _interactiveLM) != 0 && other.TryGetComponent<InteractiveObject>(out io))
 		{
 			// An empty filter lets every type through.
 			if (_ioTypeFilter.Count > 0)
