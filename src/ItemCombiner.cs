@@ -424,6 +424,16 @@ public class ItemCombiner : NetworkBehaviour
     /// <param name="itemId"> Item id for transfer</param>
     public void TakeInteract(uint itemId)
     {
+        // The place lookup is filled only on the server, so clients filter on the synced values.
+        if (!IsServer)
+        {
+            if (recipeDataId.Value > 0 && itemAmount.Value > 0)
+            {
+                InteractServerRpc();
+            }
+            return;
+        }
+
         bool canCraft = true;
 
         foreach (KeyValuePair<ItemData, byte> ingredient in _recipeData.ingredients)
