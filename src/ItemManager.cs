@@ -521,6 +521,7 @@ public class ItemManager : NetworkBehaviour
 
         for (int i = 0; i <= 10; i++)
         {
+            if (i > 0) rnd = Random.Range(0f, _commonLootItemDropChancesSumm);
             // rnd loot pick
             foreach (var iter in _commonLootItemDropChances)
             {
