@@ -336,6 +336,9 @@ public class JoinSteamUI : MonoBehaviour
         }
         _hostListElements.Clear();
 
+        _selectables.Clear();
+        _selectedIndex = 0;
+
         StopAllCoroutines();
         _lobbyRefreshCoroutines.Clear();
         var fo = friendsOnlyJoin.isOn;
