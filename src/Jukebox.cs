@@ -167,6 +167,11 @@ public class Jukebox : NetworkBehaviour
         else
             isLocallyPlaying = false;
 
+        // a single looped track keeps its id, so no change replays it: each peer replays its own
+        if (loop.Value && currentTrackId.Value > (byte)0 && lwasLocallyPlaying && !isLocallyPlaying
+            && GetNextMusicTrackId(currentTrackId.Value) == currentTrackId.Value)
+            PlayTrack(currentTrackId.Value);
+
         // if the server & there's a currently playing track & I was locally playing the track & has stopped playing
         if (IsServer && currentTrackId.Value > (byte)0 && lwasLocallyPlaying && !isLocallyPlaying)
         {

@@ -48,6 +48,11 @@ public class MiscTests : World {
         // The first track lasts 95 s; with loop on, the next checked one follows.
         Engine.RunSeconds(95f);
         Assert.Equal(2, jukebox.currentTrackId.Value);
+        // With the second track alone checked, the loop plays it again once it ends (at 120 s).
+        Program.Line("Check#1");
+        Engine.RunSeconds(121f);
+        Assert.Equal(2, jukebox.currentTrackId.Value);
+        Assert.True(jukebox.isLocallyPlaying);
         Program.Line("Stop");
         Assert.False(jukebox.isLocallyPlaying);
 
