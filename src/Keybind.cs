@@ -56,7 +56,7 @@ public class Keybind : MonoBehaviour, IPointerClickHandler, ISelectHandler, IDes
                 listen = false;
                 _keyText.text = keyCode.ToString();
             }
-            else if (Input.anyKey)
+            else if (Input.anyKeyDown)
             {
                 DetectInput();
             }

@@ -41,6 +41,7 @@ namespace UnityEngine {
         public static Vector3 mousePosition { get; set; }
 
         public static bool anyKey => keys.Count > 0 || buttons.Count > 0;
+        public static bool anyKeyDown => down.Count > 0;
 
         public static bool GetKey(KeyCode key) => keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.ContainsKey(key);

@@ -59,6 +59,10 @@ public class MenuTests : World {
         Do("Keybinds");
         Do("use");
         Do("key W");
+        // Return on the selected row starts a rebind that takes the next key pressed, however long
+        // Return is held.
+        Do("key Return 0.5");
+        Do("key W");
         Do("Apply");
         Assert.Contains("\"use\": 119", SettingsFile);
         Assert.Contains("\"forward\": 101", SettingsFile);
