@@ -84,6 +84,7 @@ public class LabUI : MonoBehaviour
 
     private void Update()
     {
+        if (_updItemsPending && Time.frameCount != _lastFrameUpdItems) UpdItems();
         selectedFrame.gameObject.SetActive(PlayerInput.Instance.isGamepadActive);
         if (PlayerInput.Instance.isGamepadActive) GamepadUpd();
     }
@@ -129,13 +130,15 @@ public class LabUI : MonoBehaviour
     }
 
     private int _lastFrameUpdItems;
+    private bool _updItemsPending;
 
     private void UpdItems()
     {
         // Several ingredient-list events can fire in one frame; the list is rebuilt at most once
-        // per frame, so the rest are skipped.
-        if (Time.frameCount == _lastFrameUpdItems) return;
+        // per frame, so the rest are deferred to the next frame.
+        if (Time.frameCount == _lastFrameUpdItems) { _updItemsPending = true; return; }
         _lastFrameUpdItems = Time.frameCount;
+        _updItemsPending = false;
         // Only logs; the loop below still dereferences _labDevice, so SetLabDevice must have run
         // first.
         if (_labDevice == null) Debug.LogError("LabUI.UpdItems _labDevice is null");
