@@ -93,6 +93,10 @@ public class LightFadeout : MonoBehaviour
     private void Start()
     {
         PlayerManager.Instance.onLocalPlayerSpawn += OnLocalPlayerSpawn;
+        if (PlayerManager.Instance.isLocalPlayerSpawned)
+        {
+            OnLocalPlayerSpawn();
+        }
     }
 
     private void OnDestroy()
@@ -100,6 +104,10 @@ public class LightFadeout : MonoBehaviour
         // Emissive materials are shared assets, so emission is reset to zero on destroy rather
         // than left at its night value.
         SetEmissionNormalized(0f);
+        if (PlayerManager.Instance != null)
+        {
+            PlayerManager.Instance.onLocalPlayerSpawn -= OnLocalPlayerSpawn;
+        }
     }
 
     private void Update()
