@@ -157,6 +157,7 @@ public class LoadBackupUI : MonoBehaviour
         // The save is loaded before hosting starts, so the hosted session comes up with this
         // backup's data.
         SaveManager.Instance.LoadGame(LoadGameUI.Instance.gameName, _selectedBackupDate);
+        Master.Instance.forbidClientsRemoveFurniture = forbidClientsRemoveFurnitureToggle.isOn;
         bool fo = friendsOnlyLoad.isOn;
         MainMenu.Instance.HostGame(fo);
         // HostGame already calls SetLoad on every branch that starts a host. SetLoad ignores
