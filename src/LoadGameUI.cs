@@ -201,6 +201,7 @@ public class LoadGameUI : MonoBehaviour
         if (!_canLoadGame) return;
         if (_debugLog) Debug.Log("LoadGameUI.LoadGame");
         SaveManager.Instance.LoadGame(gameName, "");
+        Master.Instance.forbidClientsRemoveFurniture = forbidClientsRemoveFurnitureToggle.isOn;
         bool fo = friendsOnlyLoad.isOn;
         MainMenu.Instance.HostGame(fo);
         MainMenu.Instance.SetLoad();
