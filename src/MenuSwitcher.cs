@@ -56,7 +56,10 @@ public class MenuSwitcher : MonoBehaviour
         else
             // MainMenu and Desk button input version
             if (PlayerManager.Instance != null)
+            {
+                PlayerManager.Instance.onLocalPlayerSpawn -= OnLocalPlayerSpawn;
                 PlayerInput.Instance.onGamepadActive -= OnGamepadActive;
+            }
     }
 
     /// <summary>
