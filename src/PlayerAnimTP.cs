@@ -262,7 +262,7 @@ public class PlayerAnimTP : MonoBehaviour
         {
             case PlayerNet.AnimEvent.Use:
                 animator.SetTrigger("Use");
-                if (handItem != null)
+                if (handItem != null && isFemale)
                 {
                     handTween.Complete();
                     handTween = DOTween.To(() => leftHandRig.weight, v => leftHandRig.weight = v, 0, handTweenDuration);
@@ -271,7 +271,7 @@ public class PlayerAnimTP : MonoBehaviour
                     yield return new WaitForSeconds(1);
                     if (_debugLog) Debug.Log("- 1 sec later");
                     // Chest, rod and torch ids keep the hand free, and every other held item grips
-                    // again. This also covers male avatars, where the tween writes to leftHandRig.
+                    // again. Male avatars skip this, as only the female avatar uses the left-hand IK.
                     switch (lastItemId)
                     {
                         case 310:// Chest
