@@ -44,6 +44,10 @@ public class PlayerCamera : MonoBehaviour
     bool isDrunk, wasDrunk;
     float drunkTimer;
 
+    Coroutine _smoothRoutine;
+    bool _smoothing;
+    bool _bobBeforeSmooth;
+
     void Awake()
     {
         _debugLog = !DebugLog.Instance.logNothing && (DebugLog.Instance.logAll || DebugLog.Instance.playerCamera);
@@ -208,12 +212,14 @@ public class PlayerCamera : MonoBehaviour
 
     public void SetTransform(Transform t)
     {
-        StartCoroutine(Smooth(t));
+        if (_smoothRoutine != null) StopCoroutine(_smoothRoutine);
+        _smoothRoutine = StartCoroutine(Smooth(t));
     }
 
     public void UnsetTransform()
     {
-        StartCoroutine(Smooth(_parent));
+        if (_smoothRoutine != null) StopCoroutine(_smoothRoutine);
+        _smoothRoutine = StartCoroutine(Smooth(_parent));
     }
 
     public void ResetTransform()
@@ -229,7 +235,8 @@ public class PlayerCamera : MonoBehaviour
     IEnumerator Smooth(Transform t, float time = 1f)
     {
         // Bob is suspended during the move and the previous setting is restored at the end.
-        var b = enableBob;
+        if (!_smoothing) _bobBeforeSmooth = enableBob;
+        _smoothing = true;
         enableBob = false;
 
         float smoothTime = 0.0f;
@@ -264,7 +271,8 @@ public class PlayerCamera : MonoBehaviour
             transform.localRotation = Quaternion.identity;
         }
 
-        enableBob = b;
+        enableBob = _bobBeforeSmooth;
+        _smoothing = false;
 
         if (_debugLog)
         {
