@@ -39,7 +39,7 @@ public class PlayerContainerRef : MonoBehaviour
 
     private void OnGameEvent(GameEvent e, uint obj, int value)
     {
-        if (e == GameEvent.PlayerSpawn || e == GameEvent.PlayerDespawn)
+        if (_hasInteractive && (e == GameEvent.PlayerSpawn || e == GameEvent.PlayerDespawn))
         {
             _interactive.IsPressAvailable = !PlayerManager.Instance.players.Values.Any(p => p.playerIndex.Value == playerIndex)
                 && playerIndex < ContainerManager.Instance.playerContainers.Length && !ContainerManager.Instance.playerContainers[playerIndex].IsEmpty();
@@ -52,6 +52,8 @@ public class PlayerContainerRef : MonoBehaviour
         {
             _interactive.onInteract -= Interact;
         }
+
+        Game.Instance.onGameEvent -= OnGameEvent;
     }
 
     public void Interact(Interactive.Event e, ushort itemDataId, uint itemId)
