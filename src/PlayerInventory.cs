@@ -441,6 +441,11 @@ public class PlayerInventory : MonoBehaviour
                 if (useHoldTime > useHoldTimeMin) interactive?.Interact(Interactive.Event.UseHoldCancel, selectedItem.dataId, selectedItemId);
                 useHoldTime = 0;
                 useHoldStarted = false;
+                // reset remove hold events
+                removeHoldExecuted = false;
+                if (removeHoldTime > removeHoldTimeMin) interactive?.Interact(Interactive.Event.RemoveHoldCancel, selectedItem.dataId, selectedItemId);
+                removeHoldTime = 0;
+                removeHoldStarted = false;
                 onHold?.Invoke(0);
             }
         }
@@ -564,6 +569,7 @@ public class PlayerInventory : MonoBehaviour
                 if (useHoldTime > useHoldTimeMin) interactive?.Interact(Interactive.Event.UseHoldCancel, selectedItem.dataId, selectedItemId);
                 useHoldTime = 0;
                 onHold?.Invoke(0);
+                useHoldStarted = false;
             }
         }
     }
@@ -640,6 +646,7 @@ public class PlayerInventory : MonoBehaviour
                 if (removeHoldTime > removeHoldTimeMin) interactive?.Interact(Interactive.Event.RemoveHoldCancel, selectedItem.dataId, selectedItemId);
                 removeHoldTime = 0;
                 onHold?.Invoke(0);
+                removeHoldStarted = false;
             }
         }
     }
