@@ -522,15 +522,15 @@ public class PlayerMovement : MonoBehaviour
     
     private void OnControllerColliderHit(ControllerColliderHit hit)
     {
-        // The flag is cleared by the next controller hit, so a border contact reports only once
-        // until another hit happens.
+        // The flag is cleared by the next controller hit on something other than the border or
+        // walkable ground, so a border contact reports only once until such a hit happens.
         if (!_hitWorldBorder && hit.gameObject.CompareTag("WorldBorder"))
         {
             _hitWorldBorder = true;
             Game.Instance.InvokeGameEventServerRpc(GameEvent.WorldWall, 0u, 0);
             onSoundEvent?.Invoke(SoundEvent.DemoShield, 0);
         }
-        else if (_hitWorldBorder)
+        else if (_hitWorldBorder && !hit.gameObject.CompareTag("WorldBorder") && !IsNormalUnderSlopeLimit(hit.normal))
         {
             _hitWorldBorder = false;
         }

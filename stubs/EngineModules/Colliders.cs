@@ -88,6 +88,7 @@ namespace UnityEngine {
     /// <summary>The collider a CharacterController's Move ran into, sent as OnControllerColliderHit.</summary>
     public partial class ControllerColliderHit {
         public Collider collider { get; internal set; }
+        public Vector3 normal { get; internal set; }
         public GameObject gameObject => collider.gameObject;
     }
 
@@ -128,7 +129,7 @@ namespace UnityEngine {
                 var hit = hits.OrderBy(h => h.distance).First();
                 transform.position += dir * Mathf.Max(0f, hit.distance - 1E-3f);
                 flags |= hit.normal.y > 0.5f ? CollisionFlags.Below : hit.normal.y < -0.5f ? CollisionFlags.Above : CollisionFlags.Sides;
-                Engine.SendToObject(go, "OnControllerColliderHit", new ControllerColliderHit { collider = hit.collider });
+                Engine.SendToObject(go, "OnControllerColliderHit", new ControllerColliderHit { collider = hit.collider, normal = hit.normal });
                 remaining = Vector3.ProjectOnPlane(dir * (len - hit.distance), hit.normal);
             }
             _grounded = (flags & CollisionFlags.Below) != 0;
