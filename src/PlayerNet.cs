@@ -388,7 +388,7 @@ public partial class PlayerNet : NetworkBehaviour
     {
         // The gain is clamped to the headroom left under max health. Negative input gives 0, and
         // at or above max the gain is 0. For example, at 80 of 100, adding 50 gives 100.
-        var mx = GetMaxHpValue() - hp.Value;
+        var mx = Math.Max(0, GetMaxHpValue() - hp.Value);
         var dif = Math.Clamp(value, 0, mx);
         hp.Value += (short)dif;
     }
@@ -604,9 +604,8 @@ public partial class PlayerNet : NetworkBehaviour
     public void IncreaseMaxHealth(int maxHealthIncrease)
     {
         maxHealth.Value += (short) maxHealthIncrease;
-        // HP is raised by the total bonus above initHp, not by this increase alone. Repeated calls
-        // therefore add the accumulated bonus again each time.
-        hp.Value += (short)(GetMaxHpValue() - initHp); //increase health with amount of maxHealth into hp
+        // HP is raised by this increase alone, so repeated calls each add only their own amount.
+        hp.Value += (short)maxHealthIncrease; //increase health with amount of maxHealth into hp
     }
 
     public void ChangePlayerScale(float newScale)
