@@ -78,7 +78,7 @@ public class PotCD : NetworkBehaviour
 		isFireOn.OnValueChanged += OnFireChanged;
 
 		fireGO.SetActive(isFireOn.Value);
-		// Zero means no recipe, and OnRecipeId has no guard of its own, so it is skipped here.
+		// Zero means no recipe, so it is skipped here.
 		if(_craftingDevice.currentRecipeId.Value > 0)
 		{
 			OnRecipeId(0, _craftingDevice.currentRecipeId.Value);
@@ -100,6 +100,10 @@ public class PotCD : NetworkBehaviour
 
 	private void OnRecipeId(ushort old, ushort recipeId)
 	{
+		if(recipeId == 0)
+		{
+			return;
+		}
 		RecipeData recipeData = RecipeManager.Instance.GetRecipeDataById(recipeId);
 		string localizedString = LocalizationSettings.StringDatabase.GetLocalizedString("ItemData", recipeData.itemData.name);
 		// The amount text is left blank, because this view does not track an amount.
