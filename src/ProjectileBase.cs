@@ -71,8 +71,8 @@ public class ProjectileBase : NetworkBehaviour
 
         _flyTime += Time.deltaTime;
         var p1 = transform.position;
-        // Gravity is added every step regardless of the useGravity field.
-        _velocity += Physics.gravity * Time.deltaTime;
+        // Gravity is added every step when the useGravity field is set.
+        if (useGravity) _velocity += Physics.gravity * Time.deltaTime;
         var p2 = p1 + _velocity * Time.deltaTime;
 
         transform.Translate(_velocity * Time.deltaTime, Space.World);
