@@ -181,7 +181,7 @@ public class QuestBoardUI : MonoBehaviour
             else if (PlayerInput.Instance.GetDpadUpDown() || PlayerInput.Instance.GetLSUpDown())
             {
                 _selectedIndex--;
-                if (_selectedIndex < 0)
+                if (_selectedIndex < 0 || _selectedIndex >= _selectables.Count)
                 {
                     _selectedIndex = _selectables.Count - 1;
                 }
