@@ -637,9 +637,9 @@ public partial class QuestManager : NetworkBehaviour
     public int GetQuestTaskValue(ushort questId, ushort task)
     {
         int questTaskIndex = questId * 100 + task;
-        // The byte loop counter limits the scan to the first 255 entries. With no stored value, a
+        // The loop scans every stored entry. With no stored value, a
         // counter event falls back to the live game count for display.
-        for (byte i = 0; i < questTaskValues.Count; i++)
+        for (int i = 0; i < questTaskValues.Count; i++)
         {
             if (questTaskValues[i].x == questTaskIndex)
             {
@@ -829,8 +829,8 @@ public partial class QuestManager : NetworkBehaviour
                     if (ec.isCounter)
                     {
                         // For counter conditions, activation requires the event value to be no
-                        // greater than the condition value.
-                        canActivate = canActivate && (ec.value >= value);
+                        // less than the condition value.
+                        canActivate = canActivate && (value >= ec.value);
                     }
                     else
                     {
