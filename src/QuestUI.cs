@@ -177,6 +177,7 @@ public class QuestUI : MonoBehaviour
         foreach (var item in _questListElements.Values) PlayerUI.Instance.DespawnListElement(item);
         _questListElements.Clear();
         _selectables.Clear();
+        _selectedIndex = 0;
         selectedQuestId = 0;
         if (QuestManager.Instance.activeQuests.Count == 0) return;
         if (_debugLog) Debug.Log($"QuestUI.UpdQuests activeQuests.Count={QuestManager.Instance.activeQuests.Count}");
@@ -314,9 +315,10 @@ public class QuestUI : MonoBehaviour
         if (!gameObject.activeInHierarchy) return;
         if (_debugLog) Debug.Log("QuestUI.OnQuestsChange");
         UpdQuests();
-        // UpdQuests resets selectedQuestId to the first quest, so this compares against that new
-        // selection.
-        if (questId == selectedQuestId) OnTasksChange();
+        // UpdQuests resets selectedQuestId to the first quest, so the task panel and follow button
+        // are refreshed for that new selection.
+        UpdTasks(selectedQuestId);
+        FollowButtonVisibilityUpd();
     }
 
     void OnTasksChange()
