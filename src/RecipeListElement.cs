@@ -7,7 +7,7 @@ using UnityEngine.UI;
 /// List row with icon, name, optional property text and locked icon; it forwards selection and use
 /// to id-tagged callbacks.
 /// </summary>
-public class RecipeListElement : MonoBehaviour
+public class RecipeListElement : MonoBehaviour, IPointerClickHandler, ISelectHandler, IDeselectHandler
 {
     [SerializeField] Image _icon;
     [SerializeField] Image _lockedIcon;
