@@ -3,16 +3,16 @@ using UnityEngine;
 
 public class RemoteCustomerPoint : NetworkBehaviour
 {
-    public NetworkVariable<bool> isBusy;
+    public NetworkVariable<bool> isBusy = new NetworkVariable<bool>(false);
 
     /// <summary>
-    /// Replaces the variable after spawn, so only the value from this assignment onward is seen; it
+    /// Resets the variable's value after spawn on the server; it
     /// starts false.
     /// </summary>
     public override void OnNetworkSpawn()
     {
         base.OnNetworkSpawn();
 
-        isBusy = new NetworkVariable<bool>(false);
+        if (IsServer) isBusy.Value = false;
     }
 }
