@@ -194,14 +194,14 @@ public class SaveManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Only the candidate is lowered, so a stored name that has capitals never matches and such a
-    /// name is reported as available. The check uses the list from the last UpdSaveGames call.
+    /// Names are compared without regard to case, so a stored name that has capitals still
+    /// matches. The check uses the list from the last UpdSaveGames call.
     /// </summary>
     public bool IsSaveNameAvailable(string s)
     {
         for (int i = 0; i < savedGames.Length; i++)
         {
-            if (savedGames[i] == s.ToLower())
+            if (string.Equals(savedGames[i], s, StringComparison.OrdinalIgnoreCase))
             {
                 return false;
             }
