@@ -44,7 +44,7 @@ public class ShopItemUI : MonoBehaviour, ISelectHandler, IDeselectHandler, IPoin
     private void OnEnable() {
         // Locked tiles keep whatever arrow state they had; only unlocked tiles recheck the quest
         // hint on enable.
-        if (!_isLocked) CheckQuestTask();
+        if (!_isLocked && _itemData != null) CheckQuestTask();
     }
 
     private void OnDisable() {
@@ -86,6 +86,8 @@ public class ShopItemUI : MonoBehaviour, ISelectHandler, IDeselectHandler, IPoin
         
         // Set button interactable
         Upd(_isLocked);
+        
+        if (!_isLocked) CheckQuestTask();
     }
     
     public void Set(Sprite sprite, string name, uint price, ushort amount, bool locked = false, byte lockLevel = 0, bool isNew = false) {
