@@ -226,9 +226,9 @@ public class SpawnManager : NetworkBehaviour
 		Vector3 newPoint = Quaternion.AngleAxis(Random.Range(-spawnAngleHalf, spawnAngleHalf), Vector3.up) * dir.normalized * spawnDist;
 		Vector3 newPos = playerPos + newPoint;
 
-		// Rejects points that end up closer than spawnDist - 1 to every player, so creatures do
+		// Rejects points that end up closer than spawnDist - 1 to any player, so creatures do
 		// not appear near another player.
-		if (PlayerManager.Instance.GetMaxDistanceToPlayers(newPos) > spawnDist - 1f)
+		if (PlayerManager.Instance.GetMinDistanceToPlayers(newPos) > spawnDist - 1f)
 		{
 			CheckPoint(newPos);
 		}
@@ -276,6 +276,7 @@ public class SpawnManager : NetworkBehaviour
 			while (_spawnableTypeCount.ContainsKey(enemyType) && _spawnableTypeCount[enemyType] > maxCount && attempts < 5)
 			{
 				enemyType = spawnArea.GetEnemyType();
+				maxCount = _spawnableTypeMaxCount.ContainsKey(enemyType) ? _spawnableTypeMaxCount[enemyType] : _defaultSpawnableTypeMaxCount;
 				attempts++;
 			}
 
@@ -292,9 +293,9 @@ public class SpawnManager : NetworkBehaviour
 			{
 				if (_debugLog) Debug.Log("- Raycast");
 
-				// A zero-distance sphere cast near the ground detects anything already occupying
+				// A sphere overlap check just above the ground detects anything already occupying
 				// the spot; any hit cancels the spawn.
-				if (!Physics.SphereCast(pos + Vector3.up * 0.6f, 0.5f, Vector3.down, out var info, 0f))
+				if (!Physics.CheckSphere(pos + Vector3.up * 0.6f, 0.5f, ~terrainLM.value))
 				{
 					// Spawns only when the topmost ground hit is on a terrain layer, not on
 					// another object in groundLM.
@@ -305,7 +306,7 @@ public class SpawnManager : NetworkBehaviour
 				}
 				else
 				{
-					if (_debugLog) Debug.Log($"- SphereCast {info}");
+					if (_debugLog) Debug.Log("- CheckSphere");
 				}
 			}
 		}
