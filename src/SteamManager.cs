@@ -342,7 +342,7 @@ public class SteamManager : MonoBehaviour
 		if (Master.Instance.state == Master.State.MainMenu)
 		{
 			MainMenu.Instance.SetLoad("");
-			StartClient(id);
+			_ = lobby.Join();
 		}
 	}
 

@@ -51,6 +51,8 @@ namespace Steamworks {
             return lobby;
         }
 
+        internal static void Entered(Lobby lobby) => Raise(() => OnLobbyEntered?.Invoke(lobby));
+
         // A handler's exception is logged, not passed on to the caller, as the library's dispatch does.
         static void Raise(Action callback) {
             try { callback(); } catch (Exception e) { UnityEngine.Debug.LogException(e); }
@@ -100,6 +102,15 @@ namespace Steamworks.Data {
 
         // The data is already at hand in this process.
         public bool Refresh() => state != null;
+
+        // The local user enters it and hears so, as on Steam.
+        public Task Join() {
+            var s = state;
+            if (s == null) return Task.CompletedTask;
+            if (!s.members.Contains(SteamClient.SteamId)) s.members.Add(SteamClient.SteamId);
+            SteamMatchmaking.Entered(this);
+            return Task.CompletedTask;
+        }
 
         // An empty lobby is gone, as on Steam.
         public void Leave() {
