@@ -112,10 +112,11 @@ public class SteamVoiceFmod : NetworkBehaviour
         // Rewinding lets each packet reuse the start of the same stream instead of growing it.
         input.Position = 0;
 
-        SteamUser.DecompressVoice(input, bytesWritten, output);
+        int uncompressedWritten = SteamUser.DecompressVoice(input, bytesWritten, output);
         input.Position = 0;
 
         byte[] uncompressed = output.GetBuffer();
+        WriteToClip(uncompressed, uncompressedWritten);
         output.Position = 0;
     }
 
