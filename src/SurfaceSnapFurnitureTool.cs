@@ -179,6 +179,11 @@ public class SurfaceSnapFurnitureTool : FurnitureTool, IParentTrigger
                     _prvObject.SetActive(false);
                 }
             }
+            else
+            {
+                _canPlace = false;
+                _prvObject.SetActive(false);
+            }
         }
         else
         {
