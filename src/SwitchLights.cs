@@ -75,6 +75,7 @@ public class SwitchLights : NetworkBehaviour
             return;
         }
 
+        SaveDefaultLightProbes();
         SubscribeEvents();
         SetCandleInteract();
 
@@ -111,8 +112,7 @@ public class SwitchLights : NetworkBehaviour
             SetLightmap(brightData);
             ToggleLights(true);
             DisableDarkFog(fogCandleDuration);
-            // Restores the probes saved in OnNetworkSpawn; when the candle was already lit at
-            // spawn they were never saved.
+            // Restores the probes saved in OnNetworkSpawn.
             LightmapSettings.lightProbes.bakedProbes = defaultLightProbes;
             foreach (var p in candleParticlesBurst)
             {
