@@ -83,10 +83,9 @@ public class UrelayManager : MonoBehaviour
         NetworkManager.Singleton.OnClientDisconnectCallback += OnClientDisconnect;
         NetworkManager.Singleton.ConnectionApprovalCallback += OnConnectionApproval;
 
-        // Auth is async void and not awaited, so the default name below is applied before sign-in
-        // finishes.
-        Auth();
+        // The default name is applied before Auth, which reads it synchronously for the profile.
         AppSettingsManager.Instance.UpdNameIfEmpty("Player");
+        Auth();
     }
 
     private void OnDestroy()
@@ -471,9 +470,9 @@ public class UrelayManager : MonoBehaviour
                 Master.Instance.LoadMenu();
             }
         }
-        // Cleared on every disconnect, so even a host stops lobby heartbeats when any client
-        // leaves.
-        _hasLobby = false;
+        // Cleared on every disconnect for a client; a host keeps its lobby heartbeats when a
+        // client leaves.
+        if (!NetworkManager.Singleton.IsHost) _hasLobby = false;
     }
 
     private void OnConnectionApproval(NetworkManager.ConnectionApprovalRequest req, NetworkManager.ConnectionApprovalResponse res)
