@@ -73,7 +73,7 @@ public class Vulnerable : NetworkBehaviour {
     public override void OnNetworkSpawn() {
         base.OnNetworkSpawn();
         
-        isActive.Value = true;
+        if (IsServer) isActive.Value = true;
         hp.OnValueChanged += OnHpValueChanged;
         isActive.OnValueChanged += OnActive;
 
