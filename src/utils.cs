@@ -154,7 +154,7 @@ public static class Utils
             // maxCount is inclusive here; a draw larger than childCount is capped by
             // GetUniqueRandomIntsFromRange.
             int numberCount = Random.Range(minCount, maxCount+1);
-            var index = GetUniqueRandomIntsFromRange(0, obj.childCount, numberCount);
+            var index = numberCount == 0 ? new int[0] : GetUniqueRandomIntsFromRange(0, obj.childCount, numberCount);
             for (int i = 0; i < index.Length; i++)
             {
                 list.Add(obj.GetChild(index[i]));
