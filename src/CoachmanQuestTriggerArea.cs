@@ -36,9 +36,8 @@ public class CoachmanQuestTriggerArea : NetworkBehaviour, IParentTrigger
     {
         // For Interactive Layer
         var layer = LayerMask.NameToLayer("Interactive");
-        // NameToLayer returns a layer index, not a mask; this bitwise test compares the index to
-        // itself.
-        if ((other.gameObject.layer & layer) != layer)
+        // NameToLayer returns a layer index, so the object's layer index is compared with it.
+        if (other.gameObject.layer != layer)
         {
             return;
         }
