@@ -16,6 +16,10 @@ public class CanvasLookAt : MonoBehaviour
     void Start()
     {
         PlayerManager.Instance.onLocalPlayerSpawn += OnLocalPlayerSpawn;
+        if (PlayerManager.Instance.isLocalPlayerSpawned)
+        {
+            OnLocalPlayerSpawn();
+        }
     }
 
     void OnDestroy()
