@@ -87,11 +87,9 @@ public class SwitchLights : NetworkBehaviour
         }
         
         
-        // Default probes must be captured before SetDark overwrites them, otherwise the bright
-        // state has nothing to restore.
+        // The default probes, captured above, are what the bright state restores after SetDark.
         if (!candleWasLighted.Value)
         {
-            SaveDefaultLightProbes();
             SetDark();
         }
     }
