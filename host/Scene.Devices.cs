@@ -350,6 +350,7 @@ public static partial class Scenes {
         Set(auto, "_dirtyMugItemData", item("DirtyMug"));
         Set(auto, "_dirtyPlateItemData", item("DirtyPlate"));
         Set(auto, "_waterGO", Child<Transform>(auto.transform, "Water"));
+        Set(auto, "workAnimationItems", new List<Transform> { Child<Transform>(auto.transform, "Suds") });
     }
 
     // ---- 4. wine ----

@@ -208,6 +208,10 @@ public class AutoDishwasher : NetworkBehaviour
 		{
 			_animState.Value = 2;
 		}
+		else
+		{
+			_animState.Value = 0;
+		}
 	}
 
 	private IEnumerator WashDish()

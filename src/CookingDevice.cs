@@ -124,7 +124,8 @@ public class CookingDevice : NetworkBehaviour {
                 cookingStage.Value = savedCookingDevice.cookingStage;
                 if (savedCookingDevice.currentRecipeId != 0) {
                     currentRecipe = RecipeManager.Instance.GetRecipeDataById(currentRecipeId.Value);
-                    cookingTimeLeft = currentRecipe.cookingTime - currentRecipe.cookingTime * savedCookingDevice.progress / 100f;
+                    // Progress runs over the whole recipe, while the time left is the stage's own.
+                    cookingTimeLeft = currentRecipe.cookingTime * (cookingStage.Value + 1) / currentRecipe.ingredientsByStages.Length - currentRecipe.cookingTime * savedCookingDevice.progress / 100f;
                     if (savedCookingDevice.items != null && savedCookingDevice.items.Length > 0) {
                         foreach (Item si in savedCookingDevice.items) {
                             items.Add(si);
@@ -454,7 +455,8 @@ public class CookingDevice : NetworkBehaviour {
 
     [ServerRpc(RequireOwnership = false)]
     public void SetItemAmountServerRpc(byte v) {
-        if (v < 1 || v > currentRecipe.itemAmount) return;
+        // The amount is only set while loading; a change arriving once cooking has begun is dropped.
+        if (v < 1 || v > currentRecipe.itemAmount || state.Value > (byte)State.Loaded) return;
         itemAmount.Value = v;
         bool can = true;
         for (int i = 0; i < items.Count; i++) {

@@ -131,9 +131,12 @@ public class ItemPlace : NetworkBehaviour
         if (!newvalue)
         {
             OnItemChanged(item.Value, item.Value);
+            // An installed item matches no branch there, so its take comes back here.
+            if (hasInteractive && canTake) interactive.SetInteractParams(takeEvent, true, "", 0);
             return;
         }
 
+        if (!hasInteractive) return;
         interactive.SetInteractParams(takeEvent, false, "", 0);
         interactive.SetInteractParams(putEvent, false, "", 0);
     }
@@ -189,7 +192,7 @@ public class ItemPlace : NetworkBehaviour
         // 2. убран предмет amount
         else if (newVal.amount == 0 && itemData.maxStack > 1)
         {
-            item.Value = new Item();
+            if (IsServer) item.Value = new Item();
             canTake = false;
             canPut = putEvent != 0;
             interactive.SetInteractParams(takeEvent, canTake, "", 0);
@@ -374,7 +377,7 @@ public class ItemPlace : NetworkBehaviour
             return;
         }
 
-        if (!pContainer.GetItemById(itemId, out Item newItem, true))
+        if (item.Value.id > 0 || !pContainer.GetItemById(itemId, out Item newItem, true))
         {
             return;
         }

@@ -101,6 +101,9 @@ public class WineCrushBasket : NetworkBehaviour
     {
         var clientId = serverRpcParams.Receive.SenderClientId;
 
+        // The wine may already be taken, or not be ready yet, when a request arrives.
+        if (completionPercent.Value < 100) return;
+
         if (!ContainerManager.Instance.GetPlayerContainer(clientId, out var clientContainer))
         {
             Debug.Log($"WCB.TakeInteractServerRpc GetPlayerContainer clientId={clientId}");

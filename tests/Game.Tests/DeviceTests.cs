@@ -1,5 +1,6 @@
 using System.Linq;
 using TMPro;
+using Unity.Netcode;
 using UnityEngine;
 using Xunit;
 
@@ -45,6 +46,9 @@ public class DeviceTests : World {
         Lines("go Stove", "key E", "Stew", "Less", "dclick CookBag/Carrot", "Cook");
         var stove = Device<CookingDevice>("Stove(Clone)");
         Assert.Equal((byte)CookingDevice.State.NoEnergy, stove.state.Value);
+        // An amount asked for before the cook reached the host changes nothing once it has begun.
+        stove.SetItemAmountServerRpc(2);
+        Assert.Equal((byte)CookingDevice.State.NoEnergy, stove.state.Value);
         Lines("go Firebox", "key E", "wait 4");
         Assert.Equal((byte)CookingDevice.State.Loading, stove.state.Value);
         Assert.Equal(1, stove.cookingStage.Value);
@@ -80,6 +84,22 @@ public class DeviceTests : World {
         Assert.True(Engine.RunUntil(() => fire.charge.Value <= 0, 2000), "the fire dies");
         Lines("wait 2", "key E");
         Assert.Equal(1u, Has("Stew"));
+    }
+
+    [Fact]
+    public void AStewSavedInItsFirstStageKeepsThatStagesTimeOnceLoaded() {
+        Give("Firewood", 10);
+        Give("Carrot", 2);
+        Lines("go Stove", "key E", "Stew", "Less", "dclick CookBag/Carrot", "Cook", "key Escape", "Save", "Exit", "ConfirmExit");
+        RunUntilScene("MainMenu");
+        Lines("LoadGame", "Load");
+        RunUntilScene("Playtest");
+        var stove = Device<CookingDevice>("Stove(Clone)");
+        Assert.Equal((byte)CookingDevice.State.NoEnergy, stove.state.Value);
+        // Lit, the first of its two stages takes its 5 s, not the whole recipe's 10.
+        Lines("go Firebox", "key E", "wait 4");
+        Assert.Equal((byte)CookingDevice.State.Loading, stove.state.Value);
+        Assert.Equal(1, stove.cookingStage.Value);
     }
 
     [Fact]
@@ -143,6 +163,9 @@ public class DeviceTests : World {
         Assert.Equal(0u, Has("Bottle"));
         Lines("key Alpha5", "go LogPlace", "key E");
         Assert.Equal(0u, Has("Log"));
+        // Locked and unlocked again, as a quest does, the place still gives its logs back.
+        Device<ItemPlace>("LogPlace").inactive.Value = true;
+        Device<ItemPlace>("LogPlace").inactive.Value = false;
         Lines("key X 2.5");
         Assert.Equal(10u, Has("Log"));
         Lines("key Alpha3", "go ChoppingBlock", "key E", "go CarrotCrate", "key E");
@@ -230,6 +253,18 @@ public class DeviceTests : World {
     }
 
     [Fact]
+    public void TheAutoDishwasherStopsOnceItsLastWaterWashesItsLastDish() {
+        Give("DirtyMug", 3);
+        Give("Water");
+        var suds = Device<AutoDishwasher>("AutoDishwasher").transform.Find("Suds").gameObject;
+        Lines("go AutoDirtyMugs", "key E", "go AutoWater", "key E 2.5");
+        Assert.True(suds.activeSelf, "it works");
+        Lines("wait 8");
+        Assert.Equal(3, Device<SupplySource>("AutoCleanMugs").value.Value);
+        Assert.False(suds.activeSelf, "nothing left, it stops");
+    }
+
+    [Fact]
     public void AWineTakenWithoutABottleStaysInTheBasket() {
         Give("Grapes", 3);
         Lines("go GrapeBasket", "key E");
@@ -239,6 +274,12 @@ public class DeviceTests : World {
         Give("Bottle");
         Lines("key E");
         Assert.Equal(1u, Has("Wine"));
+        // A guest's take that reaches the host once the wine is gone makes none.
+        Lines("connect Guest");
+        Assert.True(ContainerManager.Instance.GetPlayerContainer(1, out var guestBag));
+        Assert.True(guestBag.AddNewItem(new Item(Data("Bottle")), out _));
+        Device<WineCrushBasket>("GrapeBasket").TakeInteractServerRpc(0, new ServerRpcParams { Receive = { SenderClientId = 1 } });
+        Assert.Equal(0u, guestBag.GetItemAmount(Data("Wine").id));
     }
 
     [Fact]
