@@ -117,6 +117,8 @@ public class QuestGiver : NetworkBehaviour
         if (_debugLog) Debug.Log(string.Format("QuestGiver.OnActive {0}", newvalue));
         
         gameObject.SetActive(newvalue);
+        // Deactivation stops the distance check without letting it clear its flag.
+        if (!newvalue) _isCoroutineRunning = false;
         if (IsServer & newvalue && !_isCoroutineRunning) StartCoroutine(CheckDistToPlayers());
         
         if (newvalue && !previousvalue)
@@ -528,9 +530,11 @@ public class QuestGiver : NetworkBehaviour
         return res;
     }
 
-    private void GoFirstDialog(ulong clientId = 0)
+    private void GoFirstDialog(ulong clientId = ulong.MaxValue)
     {
-        if (nearestPlayer != null) clientId = nearestPlayer.OwnerClientId;
+        // With no interacting client given (the dialog going on by itself), the nearest player
+        // gets the items.
+        if (clientId == ulong.MaxValue) clientId = nearestPlayer != null ? nearestPlayer.OwnerClientId : 0;
         
         if (dialogState.Value != (byte)State.FirstDialog) return;
         

@@ -84,6 +84,31 @@ public class QuestCombatTests : World {
     }
 
     [Fact]
+    public void TheTravellerHiddenAndShownGreetsAgainAndGivesToWhoeverTalksHimThrough() {
+        var lines = new List<string>();
+        PlayerInventory.Instance.onDialog += (text, color) => lines.Add(text);
+        var traveller = Object.FindObjectsOfType<QuestGiver>().Single(g => g.name == "Traveller");
+        Line("go Traveller");
+        // Hidden and shown again by a quest, he greets the player still beside him.
+        traveller.isActive.Value = false;
+        Engine.Frame();
+        traveller.isActive.Value = true;
+        Engine.RunSeconds(1f);
+        Assert.Equal(2, lines.Count(l => l == "Well met, innkeeper!"));
+        // The player talks him through his lines while a guest stands nearer: the carrots are the player's.
+        Line("connect Guest");
+        PlayerManager.Instance.players[1].transform.position = traveller.transform.position + traveller.transform.forward * 0.5f;
+        for (int i = 0; i < 4; i++) {
+            Input.Press(KeyCode.E);
+            Engine.Frame();
+            Input.Release(KeyCode.E);
+            Engine.RunSeconds(1.2f);
+        }
+        Assert.Contains("Take two, and cook me a stew.", lines);
+        Assert.Equal(2u, Bag.GetItemAmount(2));
+    }
+
+    [Fact]
     public void TheBoardListsAGenericQuestAndTakesIt() {
         Line("gq 1");
         ushort id = Quests.genericQuestRaw[0].id;
