@@ -106,8 +106,8 @@ public partial class PlayerSound : NetworkBehaviour
     }
 
     /// <summary>
-    /// Push-to-talk only works in the Play state, so the key or d-pad up stays free for menu
-    /// navigation.
+    /// Push-to-talk only opens the mic in the Play state, so the key or d-pad up stays free for
+    /// menu navigation; letting go mutes it in any state.
     /// </summary>
     private void Update()
     {
@@ -115,13 +115,13 @@ public partial class PlayerSound : NetworkBehaviour
 
         if (
             useVoiceChat &&
-            usePushToTalk &&
-            PlayerInventory.Instance.state == PlayerInventory.State.Play
+            usePushToTalk
         )
         {
             if (
-                Input.GetKeyDown(AppSettingsManager.Instance.appSettings.keybinds.voiceChat) ||
-                PlayerInput.Instance.GetDpadUpDown()
+                PlayerInventory.Instance.state == PlayerInventory.State.Play &&
+                (Input.GetKeyDown(AppSettingsManager.Instance.appSettings.keybinds.voiceChat) ||
+                PlayerInput.Instance.GetDpadUpDown())
             )
             {
                 VoiceChatMute(false);

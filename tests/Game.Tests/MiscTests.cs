@@ -108,6 +108,14 @@ public class MiscTests : World {
         Input.Release(KeyCode.V);
         Engine.Frame();
         Assert.True(mic.IsMuted);
+        // Let go with the bag open, the key still closes the mic.
+        Input.Press(KeyCode.V);
+        Engine.Frame();
+        Program.Line("key Tab");
+        Input.Release(KeyCode.V);
+        Engine.Frame();
+        Assert.True(mic.IsMuted);
+        Program.Line("key Tab");
 
         foreach (var line in new[] { "key Escape", "Settings", "Sound", "UseVoiceChat" }) Program.Line(line);
         Assert.True(Object.FindObjectOfType<DissonanceComms>().IsDeafened);
