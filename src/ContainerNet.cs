@@ -598,10 +598,10 @@ public partial class ContainerNet : NetworkBehaviour
             {
                 foreach (Item i in delItems)
                 {
+                    items.Remove(i);
+                    ItemManager.Instance.RemoveItem(i.id);
                     if(itemData.containerDirty != null)
                     {
-                        items.Remove(i);
-                        ItemManager.Instance.RemoveItem(i.id);
                         Item newItem = new Item(itemData.containerDirty);
                         newItem.order = i.order;
                         if (AddNewItem(newItem, out ushort left, false))

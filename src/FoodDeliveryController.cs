@@ -79,6 +79,9 @@ public class FoodDeliveryController : NetworkBehaviour, IGenericQuestController
 
     public bool CanCreate()
     {
+        // A delivery asks for a dish from the menu, so it needs an open recipe shown there.
+        if (!RecipeManager.Instance.GetOpenRecipes().Exists(x => RecipeManager.Instance.GetRecipeDataById(x).showInMenu)) return false;
+
         foreach (uint state in customerSpawnPointsState)
         {
             if ((ushort)state == 0)

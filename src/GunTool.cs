@@ -300,7 +300,7 @@ public class GunTool : MonoBehaviour
             dir += (Vector3)v;
             dir.Normalize();
 
-            CDEManager.Instance.LaunchProjectile(projectileType, PlayerMovement.Instance.fpView.transform.position + PlayerMovement.Instance.fpView.transform.forward, PlayerMovement.Instance.fpView.transform.rotation);
+            CDEManager.Instance.LaunchProjectile(projectileType, PlayerMovement.Instance.fpView.transform.position + PlayerMovement.Instance.fpView.transform.forward, Quaternion.LookRotation(dir));
         }
 
     }

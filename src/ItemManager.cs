@@ -466,8 +466,11 @@ public class ItemManager : NetworkBehaviour
     }
 
     [ServerRpc(RequireOwnership = false)]
-    public void MoveItemToContServerRpc(uint itemId, ushort itemContId, ushort toContId)
+    public void MoveItemToContServerRpc(uint itemId, ushort itemContId, ushort toContId, ServerRpcParams serverRpcParams = default)
     {
+        // Only the server's own calls move items: a client has no say over other containers.
+        if (serverRpcParams.Receive.SenderClientId != Unity.Netcode.NetworkManager.ServerClientId) return;
+
         if (itemId is 0 || toContId == 0)
         {
             return; // empty
