@@ -488,6 +488,8 @@ public class SteamManager : MonoBehaviour
 		{
 			res.Reason = "Banned";
 			res.Approved = false;
+			// A refused client never connects, so nothing else takes it off the connecting list.
+			Master.Instance.RemoveConnectingClientId(req.ClientNetworkId);
 		}
 		else
 		{

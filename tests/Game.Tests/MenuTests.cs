@@ -242,6 +242,9 @@ public class MenuTests : World {
         Assert.Contains("42", File.ReadAllText(Path.Combine(Application.dataPath, "steam.json")));
         Do("connect Guest 42");
         Assert.Equal(2, NetworkManager.Singleton.ConnectedClientsIds.Count); // the host and the first Guest: the banned one is refused
+        // The refusal keeps no one waiting: a friend joining next gets its player.
+        Do("connect Friend 77");
+        Assert.Equal(3, PlayerManager.Instance.players.Count);
     }
 
     [Fact]
