@@ -307,7 +307,8 @@ public class GunTool : MonoBehaviour
     
     public void Reload()
     {
-        if(_isReloading || _state != State.Idle || clipContent == clipSize)
+        // A model made for a slot out of hand has no gun item of its own to load.
+        if(_isReloading || _state != State.Idle || clipContent == clipSize || _gunItemId == 0)
             return;
 
         if(_debugLog)

@@ -282,8 +282,12 @@ public class QuestCombatTests : World {
 
     [Fact]
     public void TheCrossbowShootsItsClipAndReloadsItFromTheBoltsInTheBag() {
-        Take(130);
+        // Picked up with the hand empty, it takes none of the bolts.
+        Line("key Alpha3");
         Take(131);
+        Take(130);
+        Assert.Equal(20u, Bag.GetItemAmount(131));
+        Line("key Alpha2");
         Line("scr 29");
         Line("go Ghoul");
         Line("key S 0.3");
